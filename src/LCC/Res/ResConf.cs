@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.ResourceManagement.ResourceLocations;
+
+namespace DordaTra.LCC.Res
+{
+    public static class ResConf
+    {
+        public static EResPlatform eResPlatform = EResPlatform.standalonewindows;
+    }
+}
