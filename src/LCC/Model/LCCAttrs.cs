@@ -22,10 +22,7 @@ namespace DordaTra.LCC.Model
         public bool sceneModified { get; set; } //场景是否修改
         public SpawnPoint spawnPoint { get; set; } //默认出生点
         public RoleInfo role { get; set; } //人物信息
-        /// <summary>
-        /// This is the model class Transform of this namespace, not UnityEngine.Transform.
-        /// </summary>
-        public Transform transform { get; set; } //场景变换
+        public SceneTransform transform { get; set; } //场景变换
         #endregion
         #region 内容控制
         public SkyBox skyBox { get; set; } // 天空盒
@@ -294,7 +291,7 @@ namespace DordaTra.LCC.Model
         public float[] cameraPosition;
         public float[] cameraRotation;
     }
-    public class Transform
+    public class SceneTransform
     {
         public float[] position;
         public float[] rotation;
