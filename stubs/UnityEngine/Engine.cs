@@ -265,7 +265,7 @@ namespace UnityEngine
             {
                 SwapToRectTransform(go);
                 var rt = (RectTransform)go.m_Transform;
-                rt.sizeDelta = srt.sizeDelta; rt.anchorMin = srt.anchorMin; rt.anchorMax = srt.anchorMax; rt.pivot = srt.pivot;
+                rt.sizeDelta = srt.sizeDelta; rt.pivot = srt.pivot;
             }
             var t = go.m_Transform;
             t.m_LocalPosition = source.m_Transform.m_LocalPosition;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.ResourceManagement.ResourceLocations;
 
 namespace DordaTra.LCC.Res
 {
