@@ -103,6 +103,7 @@ namespace UnityEngine
             Input.Reset();
             Resources.Reset();
             Application.Reset();
+            HostWindow.Reset();
             UnitySynchronizationContext.Clear();
             HostReset?.Invoke();
         }
