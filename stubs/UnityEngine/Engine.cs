@@ -97,7 +97,7 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- components
 
-        internal static Component AddComponent(GameObject go, Type type, bool fill, HashSet<Type> chain = null)
+        internal static Component AddComponent(GameObject go, Type type, bool fill, HashSet<Type> chain = null, Action<Component> preset = null)
         {
             if (typeof(Transform).IsAssignableFrom(type))
             {
@@ -114,6 +114,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = go;
             go.m_Components.Add(c);
+            preset?.Invoke(c);
             if (fill) FillSerializedFields(c, chain ?? new HashSet<Type> { type });
             if (c is Behaviour b)
             {

@@ -111,6 +111,15 @@ namespace UnityEngine
         /// <summary>Other stand-in parts clear their statics through this.</summary>
         internal static event Action HostReset;
 
+        /// <summary>
+        /// Adds a component the way a scene file holds it: the given serialized fields (by name) are set
+        /// first, the other references are filled as usual, then it wakes.
+        /// </summary>
+        public static T AddComponent<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+        {
+            return (T)Engine.AddComponent(go, typeof(T), true, null, c => { foreach (var (f, v) in fields) SetField(c, f, v); });
+        }
+
         /// <summary>Sets a serialized field of a component the way a scene file would (by field name).</summary>
         public static void SetField(Object target, string fieldName, object value)
         {

@@ -1,0 +1,104 @@
+using Cinemachine;
+using DordaTra.LCC;
+using DordaTra.LCC.App;
+using DordaTra.LCC.Axis.Controller;
+using DordaTra.LCC.Clip;
+using DordaTra.LCC.Controller;
+using DordaTra.LCC.FrameBuffer;
+using DordaTra.LCC.Monomer;
+using DordaTra.LCC.Res;
+using DordaTra.LCC.Splash;
+using DordaTra.LCC.UI;
+using DordaTra.LCC.UI.Controller;
+using RuntimeGizmos;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Video;
+
+namespace LCC.Player
+{
+    /// <summary>
+    /// The two scenes of the program, built in code where Unity would load scene files: the
+    /// objects and the references a scene file would hold; the rest comes from the stand-in's
+    /// serialized-field filling.
+    /// </summary>
+    public static class Scenes
+    {
+        public const string Splash = "splash";
+        public const string Main = "main";
+
+        public static void Register()
+        {
+            SceneManager.HostRegisterScene(Splash, BuildSplash);
+            SceneManager.HostRegisterScene(Main, BuildMain);
+        }
+
+        /// <summary>The splash: its video plays into a raw image while "main" loads.</summary>
+        public static void BuildSplash()
+        {
+            var root = new GameObject("Splash", typeof(RectTransform));
+            root.AddComponent<Canvas>();
+            var video = new GameObject("player").AddComponent<VideoPlayer>();
+            video.transform.SetParent(root.transform, false);
+            var image = new GameObject("m_RawImg", typeof(RectTransform)).AddComponent<RawImage>();
+            image.transform.SetParent(root.transform, false);
+            image.gameObject.SetActive(false);
+            Host.AddComponent<SplashInit>(root, ("player", video), ("m_RawImg", image), ("splashMilliseconds", 1000));
+        }
+
+        /// <summary>The main scene: the camera rig, the managers and every controller.</summary>
+        public static void BuildMain()
+        {
+            var cameraGo = new GameObject("Main Camera") { tag = "MainCamera" };
+            var camera = cameraGo.AddComponent<Camera>();
+            cameraGo.AddComponent<AudioListener>();
+            var brain = cameraGo.AddComponent<CinemachineBrain>();
+            var operate = cameraGo.AddComponent<CameraOperate>();
+            var frameBuffer = cameraGo.AddComponent<CameraFrameBuffer>();
+            var gizmo = cameraGo.AddComponent<TransformGizmo>();
+
+            var freeLookGo = new GameObject("FreeLook Camera");
+            var freeLook = freeLookGo.AddComponent<CinemachineFreeLook>();
+            freeLookGo.AddComponent<FreeLookInputAxisProvider>();
+            var collider = freeLookGo.AddComponent<CinemachineCollider>();
+            var customCollider = freeLookGo.AddComponent<CustomCinemachineCollider>();
+            freeLookGo.SetActive(false);
+
+            Host.AddComponent<AppMgr>(new GameObject("AppMgr"),
+                ("m_MainCamera", camera), ("m_CameraOperate", operate), ("m_CinemachineBrain", brain),
+                ("m_CameraFrameBuffer", frameBuffer), ("m_CinemachineFreeLook", freeLook),
+                ("m_CinemachineCollider", collider), ("m_CustomCinemachineCollider", customCollider));
+            new GameObject("ResMgr").AddComponent<ResMgr>();
+
+            var uiCamera = new GameObject("UICamera").AddComponent<Camera>();
+            uiCamera.orthographic = true;
+            uiCamera.orthographicSize = 5f;
+            Host.AddComponent<UIMgr>(new GameObject("UIMgr", typeof(RectTransform)), ("m_UICamera", uiCamera));
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+
+            Host.AddComponent<LCCCtrlMgr>(new GameObject("LCCCtrlMgr"), ("m_ColliderMat", new Material()));
+            new GameObject("ClipMgr").AddComponent<ClipMgr>();
+            Host.AddComponent<MonomerMgr>(new GameObject("MonomerMgr"), ("m_Workable", true));
+            Host.AddComponent<AxisController>(new GameObject("AxisController"), ("m_TransformGizmo", gizmo));
+            new GameObject("RoleController").AddComponent<RoleController>();
+
+            new GameObject("LoadingController").AddComponent<LoadingController>();
+            new GameObject("MessageBoxController").AddComponent<MessageBoxController>();
+            new GameObject("TitleBarController").AddComponent<TitleBarController>();
+            new GameObject("StartupController").AddComponent<StartupController>();
+            new GameObject("ToolBarController").AddComponent<ToolBarController>();
+            new GameObject("SceneLoadingController").AddComponent<SceneLoadingController>();
+            new GameObject("CaptureController").AddComponent<CaptureController>();
+            new GameObject("CrosspointerController").AddComponent<CrosspointerController>();
+            new GameObject("MeasureController").AddComponent<MeasureController>();
+            new GameObject("MarkController").AddComponent<MarkController>();
+            new GameObject("TransitionController").AddComponent<TransitionController>();
+            new GameObject("PLYController").AddComponent<PLYController>();
+            new GameObject("ModelImporterController").AddComponent<ModelImporterController>();
+            new GameObject("VersionController").AddComponent<VersionController>();
+            new GameObject("AppEntry").AddComponent<AppEntry>();
+        }
+    }
+}
