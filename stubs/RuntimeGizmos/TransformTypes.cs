@@ -1,3 +1,4 @@
+// Stand-in for the runtime transform gizmo library (RuntimeGizmos): its enums, kept as the program had them.
 namespace RuntimeGizmos
 {
 	public enum TransformType { Move, Rotate, Scale, All }
