@@ -674,8 +674,8 @@ namespace DordaTra.LCC
                 failedMsg = ScriptLocalization.ERROR_FILE_PATH_EMPTY;
                 return false;
             }
-            // Paths with no scheme and no drive colon are rejected as not absolute.
-            if (!filePath.Contains("http") && !filePath.Contains("https") && !filePath.Contains(":"))
+            // Paths with no scheme, no drive colon and no root are rejected as not absolute.
+            if (!filePath.Contains("http") && !filePath.Contains("https") && !filePath.Contains(":") && !Path.IsPathRooted(filePath))
             {
                 failedMsg = ScriptLocalization.ERROR_FILE_PATH_UNVALID;
                 return false;

@@ -63,9 +63,14 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName)
         {
-            var method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)method.Invoke(this, null));
+            var method = Engine.FindMethod(GetType(), methodName);
+            var coroutine = StartCoroutine((IEnumerator)method.Invoke(this, null));
+            if (coroutine != null) coroutine.m_State.MethodName = methodName;
+            return coroutine;
         }
+
+        /// <summary>Stops the coroutines that were started by this method name.</summary>
+        public void StopCoroutine(string methodName) => Engine.StopCoroutine(this, methodName);
 
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);

@@ -411,6 +411,7 @@ namespace UnityEngine
             public object WaitOn;
             public bool Done;
             public Coroutine Handle;
+            public string MethodName;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -516,6 +517,14 @@ namespace UnityEngine
             foreach (var s in s_Coroutines.ToList())
             {
                 if (s.Owner == owner && s.Root == routine) Finish(s);
+            }
+        }
+
+        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
+        {
+            foreach (var s in s_Coroutines.ToList())
+            {
+                if (s.Owner == owner && s.MethodName == methodName) Finish(s);
             }
         }
 
