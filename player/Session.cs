@@ -46,6 +46,8 @@ namespace LCC.Player
         public void Start(string[] args, bool splash, string persistentDataPath = null)
         {
             Host.Start(persistentDataPath);
+            // LCC_LOG=1 shows every log line of the program on standard error.
+            Debug.HostEcho = Environment.GetEnvironmentVariable("LCC_LOG") == "1";
             SetCommandLine(args);
             Host.AskHost = question =>
             {
@@ -55,7 +57,7 @@ namespace LCC.Player
             };
             Application.logMessageReceived += (message, stack, type) =>
             {
-                if (type == LogType.Error || type == LogType.Exception) Console.Error.WriteLine(type + ": " + message);
+                if (type == LogType.Error || type == LogType.Exception) Console.Error.WriteLine(type + ": " + message + (stack.Length > 0 ? "\n" + stack : string.Empty));
             };
             Scenes.Register();
             SceneManager.LoadScene(splash ? Scenes.Splash : Scenes.Main);
@@ -143,16 +145,9 @@ namespace LCC.Player
 
         private static void TypeText(GameObject target, string text)
         {
-            var field = target.GetComponent<InputField>();
-            if (field != null)
-            {
-                field.text = text;
-                field.onEndEdit.Invoke(text);
-                return;
-            }
-            var tmp = target.GetComponent<TMP_InputField>() ?? throw new ArgumentException("no input field at " + target.name);
-            tmp.text = text;
-            tmp.onEndEdit.Invoke(text);
+            var field = target.GetComponent<InputField>() ?? throw new ArgumentException("no input field at " + target.name);
+            field.text = text;
+            field.onEndEdit.Invoke(text);
         }
 
         private static void Mouse(List<string> words)
@@ -259,12 +254,7 @@ namespace LCC.Player
             if (toggle != null) parts.Add("[toggle " + (toggle.isOn ? "on" : "off") + "]");
             else if (go.GetComponent<Button>() is Button button) parts.Add(button.interactable ? "[button]" : "[button disabled]");
             if (go.GetComponent<InputField>() is InputField field) parts.Add("[input \"" + field.text + "\"]");
-            else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmpField) parts.Add("[input \"" + tmpField.text + "\"]");
-            else
-            {
-                string text = go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
-                if (!string.IsNullOrEmpty(text)) parts.Add("\"" + text.Replace("\n", "\\n") + "\"");
-            }
+            else if (go.GetComponent<TMP_Text>() is TMP_Text label && !string.IsNullOrEmpty(label.text)) parts.Add("\"" + label.text.Replace("\n", "\\n") + "\"");
             if (go.GetComponent<Slider>() is Slider slider) parts.Add("[slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture) + "]");
             if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) parts.Add("[image " + raw.texture.width + "x" + raw.texture.height + "]");
             return parts.Count == 0 ? null : string.Join(" ", parts);

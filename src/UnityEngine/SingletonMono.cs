@@ -9,14 +9,14 @@ namespace UnityEngine
         private static T _instance;
 
         /// <summary>
-        /// The registered instance; read before its Awake ran (or after it was destroyed), the live
-        /// one in the scene, else null.
+        /// The registered instance (still the same object after it was destroyed, as a static
+        /// reference stays); read before any Awake registered one, the live one in the scene.
         /// </summary>
         public static T Instance
         {
             get
             {
-                if (_instance == null)
+                if (ReferenceEquals(_instance, null))
                 {
                     _instance = FindObjectOfType<T>();
                 }

@@ -10,7 +10,6 @@ using DordaTra.LCC.Res;
 using DordaTra.LCC.UI.Controller;
 using DordaTra.LCC.UI.View;
 using Com.Dordatra.Monitor;
-using Com.Dordatra.Monitor.Utils;
 
 namespace DordaTra.LCC.App
 {

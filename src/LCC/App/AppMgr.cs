@@ -12,6 +12,7 @@ using UnityEngine.Rendering;
 using DordaTra.LCC.Config;
 using DordaTra.LCC.Controller;
 using DordaTra.LCC.Res;
+using Debugger = UnityEngine.Debugger;
 
 namespace DordaTra.LCC.App
 {

@@ -4,9 +4,7 @@ using UnityEngine;
 using DordaTra.Common.Observers;
 using DordaTra.Common.Observers.Interfaces;
 using DordaTra.LCC.App;
-using DordaTra.LCC.Extension;
 using DordaTra.LCC.Model;
-using DordaTra.LCC.Model.Config;
 using DordaTra.LCC.Res;
 
 namespace DordaTra.LCC.Controller
@@ -327,7 +325,7 @@ namespace DordaTra.LCC.Controller
 
         void MouseFollow(Vector3 mousePos)
         {
-            if (SingletonMono<LCCCtrlMgr>.Instance.Raycast(mousePos,out var pos))
+            if (SingletonMono<LCCCtrlMgr>.Instance.Raycast(mousePos,out Vector3 pos))
             {
                 if(_roleTargetMouseListener != null)
                 {

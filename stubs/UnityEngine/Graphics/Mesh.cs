@@ -159,9 +159,11 @@ namespace UnityEngine
     {
         [SerializeField] private Material[] m_Materials = new Material[0];
         [SerializeField] private bool m_Enabled = true;
+        [SerializeField] private int m_SortingOrder;
         [System.NonSerialized] private bool m_Instanced; // the materials are this renderer's own copies
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
         public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial

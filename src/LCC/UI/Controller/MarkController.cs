@@ -2,6 +2,8 @@ using UnityEngine;
 
 namespace DordaTra.LCC.UI.Controller
 {
+    using Model = DordaTra.LCC.Model;
+
     public class MarkController : SingletonMono<MarkController>
     {
         private void Awake()

@@ -3,6 +3,8 @@ using UnityEngine;
 
 namespace DordaTra.LCC.UI.Controller
 {
+    using Model = DordaTra.LCC.Model;
+
     public class MeasureController : SingletonMono<MeasureController>
     {
         /// <summary>

@@ -14,6 +14,8 @@ using DordaTra.LCC.App;
 
 namespace DordaTra.LCC.UI.Controller
 {
+    using Model = DordaTra.LCC.Model;
+
     /// <summary>
     /// Imports external models one at a time, parents them under this object, and in Transition
     /// mode caches them so a scene switch can reuse them instead of reloading.

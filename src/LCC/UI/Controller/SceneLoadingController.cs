@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using DordaTra.LCC.App;
 using DordaTra.LCC.UI.View;
-using DordaTra.LCC.VFX;
 
 namespace DordaTra.LCC.UI.Controller
 {

@@ -4,13 +4,9 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
 using DordaTra.LCC.App;
-using DordaTra.LCC.Extension;
-using DordaTra.LCC.Helper;
 using DordaTra.LCC.Model;
-using DordaTra.LCC.Model.Config;
 using DordaTra.LCC.Res;
 using DordaTra.LCC.UI.View;
-using DordaTra.LCC.View;
 
 namespace DordaTra.LCC.UI.Controller
 {

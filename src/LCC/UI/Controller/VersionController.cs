@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using DordaTra.Common.Utils;
-using DordaTra.LCC.Model.Config;
 using DordaTra.LCC.App;
 using System.Diagnostics;
 using System.IO;

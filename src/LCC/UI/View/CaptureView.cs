@@ -1,5 +1,4 @@
 using TMPro;
-using DordaTra.LCC.Tips;
 using DordaTra.LCC.UI.Model;
 using UnityEngine.UI;
 using UnityEngine;

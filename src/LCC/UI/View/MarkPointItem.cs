@@ -93,7 +93,7 @@ namespace DordaTra.LCC.UI.View
         {
             // Uses a copy of the template so the marker gets its own point; Editable false
             // disables its raycasts and drag handling.
-            _pointItem = m_PointItemTemplate.gameObject.GenerateCopy(m_Root);
+            _pointItem = m_PointItemTemplate.gameObject.GenerateCopy<PointItem>(m_Root);
             Sprite sprite = SingletonMono<ResMgr>.Instance.LoadSprite("main", "icon_mark");
             _pointItem.SetPointImg(sprite);
             _pointItem.Editable = false;

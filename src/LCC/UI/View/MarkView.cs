@@ -288,8 +288,8 @@ namespace DordaTra.LCC.UI.View
             _showViewPanel = false;
             m_ViewBackBtn.gameObject.SetActive(false);
 
-            // Negative makes RecalcPointsPos a no-op while the view is hidden.
-            markType = show ? MarkType.View : MarkType.Negative;
+            // None makes RecalcPointsPos a no-op while the view is hidden.
+            markType = show ? MarkType.View : MarkType.None;
 
             if (show)
             {
@@ -639,7 +639,7 @@ namespace DordaTra.LCC.UI.View
 
         private void RecalcPointsPos()
         {
-            if (markType == MarkType.Negative)
+            if (markType == MarkType.None)
                 return;
 
             RecalcPointsPosOnCanvas();

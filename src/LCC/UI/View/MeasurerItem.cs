@@ -909,7 +909,7 @@ namespace DordaTra.LCC.UI.View
             if (index < 0) return;
             if (_pointItemDic.TryGetValue(index, out PointItem pointItem))
             {
-                if (SingletonMono<LCCCtrlMgr>.Instance.Raycast(screenPos, out var worldPos))
+                if (SingletonMono<LCCCtrlMgr>.Instance.Raycast(screenPos, out Vector3 worldPos))
                 {
                     switch (MeasureType)
                     {

@@ -84,7 +84,7 @@ namespace DordaTra.LCC.UI.View
             // WithoutNotify calls bypass its switching, so every other toggle must be cleared by
             // hand. A value outside these five cases leaves the toggles as they were on the last
             // open.
-            switch (appSetting.renderQuality)
+            switch ((RenderQualityType)appSetting.renderQuality)
             {
                 case RenderQualityType.Performance:
                     m_PerformanceTgl.SetIsOnWithoutNotify(true);
@@ -180,7 +180,7 @@ namespace DordaTra.LCC.UI.View
         private void UpdateMeasurementStatus()
         {
             var appSetting = AppMgr.Instance.Info;
-            switch (appSetting.measurementUnitType)
+            switch ((MeasurementUnitType)appSetting.measurementUnitType)
             {
                 case MeasurementUnitType.Metric:
                     {
@@ -188,7 +188,7 @@ namespace DordaTra.LCC.UI.View
                         m_ImperialBtn.image.sprite = ResMgr.Instance.LoadSprite("main", "transparent@4x4");
                         m_MetricRoot.gameObject.SetActive(true);
                         m_ImperialRoot.gameObject.SetActive(false);
-                        switch (appSetting.measurementUnitCategory)
+                        switch ((MeasurementUnitCategory)appSetting.measurementUnitCategory)
                         {
                             case MeasurementUnitCategory.Meter:
                                 m_MeterBtn.image.sprite = ResMgr.Instance.LoadSprite("main", "btn-hover-bg");
@@ -207,7 +207,7 @@ namespace DordaTra.LCC.UI.View
                         m_ImperialBtn.image.sprite = ResMgr.Instance.LoadSprite("main", "btn-hover-bg");
                         m_MetricRoot.gameObject.SetActive(false);
                         m_ImperialRoot.gameObject.SetActive(true);
-                        switch (appSetting.measurementUnitCategory)
+                        switch ((MeasurementUnitCategory)appSetting.measurementUnitCategory)
                         {
                             case MeasurementUnitCategory.Feet:
                                 m_FeetBtn.image.sprite = ResMgr.Instance.LoadSprite("main", "btn-hover-bg");
@@ -230,7 +230,7 @@ namespace DordaTra.LCC.UI.View
         private void UpdateGraphicApiStatus()
         {
             var appSetting = AppMgr.Instance.Info;
-            switch (appSetting.graphicApiType)
+            switch ((UnityEngine.Rendering.GraphicsDeviceType)appSetting.graphicApiType)
             {
                 case UnityEngine.Rendering.GraphicsDeviceType.Direct3D11:
                     {
