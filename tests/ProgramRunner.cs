@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using DordaTra.LCC.Config;
+using LCC.Player;
 using UnityEngine;
 
 namespace LCC.Tests
@@ -17,7 +18,47 @@ namespace LCC.Tests
         private static readonly List<(FieldInfo field, object value)> s_Statics = SnapshotStatics();
         private readonly string _root = Path.Combine(Path.GetTempPath(), "lcc-tests", Guid.NewGuid().ToString("N"));
 
+        private readonly Queue<string> _answers = new Queue<string>();
+        private readonly StringWriter _output = new StringWriter();
+        private Session _session;
+
         public string DataPath => Path.Combine(_root, "data");
+
+        /// <summary>What the player printed: answers to `screen` lines, dialog questions.</summary>
+        public string Output => _output.ToString();
+
+        /// <summary>
+        /// Starts the program as the player does, with these command-line arguments, at the main
+        /// scene (or the splash), and lets the first frames run.
+        /// </summary>
+        public void Start(params string[] args) => Start(false, args);
+
+        public void Start(bool splash, params string[] args)
+        {
+            Directory.CreateDirectory(_root);
+            _session = new Session(_output, () => _answers.Count > 0 ? _answers.Dequeue() : string.Empty);
+            _session.Start(args, splash, DataPath);
+            Run(0.1f);
+        }
+
+        /// <summary>The answer the next file dialog gets.</summary>
+        public void Answer(string line) => _answers.Enqueue(line);
+
+        /// <summary>Input lines as the player takes them, a frame after each.</summary>
+        public void Input(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                _session.Execute(line);
+                Host.Tick();
+            }
+        }
+
+        public string Screen() => _session.Screen();
+
+        public void Run(float seconds) => Host.Run(seconds);
+
+        public bool RunUntil(Func<bool> condition, float maxSeconds = 30f) => Host.RunUntil(condition, maxSeconds);
 
         public void StartEngine()
         {
