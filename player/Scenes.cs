@@ -66,10 +66,20 @@ namespace LCC.Player
             var customCollider = freeLookGo.AddComponent<CustomCinemachineCollider>();
             freeLookGo.SetActive(false);
 
+            // Scenes are stored right-handed with Z up: this root turns them into the engine's
+            // left-handed Y-up space (LCC (x, y, z) is shown at (x, z, y)).
+            var zUp = new GameObject("RightHandZUp").transform;
+            zUp.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+            zUp.localScale = new Vector3(1f, -1f, 1f);
+
+            var orbit = new GameObject("OrbitCamera").AddComponent<OrbitCameraControl>();
+            orbit.gameObject.SetActive(false);
+
             Host.AddComponent<AppMgr>(new GameObject("AppMgr"),
                 ("m_MainCamera", camera), ("m_CameraOperate", operate), ("m_CinemachineBrain", brain),
                 ("m_CameraFrameBuffer", frameBuffer), ("m_CinemachineFreeLook", freeLook),
-                ("m_CinemachineCollider", collider), ("m_CustomCinemachineCollider", customCollider));
+                ("m_CinemachineCollider", collider), ("m_CustomCinemachineCollider", customCollider),
+                ("m_OrbitCameraControl", orbit), ("m_RightHandZUpTrans", zUp));
             new GameObject("ResMgr").AddComponent<ResMgr>();
 
             var uiCamera = new GameObject("UICamera").AddComponent<Camera>();

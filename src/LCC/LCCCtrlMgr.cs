@@ -1640,9 +1640,7 @@ namespace DordaTra.LCC
             LoadingController.Instance.CloseLoadingView();
             CollisionUpgradeHandler();
             _upgradeCollisionTask.Dispose();
-            // This clears the read task field, not the upgrade task field. The upgrade task field
-            // still points at the disposed task.
-            _readCollisionTask = null;
+            _upgradeCollisionTask = null;
         }
 
         [ContextMenu("GenerateCollision")]
