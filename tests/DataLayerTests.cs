@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Dordatra.Common.Binary;
+using DordaTra.LCC;
 using DordaTra.LCC.Config;
 using DordaTra.LCC.Model;
 using Xunit;
@@ -39,6 +40,28 @@ namespace LCC.Tests
             Assert.True(moved.debug);
             Assert.NotNull(moved.lccInfo);
             Assert.False(File.Exists(beside));
+        }
+
+        [Fact]
+        public void AttrsAreReadAsLCCCtrlMgrReadsThemQuotedFalseIncluded()
+        {
+            _runner.StartEngine();
+            var mgr = new UnityEngine.GameObject("LCCCtrlMgr").AddComponent<LCCCtrlMgr>();
+            string dir = _runner.NewFolder("attrs");
+            string path = Path.Combine(dir, "attrs.lcp");
+            File.WriteAllText(path, "{\"name\":\"Hall\",\"sceneModified\":\"false\",\"spawnPoint\":{\"position\":[1,2,3],\"rotation\":[0,0,0,1]},"
+                + "\"transform\":{\"position\":[0,0,0],\"rotation\":[0,0,0,1],\"scale\":[2,2,2]},\"clipBox\":{\"type\":\"box\",\"obb\":[1,2,3,4,5,6,0,0,0,1]}}");
+            var attrs = mgr.LoadLCCAtts(path);
+            Assert.Equal("Hall", attrs.name);
+            Assert.False(attrs.sceneModified);
+            Assert.Equal(new[] { 1f, 2f, 3f }, attrs.spawnPoint.position);
+            Assert.Equal(2f, attrs.transform.scale[1]);
+            Assert.Equal(new UnityEngine.Vector4(1, 2, 3, 1), attrs.clipBox.GenerateTRS().GetColumn(3));
+
+            // A file that is not there still gives attributes to work with.
+            var missing = mgr.LoadLCCAtts(Path.Combine(dir, "none.lcp"));
+            Assert.NotNull(missing.annotation);
+            Assert.Null(missing.name);
         }
 
         [Fact]

@@ -15,7 +15,13 @@ namespace LCC.Tests
     /// </summary>
     public sealed class ProgramRunner : IDisposable
     {
-        private static readonly List<(FieldInfo field, object value)> s_Statics = SnapshotStatics();
+        private static readonly List<(FieldInfo field, object value)> s_Statics;
+
+        // An explicit static constructor takes the snapshot before the first run, not at the first use of the field.
+        static ProgramRunner()
+        {
+            s_Statics = SnapshotStatics();
+        }
         private readonly string _root = Path.Combine(Path.GetTempPath(), "lcc-tests", Guid.NewGuid().ToString("N"));
 
         private readonly Queue<string> _answers = new Queue<string>();
