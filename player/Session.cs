@@ -145,6 +145,8 @@ namespace LCC.Player
 
         private static void TypeText(GameObject target, string text)
         {
+            // A slider takes the typed number, as if dragged to it.
+            if (target.GetComponent<Slider>() is Slider slider) { slider.value = float.Parse(text, CultureInfo.InvariantCulture); return; }
             var field = target.GetComponent<InputField>() ?? throw new ArgumentException("no input field at " + target.name);
             field.text = text;
             field.onEndEdit.Invoke(text);

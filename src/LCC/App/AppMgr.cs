@@ -157,14 +157,17 @@ namespace DordaTra.LCC.App
                     string sourceFilePath = Path.Combine(directory.FullName, "systemsetting.ini");
                     string desFilePath = ResUtil.GetSandBoxPath("systemsetting.ini");
 
-                    if (File.Exists(sourceFilePath))
+                    if (File.Exists(sourceFilePath) || File.Exists(desFilePath))
                     {
                         try
                         {
-                            // The ini file next to the executable is copied over the sandbox copy
-                            // on every read, so settings written to the sandbox by the setter are
-                            // replaced by the install copy at that point.
-                            File.Copy(sourceFilePath, desFilePath, true);
+                            // The ini file next to the executable (the installer's choice) is
+                            // copied to the sandbox only while the sandbox has none, so the
+                            // choice the setter writes there is the one read at the next start.
+                            if (!File.Exists(desFilePath))
+                            {
+                                File.Copy(sourceFilePath, desFilePath);
+                            }
                             string[] lines = File.ReadAllLines(desFilePath);
                             foreach (string line in lines)
                             {
@@ -498,6 +501,7 @@ namespace DordaTra.LCC.App
             }
             set
             {
+                m_ZeroPlane.gameObject.SetActive(value);
             }
         }
 

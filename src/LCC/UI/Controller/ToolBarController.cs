@@ -164,7 +164,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             InternalSetRenderQualityType((RenderQualityType)AppMgr.Instance.Info.renderQuality);
             LCCCtrlMgr.Instance.SetGraphicsAPI((GraphicsDeviceType)AppMgr.Instance.Info.graphicApiType);
-            CrackArtifactRepair = false;
+            CrackArtifactRepair = AppMgr.Instance.Info.crackArtifactRepair;
         }
 
         void OnLccReloadCompleteHandler()
@@ -467,8 +467,11 @@ namespace DordaTra.LCC.UI.Controller
         public void SetCrackArtifactRepair(bool crackArtifactRepair)
         {
             CrackArtifactRepair = crackArtifactRepair;
+            // Saved where every load and reload reads it back.
+            AppMgr.Instance.Info.crackArtifactRepair = crackArtifactRepair;
 
             LCCCtrlMgr.Instance.SetCrack(crackArtifactRepair);
+            ConfigData.SaveConfigData();
         }
     }
 }
