@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using DordaTra.LCC.Config;
+using DordaTra.LCC.Network;
 using LCC.Player;
 using UnityEngine;
 
@@ -42,6 +43,9 @@ namespace LCC.Tests
         public void Start(bool splash, params string[] args)
         {
             Directory.CreateDirectory(_root);
+            // The update check at start-up goes to this machine (port 9: nothing answers), unless a
+            // test has pointed it at its own update server.
+            if (Environment.GetEnvironmentVariable(NetConfig.SERVER_VARIABLE) == null) Environment.SetEnvironmentVariable(NetConfig.SERVER_VARIABLE, "http://127.0.0.1:9");
             _session = new Session(_output, () => _answers.Count > 0 ? _answers.Dequeue() : string.Empty);
             _session.Start(args, splash, DataPath);
             Run(0.1f);

@@ -1,3 +1,5 @@
+using System;
+
 namespace DordaTra.LCC.Network
 {
     /// <summary>
@@ -18,9 +20,20 @@ namespace DordaTra.LCC.Network
         /// </summary>
         public static string CHECK_UPDATE => Api("/api/app/version/check");
 
+        /// <summary>
+        /// The environment variable that points the API at another server, e.g. the local update
+        /// server "http://127.0.0.1:5123"; when it is unset HttpServer is used.
+        /// </summary>
+        public const string SERVER_VARIABLE = "LCC_HTTP_SERVER";
+
         private static string Api(string path)
         {
-            return (HttpServer ?? string.Empty).TrimEnd('/') + path;
+            string server = Environment.GetEnvironmentVariable(SERVER_VARIABLE);
+            if (string.IsNullOrEmpty(server))
+            {
+                server = HttpServer;
+            }
+            return (server ?? string.Empty).TrimEnd('/') + path;
         }
     }
 }

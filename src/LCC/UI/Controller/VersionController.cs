@@ -212,7 +212,9 @@ namespace DordaTra.LCC.UI.Controller
                         FileName = upgradeProgram,
                         Arguments = param,
                         UseShellExecute = true,
-                        Verb = "runas"
+                        // Elevation ("runas") exists only on Windows; elsewhere the updater
+                        // starts as it is.
+                        Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty
                     };
 
                     Process startProgram = new Process()
