@@ -215,7 +215,7 @@ namespace UnityEngine
                     // A component the owner requires is the one on its own object.
                     var required = owner.GetType().GetCustomAttributes<RequireComponent>(true).Any(r => r.m_Type0 == t || r.m_Type1 == t || r.m_Type2 == t);
                     if (required && owner.GetComponent(t) is Component sibling) { f.SetValue(target, sibling); continue; }
-                    var child = owner.transform.Find(f.Name)?.gameObject;
+                    var child = FindDescendant(owner.transform, f.Name)?.gameObject;
                     if (child == null)
                     {
                         bool rect = t == typeof(RectTransform) || owner.transform is RectTransform;
@@ -237,6 +237,19 @@ namespace UnityEngine
                     f.SetValue(target, inner);
                 }
             }
+        }
+
+        /// <summary>The nearest descendant of that name (a prefab may nest a field's object deeper).</summary>
+        private static Transform FindDescendant(Transform root, string name)
+        {
+            var queue = new Queue<Transform>(root.m_Children);
+            while (queue.Count > 0)
+            {
+                var t = queue.Dequeue();
+                if (t.name == name) return t;
+                foreach (var child in t.m_Children) queue.Enqueue(child);
+            }
+            return null;
         }
 
         // ---------------------------------------------------------------- instantiate
