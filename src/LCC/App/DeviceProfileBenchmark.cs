@@ -116,13 +116,14 @@ namespace DordaTra.LCC.App
 
         private void RunFullFPSBenchmarkExecutor()
         {
-            // Subscribed before loading starts. The handler removes itself once the load
-            // completes.
-            SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
             var path = Application.streamingAssetsPath + "/" + TEST_LCC;
             path = path.Replace("/", "\\");
             if (File.Exists(path))
             {
+                // Subscribed before loading starts. The handler removes itself once the load
+                // completes, or here when the test scene is refused, so that it never takes the
+                // user's scene for the test scene.
+                SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
                 if (SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(path))
                 {
                     if (m_HideWhenTestScene)
@@ -130,6 +131,7 @@ namespace DordaTra.LCC.App
                 }
                 else
                 {
+                    SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
                     ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.Unknown);
                 }
             }
