@@ -40,9 +40,11 @@ namespace LCC.Player
         {
             var root = new GameObject("Splash", typeof(RectTransform));
             root.AddComponent<Canvas>();
-            var video = new GameObject("player").AddComponent<VideoPlayer>();
+            // The splash video is an asset of the scene: here a placeholder clip of 3 s.
+            var texture = new RenderTexture(HostWindow.DefaultWidth, HostWindow.DefaultHeight, 0);
+            var video = Host.AddComponent<VideoPlayer>(new GameObject("player"), ("m_Clip", new VideoClip("splash", 3d)), ("m_TargetTexture", texture));
             video.transform.SetParent(root.transform, false);
-            var image = new GameObject("m_RawImg", typeof(RectTransform)).AddComponent<RawImage>();
+            var image = Host.AddComponent<RawImage>(new GameObject("m_RawImg", typeof(RectTransform)), ("m_Texture", texture));
             image.transform.SetParent(root.transform, false);
             image.gameObject.SetActive(false);
             Host.AddComponent<SplashInit>(root, ("player", video), ("m_RawImg", image), ("splashMilliseconds", 1000));

@@ -86,6 +86,7 @@ namespace LCC.Player
                     case "click": Click(Find(words[1])); break;
                     case "type": TypeText(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "mouse": Mouse(words); break;
+                    case "drag": Drag(Find(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); break;
                     case "key": Key(words); break;
                     case "drop": HostWindow.DropFiles(words.Skip(1).ToArray()); break;
                     case "wait": _waitUntil = Time.time + float.Parse(words[1], CultureInfo.InvariantCulture); break;
@@ -141,6 +142,20 @@ namespace LCC.Player
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>A drag on the object from the mouse's position to (x, y): the move takes a frame.</summary>
+        private static void Drag(GameObject target, float x, float y)
+        {
+            var data = Pointer(target);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.beginDragHandler);
+            Input.HostMoveMouse(x, y);
+            Host.Tick();
+            data.position = Input.mousePosition;
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
         }
 
         private static void TypeText(GameObject target, string text)
