@@ -59,8 +59,11 @@ namespace LCC.Tests
             Assert.False(Application.HostQuitRequested);
 
             Assert.Contains("m_SnapshotBtn [button]", _runner.Screen());
-            // The second click within 0.2 s is ignored.
-            _runner.Input("click tool_bar_view/m_SnapshotBtn", "click tool_bar_view/m_SnapshotBtn");
+            // The second click, a frame later, is ignored (the real time between them gives a
+            // second shot a folder of its own).
+            _runner.Input("click tool_bar_view/m_SnapshotBtn");
+            Thread.Sleep(150);
+            _runner.Input("click tool_bar_view/m_SnapshotBtn");
             Paced(() => false, 0.5f);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(output, "snapshots"), "*.png", SearchOption.AllDirectories).Length);
             Assert.Equal(2, ((JArray)JObject.Parse(File.ReadAllText(viewInfo))["viewDatas"]).Count);
@@ -99,9 +102,10 @@ namespace LCC.Tests
         /// Frames paced nearer to real time, as in the player: a shot's folder is named after the
         /// real time in tenths of a second.
         /// </summary>
-        private bool Paced(Func<bool> condition, float maxSeconds)
+        private static bool Paced(Func<bool> condition, float maxSeconds)
         {
-            return _runner.RunUntil(() => { Thread.Sleep(5); return condition(); }, maxSeconds);
+            for (float end = Time.time + maxSeconds; !condition() && Time.time < end && !Application.HostQuitRequested; Thread.Sleep(5)) Host.Tick();
+            return condition();
         }
     }
 }
