@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and TextAsset (the Unity engine is not available here).
 // Resources.Load<GameObject>(path) reads Resources/<path>.prefab beside the assemblies: a small
-// JSON file naming the components of the root (and of named children) and, where needed, values
-// of their serialized fields; the rest of the tree comes from serialized-field filling.
+// JSON file naming the components of the root (and of named children), where needed their local
+// positions and values of their serialized fields; the rest of the tree comes from serialized-field
+// filling.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,6 +99,7 @@ namespace UnityEngine
             if (json["layer"] != null) go.layer = json["layer"].Value<int>();
             if (json["active"] != null) go.m_ActiveSelf = json["active"].Value<bool>();
             if (parent != null) go.transform.SetParent(parent, false);
+            if (json["position"] is JArray p) go.transform.localPosition = new Vector3((float)p[0], (float)p[1], (float)p[2]);
             if (json["children"] is JArray children)
             {
                 foreach (JObject child in children) Build(child, "GameObject", go.transform);
