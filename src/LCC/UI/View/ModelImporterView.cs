@@ -91,10 +91,10 @@ namespace DordaTra.LCC.UI.View
             GeometryUtil.AdjustMeshes(GeometryUtil.CalculateTotalCenter(model), model);
             GeometryUtil.AddMeshColliderOnMesh(model);
 
-            // Stored position and rotation are in the scene object's space and are converted to
-            // world space here; scale is applied as stored.
+            // Stored position and rotation (Euler angles) are in the scene object's space and are
+            // converted to world space here; scale is applied as stored.
             model.transform.position = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(modelAsset.position.ToVector3());
-            model.transform.rotation = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(modelAsset.rotation.ToQuaternion());
+            model.transform.rotation = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(Quaternion.Euler(modelAsset.rotation.ToVector3()));
             model.transform.localScale = modelAsset.scale.ToVector3();
 
             _loadedCount++;
@@ -126,8 +126,8 @@ namespace DordaTra.LCC.UI.View
                 LoadingController.Instance.progress = 0;
                 LoadingController.Instance.progressTxt = string.Format("{0:0.00}%", 0);
 
-                // A model whose file is missing is only logged and never reports back, so the
-                // completed count cannot reach the total and the loading view stays open.
+                // A model whose file is missing is logged and counted as done, so the loading view
+                // still closes once the others have loaded.
                 foreach (var modelAsset in LCCCtrlMgr.Instance.LCCAttrs.models)
                 {
                     var modelPath = LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path;
@@ -139,6 +139,11 @@ namespace DordaTra.LCC.UI.View
                     else
                     {
                         Debugger.LogError("path:" + modelPath + " not exist!");
+                        _loadedCount++;
+                        if (_loadedCount == LCCCtrlMgr.Instance.LCCAttrs.models.Count)
+                        {
+                            LoadingController.Instance.CloseLoadingView();
+                        }
                     }
                 }
             }
