@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
-using DordaTra.LCC.Config;
 using DordaTra.LCC.Controller;
 using DordaTra.LCC.UI;
 using DordaTra.LCC.UI.View;
@@ -22,9 +21,6 @@ namespace LCC.Tests
 
         private void StartScene()
         {
-            // A config saved on this machine: no first-run benchmark, whose end reloads the scene.
-            _runner.StartEngine();
-            Assert.True(ConfigData.SaveConfigData());
             _runner.Start("type=studio|lccUrl=" + TestScene.Make(_runner.NewFolder("scene")));
             Assert.True(_runner.RunUntil(() => LCCCtrlMgr.Instance.AlreadyLoaded && UIMgr.Instance.GetView<ToolBarView>() != null));
             _runner.Run(0.5f);

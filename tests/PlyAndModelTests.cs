@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
-using DordaTra.LCC.Config;
 using DordaTra.LCC.UI;
 using DordaTra.LCC.UI.Controller;
 using DordaTra.LCC.UI.View;
@@ -41,8 +40,6 @@ namespace LCC.Tests
             File.WriteAllText(Path.Combine(dir, "cloud.ply"), "ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\nend_header\n-2 -2 0\n2 -2 0\n2 2 1\n");
             Directory.CreateDirectory(Path.Combine(dir, "cloud_lccdata"));
             File.WriteAllText(Path.Combine(dir, "cloud_lccdata", "attrs.lcp"), "{\"version\":\"2.0\",\"transform\":{\"position\":[0,5,0],\"rotation\":[0,0,0,1],\"scale\":[1,1,1]}}");
-            _runner.StartEngine();
-            Assert.True(ConfigData.SaveConfigData());
             _runner.Start("type=studio");
             _runner.Answer(Path.Combine(dir, "cloud.ply"));
             _runner.Input("click startup_view/m_SelectBtn", "click message_box_view/m_OKbtn");
@@ -116,9 +113,6 @@ namespace LCC.Tests
             Directory.CreateDirectory(Path.Combine(dir, "assets"));
             WriteTriangleGlb(Path.Combine(dir, "assets", "triangle.glb"));
             File.WriteAllText(Path.Combine(dir, "assets", "broken.glb"), "not a model");
-            // A config saved on this machine: no first-run benchmark, whose end closes the loading view.
-            _runner.StartEngine();
-            Assert.True(ConfigData.SaveConfigData());
             _runner.Start("type=studio|lccUrl=" + TestScene.Make(dir, attrs => attrs["models"] = new JArray(models)));
             // The model importer view opens after the scene and shows its loading view.
             Assert.True(_runner.RunUntil(() => _runner.Screen().Contains("Loading models...")));

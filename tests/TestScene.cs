@@ -38,7 +38,7 @@ namespace LCC.Tests
                 ["name"] = "Test scene " + Path.GetFileName(dir),
                 ["guid"] = Guid.NewGuid().ToString(),
                 ["sceneModified"] = "false",
-                // The camera stands 3 m south of the centre at eye height, looking north.
+                // The camera stands 3 m south of the centre at eye height, looking further south.
                 ["spawnPoint"] = new JObject { ["position"] = new JArray(0, -3, 1.6), ["rotation"] = new JArray(0.70710678, 0, 0, 0.70710678) },
                 ["role"] = new JObject
                 {
