@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and TextAsset (the Unity engine is not available here).
 // Resources.Load<GameObject>(path) reads Resources/<path>.prefab beside the assemblies: a small
 // JSON file naming the components of the root (and of named children) and, where needed, values
-// of their serialized fields; the rest of the tree comes from serialized-field filling.
+// of their serialized fields (for a reference, the path of the object in the prefab); the rest of
+// the tree comes from serialized-field filling.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,18 +109,33 @@ namespace UnityEngine
                 {
                     string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
                     var type = FindType(typeName) ?? throw new InvalidDataException("Unknown component type " + typeName + " in " + defaultName);
-                    var c = go.GetComponent(type) ?? go.AddComponent(type);
-                    if (entry is JObject obj && obj["fields"] is JObject fields)
-                    {
-                        foreach (var field in fields.Properties())
-                        {
-                            var f = Engine.SerializedFields(type).First(x => x.Name == field.Name);
-                            f.SetValue(c, field.Value.ToObject(f.FieldType));
-                        }
-                    }
+                    var fields = (entry as JObject)?["fields"] as JObject;
+                    var c = go.GetComponent(type);
+                    if (c == null) Engine.AddComponent(go, type, true, null, added => SetFields(added, fields));
+                    else SetFields(c, fields);
                 }
             }
             return go;
+        }
+
+        /// <summary>
+        /// Field values of a prefab's component, set before the empty ones are filled. A string for
+        /// a field of an object type is the path of that object from the component's object (a
+        /// reference to an object elsewhere in the prefab).
+        /// </summary>
+        private static void SetFields(Component c, JObject fields)
+        {
+            if (fields == null) return;
+            foreach (var field in fields.Properties())
+            {
+                var f = Engine.SerializedFields(c.GetType()).First(x => x.Name == field.Name);
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && field.Value.Type == JTokenType.String)
+                {
+                    var target = c.transform.Find((string)field.Value)?.gameObject ?? throw new InvalidDataException("No object at " + field.Value);
+                    f.SetValue(c, f.FieldType == typeof(GameObject) ? target : target.GetComponent(f.FieldType) ?? Engine.AddComponent(target, f.FieldType, true));
+                }
+                else f.SetValue(c, field.Value.ToObject(f.FieldType));
+            }
         }
 
         internal static Type FindType(string name)
