@@ -606,7 +606,7 @@ namespace DordaTra.LCC.UI.View
                     Quaternion rotation = Quaternion.identity;
                     if (markData.viewEuler != null)
                     {
-                        rotation = Quaternion.Euler(SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewEuler.ToVector3()));
+                        rotation = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(Quaternion.Euler(markData.viewEuler.ToVector3()));
                     }
                     else
                     {
@@ -621,7 +621,7 @@ namespace DordaTra.LCC.UI.View
                     Quaternion rotation2 = Quaternion.identity;
                     if (markData.viewEuler != null)
                     {
-                        rotation2 = Quaternion.Euler(SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewEuler.ToVector3()));
+                        rotation2 = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(Quaternion.Euler(markData.viewEuler.ToVector3()));
                     }
                     else
                     {
