@@ -19,7 +19,6 @@ namespace LCC.Tests
         // The spawn rotation: the camera stands 3 m from the centre looking along -y.
         private static readonly JArray Level = new JArray(0.70710678, 0, 0, 0.70710678);
         private readonly ProgramRunner _runner = new ProgramRunner();
-        private string _dir;
 
         public void Dispose() => _runner.Dispose();
 
@@ -111,18 +110,18 @@ namespace LCC.Tests
         /// <summary>Opens a scene with these marks from the command line, once its mark view is open.</summary>
         private void OpenScene(Action<JObject> editAttrs, params JObject[] marks)
         {
-            _dir = _runner.NewFolder("marks");
-            string scene = TestScene.Make(_dir, a =>
+            string dir = _runner.NewFolder("marks");
+            string scene = TestScene.Make(dir, a =>
             {
                 a["annotation"]["marks"] = new JArray(marks);
                 editAttrs?.Invoke(a);
             }, collision: false, poses: false);
-            Directory.CreateDirectory(Path.Combine(_dir, "media"));
-            using (var png = File.Create(Path.Combine(_dir, "media/pic.png")))
+            Directory.CreateDirectory(Path.Combine(dir, "media"));
+            using (var png = File.Create(Path.Combine(dir, "media/pic.png")))
             {
                 new StbImageWriteSharp.ImageWriter().WritePng(new byte[40 * 20 * 3], 40, 20, StbImageWriteSharp.ColorComponents.RedGreenBlue, png);
             }
-            File.WriteAllBytes(Path.Combine(_dir, "media/clip.mp4"), Mp4(4));
+            File.WriteAllBytes(Path.Combine(dir, "media/clip.mp4"), Mp4(4));
             _runner.Start(scene);
             Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<MarkView>() != null));
             _runner.Run(0.2f);
