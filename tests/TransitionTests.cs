@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
-using DordaTra.LCC.Config;
 using DordaTra.LCC.UI;
 using DordaTra.LCC.UI.View;
 using Newtonsoft.Json.Linq;
@@ -106,9 +105,6 @@ namespace LCC.Tests
             string lct = Path.Combine(dir, "transition.lct");
             File.WriteAllText(lct, new JObject { ["transitions"] = spaces }.ToString());
 
-            // Not the first run: the render-quality benchmark has been done.
-            _runner.StartEngine();
-            ConfigData.SaveConfigData();
             _runner.Start("type=studio");
             Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<StartupView>() != null));
             _runner.Answer(lct);
