@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
+using DordaTra.LCC.Config;
 using DordaTra.LCC.UI;
 using DordaTra.LCC.UI.View;
 using Newtonsoft.Json.Linq;
