@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and TextAsset (the Unity engine is not available here).
 // Resources.Load<GameObject>(path) reads Resources/<path>.prefab beside the assemblies: a small
 // JSON file naming the components of the root (and of named children) and, where needed, values
-// of their serialized fields; the rest of the tree comes from serialized-field filling.
+// of their serialized fields (a reference: the path of an object under the component's); the
+// rest of the tree comes from serialized-field filling.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,18 +109,38 @@ namespace UnityEngine
                 {
                     string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
                     var type = FindType(typeName) ?? throw new InvalidDataException("Unknown component type " + typeName + " in " + defaultName);
-                    var c = go.GetComponent(type) ?? go.AddComponent(type);
-                    if (entry is JObject obj && obj["fields"] is JObject fields)
+                    var fields = (entry as JObject)?["fields"] as JObject;
+                    // Field values are set before the empty references are filled, so a reference
+                    // the prefab gives is not also made as a child.
+                    Action<Component> set = c =>
                     {
+                        if (fields == null) return;
                         foreach (var field in fields.Properties())
                         {
                             var f = Engine.SerializedFields(type).First(x => x.Name == field.Name);
-                            f.SetValue(c, field.Value.ToObject(f.FieldType));
+                            f.SetValue(c, Reference(go, f.FieldType, field.Value) ?? field.Value.ToObject(f.FieldType));
                         }
-                    }
+                    };
+                    var existing = go.GetComponent(type);
+                    if (existing != null) set(existing);
+                    else Engine.AddComponent(go, type, true, null, set);
                 }
             }
             return go;
+        }
+
+        /// <summary>
+        /// A reference field's value is the path of an object under the component's object (the
+        /// prefab's children), "" for the object itself: that object, or its component of the
+        /// field's type (added when it has none).
+        /// </summary>
+        private static object Reference(GameObject go, Type type, JToken value)
+        {
+            if (value.Type != JTokenType.String || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) return null;
+            string path = (string)value;
+            var target = path.Length == 0 ? go.transform : go.transform.Find(path) ?? throw new InvalidDataException("No object " + path + " under " + go.name);
+            if (type == typeof(GameObject)) return target.gameObject;
+            return target.GetComponent(type) ?? target.gameObject.AddComponent(type);
         }
 
         internal static Type FindType(string name)

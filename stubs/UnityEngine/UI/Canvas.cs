@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's Canvas, CanvasGroup, CanvasRenderer and RenderMode, and
 // UnityEngine.UI's CanvasScaler and GraphicRaycaster. Nothing is drawn and there is no UI
-// raycasting; they keep the state their callers set and read.
+// raycasting; they keep the state their callers set and read, and a root canvas in front of its
+// camera is placed there as Unity places it.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -20,13 +21,34 @@ namespace UnityEngine
         // Not serialized: the stand-in would fill a null serialized Camera field with a new camera.
         private Camera m_WorldCamera;
 
-        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
-        public Camera worldCamera { get { return m_WorldCamera; } set { m_WorldCamera = value; } }
-        public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; } }
+        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; Place(); } }
+        public Camera worldCamera { get { return m_WorldCamera; } set { m_WorldCamera = value; Place(); } }
+        public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; Place(); } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
         public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
         public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; Place(); } }
+
+        /// <summary>
+        /// A root canvas in ScreenSpaceCamera mode with an orthographic camera (the callers' UI
+        /// camera) stands planeDistance in front of it, turned as the camera, the size of the
+        /// screen, and scaled so that one of its units covers scaleFactor pixels: its local (0, 0)
+        /// is the screen's centre.
+        /// </summary>
+        private void Place()
+        {
+            if (m_RenderMode != RenderMode.ScreenSpaceCamera || m_WorldCamera == null || !m_WorldCamera.orthographic) return;
+            var parent = transform.parent;
+            if (parent != null && parent.GetComponentInParent<Canvas>() != null) return;
+            var camera = m_WorldCamera.transform;
+            float worldPerPixel = 2f * m_WorldCamera.orthographicSize / Screen.height;
+            var rect = (RectTransform)transform;
+            rect.sizeDelta = new Vector2(Screen.width, Screen.height) / m_ScaleFactor;
+            rect.rotation = camera.rotation;
+            rect.position = camera.position + camera.forward * m_PlaneDistance;
+            Vector3 scale = Vector3.one * worldPerPixel * m_ScaleFactor, parentScale = parent != null ? parent.lossyScale : Vector3.one;
+            rect.localScale = new Vector3(scale.x / parentScale.x, scale.y / parentScale.y, scale.z / parentScale.z);
+        }
     }
 
     public sealed class CanvasGroup : Behaviour
