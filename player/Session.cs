@@ -84,6 +84,7 @@ namespace LCC.Player
                 switch (words[0])
                 {
                     case "click": Click(Find(words[1])); break;
+                    case "drag": Drag(Find(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); break;
                     case "type": TypeText(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "mouse": Mouse(words); break;
                     case "key": Key(words); break;
@@ -141,6 +142,25 @@ namespace LCC.Player
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>
+        /// A press on the object where the mouse is; the mouse moves to (x, y), and on the next
+        /// frame, where it is seen there, the object is dragged and released.
+        /// </summary>
+        private static void Drag(GameObject target, float x, float y)
+        {
+            var data = Pointer(target);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            Input.HostMoveMouse(x, y);
+            Host.Tick();
+            data.position = Input.mousePosition;
+            data.pointerDrag = target;
+            data.dragging = true;
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
         }
 
         private static void TypeText(GameObject target, string text)
