@@ -761,7 +761,7 @@ namespace DordaTra.LCC.UI.View
                             nextLineItem.IsDash = true;
                         }
                     }
-                    else if (index == count - 1)
+                    else if (index == _pointIndex - 1)
                     {
                         if (_lineItemDic.TryGetValue(index - 1, out LineItem previousLine))
                         {
@@ -841,7 +841,7 @@ namespace DordaTra.LCC.UI.View
                             nextLineItem.IsDash = false;
                         }
                     }
-                    else if (index == count - 1)
+                    else if (index == _pointIndex - 1)
                     {
                         if (_lineItemDic.TryGetValue(index - 1, out LineItem previousLine))
                         {
@@ -931,7 +931,7 @@ namespace DordaTra.LCC.UI.View
                                     }
                                 }
                             }
-                            else if (index == _pointDic.Count - 1)
+                            else if (index == _pointIndex - 1)
                             {
 
                                 if (_lineItemDic.TryGetValue(index - 1, out LineItem previousLine))
@@ -1189,7 +1189,7 @@ namespace DordaTra.LCC.UI.View
             {
                 case MeasureType.Distance:
                     var desc0 = MeasureData.GetDescription(lineIndex);
-                    if (desc0.index == lineIndex)//该线段有存档数据
+                    if (desc0.index == lineIndex && !string.IsNullOrEmpty(desc0.content))//该线段有存档数据
                     {
                         var item = m_ArchivingItem.gameObject.GenerateCopy<ArchivingItem>(this.transform);
                         item.GroupIndex = GroupIndex;
@@ -1713,6 +1713,9 @@ namespace DordaTra.LCC.UI.View
                     }
                     if (_polygonAreaNumberItem != null)
                     {
+                        // The label showed the preview with the pointer's point; the closed
+                        // polygon is the committed points only.
+                        _polygonAreaNumberItem.Number = _pointDic.GetValues().ToArray().CalculateArea();
                         _polygonAreaNumberItem.Hoverable = true;
                         // The area label is moved on top of its siblings so that hover reaches it.
                         _polygonAreaNumberItem.transform.SetAsLastSibling();

@@ -127,11 +127,11 @@ namespace DordaTra.LCC.UI.View
             PointerEventData eventData = data as PointerEventData;
             if (eventData == null) return;
             if (eventData.button != PointerEventData.InputButton.Left) return;
-            // Stored offset between pointer and point centre keeps the point from jumping under
-            // the cursor when the drag starts.
+            // Stored offset from the pointer to the point centre, in screen pixels, keeps the
+            // point from jumping under the cursor when the drag starts.
             m_Hover.enabled = false;
             var posUI = SingletonMono<UIMgr>.Instance.ScreenToUIPos(data.currentInputModule.input.mousePosition);
-            _diff = posUI - transform.localPosition;
+            _diff = (Vector2)SingletonMono<UIMgr>.Instance.UiCamera.WorldToScreenPoint(transform.position) - data.currentInputModule.input.mousePosition;
             Debugger.Log($"mousePosition:{data.currentInputModule.input.mousePosition},uiPos:{posUI},diff:{_diff}");
             PointDownHandler?.Invoke(Index);
         }
@@ -142,8 +142,7 @@ namespace DordaTra.LCC.UI.View
             PointerEventData eventData = data as PointerEventData;
             if (eventData == null) return;
             if (eventData.button != PointerEventData.InputButton.Left) return;
-            // The offset is in UI units but is added to raw screen coordinates; listeners receive
-            // this mixed value.
+            // The point's screen position: the pointer plus the offset taken at the press.
             var pos = data.currentInputModule.input.mousePosition + _diff;
             PointDragHandler?.Invoke(Index, pos);
         }
