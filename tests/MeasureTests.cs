@@ -140,7 +140,7 @@ namespace LCC.Tests
             var grab = new Vector3(10f, 0f, 0f);
             _runner.Input(Mouse(OnScreen(_p0 + _right) + grab));
             _runner.Run(0.3f);
-            _runner.Input($"drag {Group}#2/m_Root/m_PointItemTemplate " + Mouse(OnScreen(_p0 + 0.5f * _right) + grab).Substring(6));
+            _runner.Input($"drag {Group}#2/m_Root/m_PointItemTemplate/m_PointEventTrigger " + Mouse(OnScreen(_p0 + 0.5f * _right) + grab).Substring(6));
             _runner.Run(0.3f);
             Assert.Contains("m_NumberTMP \"1.12m\\n\"", _runner.Screen());
         }
