@@ -84,9 +84,9 @@ namespace LCC.Player
                 switch (words[0])
                 {
                     case "click": Click(Find(words[1])); break;
+                    case "drag": Drag(Find(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); break;
                     case "type": TypeText(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "mouse": Mouse(words); break;
-                    case "drag": Drag(Find(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); break;
                     case "key": Key(words); break;
                     case "drop": HostWindow.DropFiles(words.Skip(1).ToArray()); break;
                     case "wait": _waitUntil = Time.time + float.Parse(words[1], CultureInfo.InvariantCulture); break;

@@ -121,8 +121,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Field values of a prefab's component, set before the empty ones are filled. A string for
-        /// a field of an object type is the path of that object from the component's object (a
-        /// reference to an object elsewhere in the prefab).
+        /// a field of an object type is the path of that object from the component's object ("" for
+        /// the object itself: a reference to an object elsewhere in the prefab).
         /// </summary>
         private static void SetFields(Component c, JObject fields)
         {
@@ -132,7 +132,8 @@ namespace UnityEngine
                 var f = Engine.SerializedFields(c.GetType()).First(x => x.Name == field.Name);
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && field.Value.Type == JTokenType.String)
                 {
-                    var target = c.transform.Find((string)field.Value)?.gameObject ?? throw new InvalidDataException("No object at " + field.Value);
+                    string path = (string)field.Value;
+                    var target = (path.Length == 0 ? c.transform : c.transform.Find(path))?.gameObject ?? throw new InvalidDataException("No object at " + path);
                     f.SetValue(c, f.FieldType == typeof(GameObject) ? target : target.GetComponent(f.FieldType) ?? Engine.AddComponent(target, f.FieldType, true));
                 }
                 else f.SetValue(c, field.Value.ToObject(f.FieldType));
