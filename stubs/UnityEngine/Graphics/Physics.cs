@@ -115,7 +115,10 @@ namespace UnityEngine
             float b = Vector3.Dot(m, d), c = Vector3.Dot(m, m) - r * r;
             t = 0f;
             if (c < 0f) return false;
-            float disc = b * b - c;
+            // r² less the squared distance of the ray from the centre (not b² - c, which loses the
+            // small difference of two large numbers far from the origin).
+            var closest = m - b * d;
+            float disc = r * r - Vector3.Dot(closest, closest);
             if (b > 0f || disc < 0f) return false;
             t = -b - MathF.Sqrt(disc);
             return true;
