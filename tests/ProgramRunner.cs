@@ -15,12 +15,16 @@ namespace LCC.Tests
     /// </summary>
     public sealed class ProgramRunner : IDisposable
     {
-        private static readonly List<(FieldInfo field, object value)> s_Statics = SnapshotStatics();
+        private static readonly List<(FieldInfo field, object value)> s_Statics;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "lcc-tests", Guid.NewGuid().ToString("N"));
 
         private readonly Queue<string> _answers = new Queue<string>();
         private readonly StringWriter _output = new StringWriter();
         private Session _session;
+
+        // A static constructor takes the snapshot when the first runner is made, before any test
+        // changes a static (a field initializer alone may run as late as the first Dispose).
+        static ProgramRunner() => s_Statics = SnapshotStatics();
 
         public string DataPath => Path.Combine(_root, "data");
 
