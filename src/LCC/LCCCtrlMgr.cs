@@ -1581,10 +1581,11 @@ namespace DordaTra.LCC
                 {
                     // The native conversion runs on a worker thread. The coroutine polls it each
                     // frame and resumes loading on the main thread, whether the conversion
-                    // succeeded or failed.
+                    // succeeded or failed. The loading view opens first: the coroutine closes it,
+                    // already in its first step when the conversion is that quick.
+                    LoadingController.Instance.OpenLoadingViewRotating();
                     _upgradeCollisionTask = Task.Run(UpgradeCollisionExecutor);
                     StartCoroutine("CheckCollisionUpgradeCoroutine");
-                    LoadingController.Instance.OpenLoadingViewRotating();
                 }, CollisionUpgradeHandler);
             }
             else
