@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using DordaTra.LCC.Config;
 using LCC.Player;
 using UnityEngine;
@@ -24,7 +25,14 @@ namespace LCC.Tests
 
         // A static constructor takes the snapshot when the first runner is made, before any test
         // changes a static (a field initializer alone may run as late as the first Dispose).
-        static ProgramRunner() => s_Statics = SnapshotStatics();
+        static ProgramRunner()
+        {
+            s_Statics = SnapshotStatics();
+            // Frames run faster than real time here, and the test itself holds a pool thread: with
+            // as few pool threads as cores, a load's worker task could wait past a RunUntil limit.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), io);
+        }
 
         public string DataPath => Path.Combine(_root, "data");
 
