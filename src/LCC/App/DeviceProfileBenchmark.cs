@@ -117,7 +117,8 @@ namespace DordaTra.LCC.App
         private void RunFullFPSBenchmarkExecutor()
         {
             // Subscribed before loading starts. The handler removes itself once the load
-            // completes.
+            // completes; when the test scene does not load it is removed here, or the user's
+            // next scene would be taken for the test scene.
             SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
             var path = Application.streamingAssetsPath + "/" + TEST_LCC;
             path = path.Replace("/", "\\");
@@ -130,11 +131,13 @@ namespace DordaTra.LCC.App
                 }
                 else
                 {
+                    SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
                     ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.Unknown);
                 }
             }
             else
             {
+                SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
                 ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.Unknown);
             }
         }
