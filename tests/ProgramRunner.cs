@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using DordaTra.LCC.Config;
 using LCC.Player;
 using UnityEngine;
@@ -17,22 +16,17 @@ namespace LCC.Tests
     public sealed class ProgramRunner : IDisposable
     {
         private static readonly List<(FieldInfo field, object value)> s_Statics;
+
+        // An explicit static constructor takes the snapshot before the first run, not at the first use of the field.
+        static ProgramRunner()
+        {
+            s_Statics = SnapshotStatics();
+        }
         private readonly string _root = Path.Combine(Path.GetTempPath(), "lcc-tests", Guid.NewGuid().ToString("N"));
 
         private readonly Queue<string> _answers = new Queue<string>();
         private readonly StringWriter _output = new StringWriter();
         private Session _session;
-
-        // A static constructor takes the snapshot when the first runner is made, before any test
-        // changes a static (a field initializer alone may run as late as the first Dispose).
-        static ProgramRunner()
-        {
-            s_Statics = SnapshotStatics();
-            // Frames run faster than real time here, and the test itself holds a pool thread: with
-            // as few pool threads as cores, a load's worker task could wait past a RunUntil limit.
-            ThreadPool.GetMinThreads(out int workers, out int io);
-            ThreadPool.SetMinThreads(Math.Max(workers, 16), io);
-        }
 
         public string DataPath => Path.Combine(_root, "data");
 

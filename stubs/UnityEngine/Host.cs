@@ -79,14 +79,20 @@ namespace UnityEngine
             do { Tick(); } while (Time.time < end - 1e-5f && !Application.HostQuitRequested);
         }
 
-        /// <summary>Runs frames until the condition holds (or the time limit passes); returns whether it held.</summary>
+        /// <summary>
+        /// Runs frames until the condition holds or the time limit passes (in simulated time, and at
+        /// least two seconds of real time, so work on other threads gets its turn); returns whether
+        /// it held.
+        /// </summary>
         public static bool RunUntil(Func<bool> condition, float maxSeconds = 30f)
         {
             float end = Time.time + maxSeconds;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!condition())
             {
-                if (Time.time >= end || Application.HostQuitRequested) return condition();
+                if (Time.time >= end && clock.ElapsedMilliseconds >= 2000 || Application.HostQuitRequested) return condition();
                 Tick();
+                Thread.Sleep(Time.frameCount % 10 == 0 ? 1 : 0);
             }
             return true;
         }

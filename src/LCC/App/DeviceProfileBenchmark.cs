@@ -116,14 +116,14 @@ namespace DordaTra.LCC.App
 
         private void RunFullFPSBenchmarkExecutor()
         {
-            // Subscribed before loading starts. The handler removes itself once the load
-            // completes; when the test scene does not load it is removed here, or the user's
-            // next scene would be taken for the test scene.
-            SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
             var path = Application.streamingAssetsPath + "/" + TEST_LCC;
             path = path.Replace("/", "\\");
             if (File.Exists(path))
             {
+                // Subscribed before loading starts. The handler removes itself once the load
+                // completes, or here when the test scene is refused, so that it never takes the
+                // user's scene for the test scene.
+                SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
                 if (SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(path))
                 {
                     if (m_HideWhenTestScene)
@@ -137,7 +137,6 @@ namespace DordaTra.LCC.App
             }
             else
             {
-                SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
                 ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.Unknown);
             }
         }
