@@ -52,7 +52,7 @@ namespace LCC.Tests
 
             _runner.Input("click tool_bar_view/m_CopyBtn");
             Assert.Equal(second, GUIUtility.systemCopyBuffer);
-            Assert.Contains("m_PromptTMP \"Copied to the clipboard\"", _runner.Screen());
+            Assert.Contains("m_PromptTMP \"" + LocalizationManager.GetTranslation("COMMON_COPY_SUCCESS") + "\"", _runner.Screen());
 
             _runner.Input("type tool_bar_view/m_FilePathInputField \"\"");
             Assert.Contains("m_ErrorMsgTMP \"" + ScriptLocalization.ERROR_FILE_PATH_EMPTY + "\"", _runner.Screen());
