@@ -30,11 +30,6 @@ namespace Com.Dordatra.Monitor
 
         public ModuleState AudioModuleState { get; set; }
 
-        /// <summary>
-        /// Frames per second over the last interval.
-        /// </summary>
-        public float CurrentFps { get; private set; }
-
         private void Awake()
         {
             Instance = this;
@@ -71,10 +66,9 @@ namespace Com.Dordatra.Monitor
             {
                 return;
             }
-            CurrentFps = _frames / _elapsed;
+            m_FpsTmp.text = "FPS: " + Mathf.RoundToInt(_frames / _elapsed);
             _frames = 0;
             _elapsed = 0f;
-            m_FpsTmp.text = "FPS: " + Mathf.RoundToInt(CurrentFps);
             if (AudioModuleState == ModuleState.On && AudioListener != null)
             {
                 AudioListener.GetOutputData(_samples, 0);

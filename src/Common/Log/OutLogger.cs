@@ -26,7 +26,6 @@ namespace Dordatra.Log
         private readonly List<string> _pending = new List<string>();
         private readonly List<string> _screenLines = new List<string>();
         private string _baseDir;
-        private string _logFilePath;
         private StreamWriter _writer;
 
         /// <summary>
@@ -74,8 +73,8 @@ namespace Dordatra.Log
                     {
                         string dir = Path.Combine(value, LOG_DIR);
                         Directory.CreateDirectory(dir);
-                        _logFilePath = Path.Combine(dir, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".log");
-                        var stream = new FileStream(_logFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                        string logFilePath = Path.Combine(dir, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".log");
+                        var stream = new FileStream(logFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                         _writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
                         foreach (string line in _pending)
                         {
@@ -91,11 +90,6 @@ namespace Dordatra.Log
                 }
             }
         }
-
-        /// <summary>
-        /// The file the log is written to; null until baseDir is set.
-        /// </summary>
-        public string LogFilePath => _logFilePath;
 
         /// <summary>
         /// When on, the latest log lines are kept for the screen (ScreenLines).
