@@ -36,8 +36,6 @@ namespace Cinemachine
         private Vector3 _fromPosition;
         private Quaternion _fromRotation;
 
-        public Camera OutputCamera => GetComponent<Camera>();
-        public CinemachineVirtualCameraBase ActiveVirtualCamera => _live != null && _live.isActiveAndEnabled ? _live : null;
         public bool IsBlending => _blendDuration > 0f && _blendElapsed < _blendDuration - 1e-4f;
 
         public void ManualUpdate() => UpdateFrame();

@@ -40,8 +40,6 @@ namespace RuntimeGizmos
         private Vector3 _rotateAxis;
 
         public Vector3 pivotPoint { get; private set; }
-        /// <summary>Whether a handle is being dragged.</summary>
-        public bool isTransforming => _axis != Axis.None;
         private Transform mainTargetRoot => _targets.Count > 0 ? _targets[_targets.Count - 1] : null;
 
         public void AddTarget(Transform target, bool addCommand = true)

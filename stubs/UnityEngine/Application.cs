@@ -14,8 +14,6 @@ namespace UnityEngine
         Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
     }
 
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
-
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
     public static class Application
@@ -37,16 +35,12 @@ namespace UnityEngine
 
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static string version { get; set; } = "1.0.0";
         public static string productName { get; set; } = "LCCViewer";
         public static string companyName { get; set; } = "DordaTra";
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
         public static SystemLanguage systemLanguage
         {
@@ -65,12 +59,10 @@ namespace UnityEngine
 
         /// <summary>Log messages: (message, stack trace, type).</summary>
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         internal static void RaiseLog(string message, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(message, stackTrace, type);
             logMessageReceived?.Invoke(message, stackTrace, type);
         }
 
@@ -107,7 +99,6 @@ namespace UnityEngine
             HostQuitRequested = false;
             HostOpenedUrls.Clear();
             logMessageReceived = null;
-            logMessageReceivedThreaded = null;
         }
     }
 
@@ -123,11 +114,9 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; }
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
 
     public static class SystemInfo
@@ -135,7 +124,6 @@ namespace UnityEngine
         public static string operatingSystem => Environment.OSVersion.ToString();
         public static DeviceType deviceType => DeviceType.Desktop;
         public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
         public static string processorType => "Stand-in CPU";
         public static int processorCount => Environment.ProcessorCount;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));

@@ -83,6 +83,5 @@ namespace UnityEngine
         public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
         public bool IsInvoking() => Engine.IsInvoking(this, null);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -38,20 +38,6 @@ namespace UnityEngine
         public override bool keepWaiting => Time.realtimeSinceStartup < m_Until;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     /// <summary>An operation that finishes on a later frame; its owner sets progress and completes it.</summary>
     public class AsyncOperation : YieldInstruction
     {

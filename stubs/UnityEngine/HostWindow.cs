@@ -20,9 +20,6 @@ namespace UnityEngine
         public static int DesktopWidth => 2560;
         public static int DesktopHeight => 1440;
 
-        /// <summary>The mouse on the desktop, in screen pixels from the top left.</summary>
-        public static Vector2 CursorOnDesktop => new Vector2(X + Input.mousePosition.x, Y + (Height - Input.mousePosition.y));
-
         public static event Action<string[]> FilesDropped;
 
         public static void Minimize() { Minimized = true; }

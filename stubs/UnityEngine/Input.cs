@@ -36,9 +36,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => s_Mouse;
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => s_Held.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
-        public static int touchCount => 0;
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
@@ -60,8 +57,6 @@ namespace UnityEngine
             return 0f;
         }
 
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-
         // ---- host side
 
         /// <summary>Moves the mouse (screen pixels, origin bottom left); seen from the next frame.</summary>
@@ -69,8 +64,6 @@ namespace UnityEngine
 
         /// <summary>Presses (down = true) or releases a key or mouse button (KeyCode.Mouse0 + n).</summary>
         public static void HostSetKey(KeyCode key, bool down) { s_Queue.Add((key, down)); }
-
-        public static void HostScroll(float delta) { s_PendingScroll += delta; }
 
         internal static void BeginFrame()
         {

@@ -48,12 +48,6 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
-        {
-            if (IsNull(obj)) return;
-            obj.DestroyNow();
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component c ? c.gameObject : target as GameObject;

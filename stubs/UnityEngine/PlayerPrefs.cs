@@ -30,7 +30,5 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) => Load().TryGetValue(key, out var v) ? System.Convert.ToSingle(v) : defaultValue;
         public static void SetFloat(string key, float value) => Set(key, value);
         public static string GetString(string key, string defaultValue = "") => Load().TryGetValue(key, out var v) ? v?.ToString() : defaultValue;
-        public static void SetString(string key, string value) => Set(key, value);
-        public static void Save() { }
     }
 }

@@ -66,15 +66,6 @@ namespace UnityEngine
         /// <summary>Other stand-in parts load their own asset types (textures, sprites) through this: (path, type, file or null).</summary>
         internal static Func<string, Type, string, Object> HostAssetLoader;
 
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-
-        public static void UnloadAsset(Object asset) { }
-
         internal static void Reset() => s_Cache.Clear();
 
         private static GameObject LoadPrefab(string file, string name)

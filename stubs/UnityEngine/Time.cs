@@ -9,13 +9,10 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime => FrameLength * timeScale;
         public static float unscaledDeltaTime => FrameLength;
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static int frameCount { get; private set; }
 
         internal static void Advance()

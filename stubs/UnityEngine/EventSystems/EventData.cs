@@ -39,9 +39,7 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject;
         public float distance;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
 
-        public bool isValid => gameObject != null;
     }
 }

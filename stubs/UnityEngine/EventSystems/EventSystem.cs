@@ -40,8 +40,6 @@ namespace UnityEngine.EventSystems
             set { s_Current = value; }
         }
 
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
-
         public BaseInputModule currentInputModule
         {
             get

@@ -27,7 +27,6 @@ namespace UnityEngine.Events
         /// <summary>A snapshot: listeners added or removed while the event runs take effect next time.</summary>
         protected Delegate[] Snapshot() => Calls.ToArray();
 
-        public void RemoveAllListeners() => Calls.Clear();
     }
 
     [Serializable]

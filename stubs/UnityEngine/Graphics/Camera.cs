@@ -32,7 +32,6 @@ namespace UnityEngine
 
         /// <summary>The first enabled camera tagged "MainCamera", else null.</summary>
         public static Camera main => s_Enabled.FirstOrDefault(c => c && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
-        public static Camera[] allCameras => s_Enabled.Where(c => c && c.isActiveAndEnabled).ToArray();
 
         /// <summary>Vertical field of view in degrees.</summary>
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = Mathf.Clamp(value, 1e-5f, 179f); } }
@@ -70,8 +69,6 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
-        public void ResetAspect() => m_Aspect = -1f;
-
         /// <summary>World to view space: the camera at the origin looking down -Z (OpenGL style, as Unity).</summary>
         public Matrix4x4 worldToCameraMatrix
         {
@@ -96,8 +93,6 @@ namespace UnityEngine
             }
             set { m_Projection = value; }
         }
-
-        public void ResetProjectionMatrix() => m_Projection = null;
 
         /// <summary>x, y in 0..1 of the viewport; z is the distance along the view direction.</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -151,7 +146,6 @@ namespace UnityEngine
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) => m_CommandBuffers.Add((evt, buffer));
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) => m_CommandBuffers.RemoveAll(e => e.evt == evt && e.buffer == buffer);
-        public void RemoveAllCommandBuffers() => m_CommandBuffers.Clear();
 
         /// <summary>Renders once now (enabled or not): the background into the target, then command buffers and image effects.</summary>
         public void Render()

@@ -20,17 +20,5 @@ namespace UnityEngine
             return new Plane(new Vector3(p.x, p.y, p.z) / len, p.w / len);
         }
 
-        /// <summary>True when the box is inside or crosses every plane.</summary>
-        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-        {
-            Vector3 c = bounds.center, e = bounds.extents;
-            foreach (var plane in planes)
-            {
-                var n = plane.normal;
-                float r = e.x * Mathf.Abs(n.x) + e.y * Mathf.Abs(n.y) + e.z * Mathf.Abs(n.z);
-                if (plane.GetDistanceToPoint(c) + r < 0f) return false;
-            }
-            return true;
-        }
     }
 }

@@ -96,7 +96,6 @@ namespace UnityEngine.Rendering
             new System.Collections.Generic.List<(RenderTargetIdentifier, RenderTargetIdentifier)>();
 
         public string name { get; set; } = "Unnamed command buffer";
-        public int sizeInBytes => m_Blits.Count * 32;
 
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) => m_Blits.Add((source, dest));
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat) => m_Blits.Add((source, dest));

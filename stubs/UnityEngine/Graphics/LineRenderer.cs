@@ -52,13 +52,6 @@ namespace UnityEngine
             m_Positions = p;
         }
 
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-
         public override Bounds bounds
         {
             get

@@ -31,12 +31,8 @@ namespace UnityEngine
         private void Set(int id, object value) => m_Values = new Dictionary<int, object>(m_Values) { [id] = value };
         private T Get<T>(int id, T fallback) => m_Values.TryGetValue(id, out var v) && v is T t ? t : fallback;
 
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => m_Values.ContainsKey(nameID);
-
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Set(nameID, value);
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => Get(nameID, nameID == s_Color ? Color.white : Color.clear);
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
@@ -46,12 +42,9 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Set(nameID, value);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => Get(nameID, Vector4.zero);
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => Set(nameID, value);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) { var t = Get<Texture>(nameID, null); return t ? t : null; }
 
         // Tiling and offset are kept as Unity keeps them, in the "<name>_ST" vector (scale xy, offset zw).
@@ -59,8 +52,6 @@ namespace UnityEngine
 
         public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
         public void SetTextureScale(int nameID, Vector2 value) { var st = GetST(nameID); Set(StId(nameID), new Vector4(value.x, value.y, st.z, st.w)); }
-        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
-        public Vector2 GetTextureScale(int nameID) { var st = GetST(nameID); return new Vector2(st.x, st.y); }
 
         private Vector4 GetST(int nameID) => Get(StId(nameID), new Vector4(1f, 1f, 0f, 0f));
     }

@@ -65,32 +65,6 @@ namespace UnityEngine
         internal int[][] SubMeshesNoCopy => m_SubMeshes;
         internal Vector2[] UVNoCopy => m_UV;
 
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true)
-        {
-            if (submesh < 0 || submesh >= m_SubMeshes.Length) throw new System.IndexOutOfRangeException("Failed setting triangles. Submesh index is out of bounds.");
-            if (!CheckIndices(triangles)) return;
-            var subs = (int[][])m_SubMeshes.Clone();
-            subs[submesh] = (int[])triangles.Clone();
-            m_SubMeshes = subs;
-            m_Version++;
-            if (calculateBounds) RecalculateBounds();
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
-
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-
-        /// <summary>Channels 0 (uv) and 1 (uv2) are kept.</summary>
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            if (channel == 0) uv = uvs.ToArray();
-            else if (channel == 1) uv2 = uvs.ToArray();
-        }
-
         private bool CheckIndices(int[] indices)
         {
             foreach (int i in indices)
@@ -164,7 +138,6 @@ namespace UnityEngine
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private static System.Random s_Random = new System.Random();
 
-        public static void InitState(int seed) => s_Random = new System.Random(seed);
-
         /// <summary>In [0, 1], both ends included.</summary>
         public static float value => (float)(s_Random.Next(0, (1 << 24) + 1) / (double)(1 << 24));
 

@@ -53,7 +53,6 @@ namespace UnityEngine
         }
 
         public bool Create() { m_Created = true; return true; }
-        public bool IsCreated() => m_Created;
 
         /// <summary>Frees the GPU side: the contents are lost.</summary>
         public void Release()
@@ -61,8 +60,6 @@ namespace UnityEngine
             m_Created = false;
             Fill(new Color32(0, 0, 0, 0));
         }
-
-        public void DiscardContents() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
         /// <summary>In pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;

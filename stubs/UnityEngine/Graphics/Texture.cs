@@ -28,7 +28,6 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
         public int anisoLevel { get; set; } = 1;
-        public Vector2 texelSize => new Vector2(1f / Math.Max(1, width), 1f / Math.Max(1, height));
 
         /// <summary>False for formats without alpha: their pixels read back opaque.</summary>
         internal virtual bool HasAlpha => true;

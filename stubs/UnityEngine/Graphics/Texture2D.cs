@@ -22,8 +22,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format => m_Format;
-        public int mipmapCount => m_MipChain ? (int)Math.Floor(Math.Log2(Math.Max(width, height))) + 1 : 1;
-        public bool isReadable => true;
 
         internal override bool HasAlpha => m_Format != TextureFormat.RGB24 && m_Format != TextureFormat.RGB565 && m_Format != TextureFormat.R8
             && m_Format != TextureFormat.R16 && m_Format != TextureFormat.RHalf && m_Format != TextureFormat.RFloat && m_Format != TextureFormat.DXT1
@@ -42,49 +40,8 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) => Read(Wrap(x, width), Wrap(y, height));
         public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
 
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float fx = u * width - 0.5f, fy = v * height - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(bottom, top, ty);
-        }
-
         public void SetPixel(int x, int y, Color color) => Write(Wrap(x, width), Wrap(y, height), color);
         public void SetPixel(int x, int y, Color color, int mipLevel) => SetPixel(x, y, color);
-
-        public Color[] GetPixels() => GetPixels(0, 0, width, height);
-        public Color[] GetPixels(int miplevel) => GetPixels();
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            if (x < 0 || y < 0 || x + blockWidth > width || y + blockHeight > height) throw new ArgumentException("Texture rectangle is out of bounds");
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = Read(x + i, y + j);
-            return result;
-        }
-
-        public Color32[] GetPixels32() => ReadAll();
-        public Color32[] GetPixels32(int miplevel) => ReadAll();
-
-        public void SetPixels(Color[] colors) => SetPixels(0, 0, width, height, colors);
-        public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-            if (x < 0 || y < 0 || x + blockWidth > width || y + blockHeight > height) throw new ArgumentException("Texture rectangle is out of bounds");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    Write(x + i, y + j, colors[j * blockWidth + i]);
-        }
-
-        public void SetPixels32(Color32[] colors) => WriteAll(colors);
-        public void SetPixels32(Color32[] colors, int miplevel) => WriteAll(colors);
 
         /// <summary>Uploads to the GPU in Unity; here the pixels are already the texture's.</summary>
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }

@@ -4,7 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
 
     public sealed class AudioListener : Behaviour
     {
@@ -21,7 +20,5 @@ namespace UnityEngine
         /// <summary>The output samples of a channel: silence.</summary>
         public static void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
 
-        /// <summary>The spectrum of a channel: silence.</summary>
-        public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
     }
 }

@@ -50,7 +50,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public ulong downloadedBytes => (ulong)Interlocked.Read(ref m_Received);
 
         /// <summary>0 to 1 while the body arrives (0 while its length is unknown), 1 when done.</summary>
         public float downloadProgress
@@ -62,8 +61,6 @@ namespace UnityEngine.Networking
                 return expected > 0 ? Mathf.Clamp01((float)((double)Interlocked.Read(ref m_Received) / expected)) : 0f;
             }
         }
-
-        public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

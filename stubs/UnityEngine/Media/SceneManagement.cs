@@ -15,8 +15,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get; }
         public int buildIndex { get; }
-        public bool isLoaded => name != null;
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
@@ -38,8 +36,6 @@ namespace UnityEngine.SceneManagement
             if (i >= 0) s_Scenes[i] = (name, build);
             else s_Scenes.Add((name, build));
         }
-
-        public static Scene GetActiveScene() => s_Active;
 
         /// <summary>Loads at once (the host starts its first scene this way).</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)

@@ -73,7 +73,6 @@ namespace UnityEngine.Video
         public bool isLooping { get => m_Looping; set => m_Looping = value; }
         public float playbackSpeed { get => m_PlaybackSpeed; set => m_PlaybackSpeed = Mathf.Max(0f, value); }
 
-        public bool isPrepared => m_Prepared;
         public bool isPlaying => m_Playing;
         public bool isPaused => m_Paused;
 

@@ -86,9 +86,7 @@ namespace UnityEngine
         private float m_Alpha = 1f;
 
         public void SetMesh(Mesh mesh) => m_Mesh = mesh;
-        public Mesh GetMesh() => m_Mesh;
         public void SetAlpha(float alpha) => m_Alpha = alpha;
-        public float GetAlpha() => m_Alpha;
     }
 }
 
