@@ -48,42 +48,9 @@ namespace UnityEngine
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-
         // The point itself when inside, else the nearest point on the box.
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 
         // Slab test. distance is to where the ray enters the box; negative when the ray starts inside.
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            Vector3 lo = min, hi = max, o = ray.origin, d = ray.direction;
-            float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                if (d[i] == 0f)
-                {
-                    if (o[i] < lo[i] || o[i] > hi[i]) { distance = 0f; return false; }
-                    continue;
-                }
-                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-                if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > tNear) tNear = t1;
-                if (t2 < tFar) tFar = t2;
-                if (tNear > tFar || tFar < 0f) { distance = 0f; return false; }
-            }
-            distance = tNear;
-            return true;
-        }
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
