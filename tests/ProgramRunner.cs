@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using DordaTra.LCC.Config;
 using DordaTra.LCC.Network;
 using LCC.Player;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace LCC.Tests
@@ -31,6 +32,12 @@ namespace LCC.Tests
 
         public string DataPath => Path.Combine(_root, "data");
 
+        /// <summary>
+        /// False (the default): config.ini holds this machine's benchmark result, as an earlier
+        /// start leaves it, so the start-up benchmark does not run. True: a first start.
+        /// </summary>
+        public bool FirstStart { get; set; }
+
         /// <summary>What the player printed: answers to `screen` lines, dialog questions.</summary>
         public string Output => _output.ToString();
 
@@ -46,6 +53,7 @@ namespace LCC.Tests
             // The update check at start-up goes to this machine (port 9: nothing answers), unless a
             // test has pointed it at its own update server.
             if (Environment.GetEnvironmentVariable(NetConfig.SERVER_VARIABLE) == null) Environment.SetEnvironmentVariable(NetConfig.SERVER_VARIABLE, "http://127.0.0.1:9");
+            if (!FirstStart) MarkBenchmarked();
             _session = new Session(_output, () => _answers.Count > 0 ? _answers.Dequeue() : string.Empty);
             _session.Start(args, splash, DataPath);
             Run(0.1f);
@@ -89,6 +97,19 @@ namespace LCC.Tests
             Host.Clear();
             foreach (var (field, value) in s_Statics) field.SetValue(null, value);
             try { Directory.Delete(_root, true); } catch (IOException) { }
+        }
+
+        private void MarkBenchmarked()
+        {
+            Directory.CreateDirectory(DataPath);
+            string path = Path.Combine(DataPath, "config.ini");
+            var config = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+            var info = config["lccInfo"] as JObject ?? new JObject();
+            info["version"] = LCCInfo.VERSION;
+            info["cpu"] = SystemInfo.processorType + " [" + SystemInfo.processorCount + " cores]";
+            info["gpu"] = SystemInfo.graphicsDeviceName;
+            config["lccInfo"] = info;
+            File.WriteAllText(path, config.ToString());
         }
 
         private static List<(FieldInfo, object)> SnapshotStatics()

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using DordaTra.LCC.App;
+using DordaTra.LCC.Config;
 using DordaTra.LCC.UI;
 using DordaTra.LCC.UI.View;
 using I2.Loc;
@@ -30,8 +32,20 @@ namespace LCC.Tests
             File.WriteAllText(recentLog, "recent");
             File.WriteAllText(_systemSetting, "[Setting]\nLanguage=Japanese\n");
 
+            _runner.FirstStart = true;
             _runner.Start();
             _runner.Run(1f);
+
+            // The benchmark measures the test scene out of sight, then saves its choice, drops the
+            // test scene and opens the start view.
+            Assert.NotNull(AppMgr.Instance.MainCamera.targetTexture);
+            Assert.Null(UIMgr.Instance.GetView<StartupView>());
+            Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<StartupView>() != null));
+            var saved = ConfigData.GetConfigData();
+            Assert.Equal((int)RenderQualityType.Performance, saved.lccInfo.renderQuality);
+            Assert.False(saved.NeedReProfileBenchmark());
+            Assert.Null(saved.sceneHistoryInfo.GetAllSceneHistoryDatas());
+            Assert.Null(AppMgr.Instance.MainCamera.targetTexture);
 
             Assert.NotNull(UIMgr.Instance.GetView<TitleBarView>());
             Assert.NotNull(UIMgr.Instance.GetView<StartupView>());

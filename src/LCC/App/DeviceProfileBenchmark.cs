@@ -117,7 +117,7 @@ namespace DordaTra.LCC.App
         private void RunFullFPSBenchmarkExecutor()
         {
             var path = Application.streamingAssetsPath + "/" + TEST_LCC;
-            path = path.Replace("/", "\\");
+            path = path.Replace("/", Path.DirectorySeparatorChar.ToString());
             if (File.Exists(path))
             {
                 // Subscribed before loading starts. The handler removes itself once the load
