@@ -90,9 +90,23 @@ namespace LCC.Player
             Host.AddComponent<UIMgr>(new GameObject("UIMgr", typeof(RectTransform)), ("m_UICamera", uiCamera));
             new GameObject("EventSystem").AddComponent<EventSystem>();
 
-            Host.AddComponent<LCCCtrlMgr>(new GameObject("LCCCtrlMgr"), ("m_ColliderMat", new Material()));
+            // The collision mesh's root is an object of its own: LCCCtrlMgr gives it the scene's pose.
+            var colliderRoot = new GameObject("ColliderRoot").transform;
+            Host.AddComponent<LCCCtrlMgr>(new GameObject("LCCCtrlMgr"), ("m_ColliderMat", new Material()), ("m_ColliderRoot", colliderRoot));
             new GameObject("ClipMgr").AddComponent<ClipMgr>();
-            Host.AddComponent<MonomerMgr>(new GameObject("MonomerMgr"), ("m_Workable", true));
+            // The labelled boxes' template (hidden): a root that each copy shows, with the box's twelve edges.
+            var boxRoot = new GameObject("m_Root").transform;
+            var edges = new LineRenderer[12];
+            for (int i = 0; i < edges.Length; i++)
+            {
+                edges[i] = new GameObject("Edge" + i).AddComponent<LineRenderer>();
+                edges[i].transform.SetParent(boxRoot, false);
+            }
+            var box = Host.AddComponent<MonomerElement>(new GameObject("MonomerElement"), ("m_Root", boxRoot), ("_lineRenderers", edges));
+            boxRoot.SetParent(box.transform, false);
+            box.gameObject.SetActive(false);
+            var monomerMgr = Host.AddComponent<MonomerMgr>(new GameObject("MonomerMgr"), ("m_Workable", true), ("m_MonomerElement", box));
+            box.transform.SetParent(monomerMgr.transform, false);
             Host.AddComponent<AxisController>(new GameObject("AxisController"), ("m_TransformGizmo", gizmo));
             new GameObject("RoleController").AddComponent<RoleController>();
 

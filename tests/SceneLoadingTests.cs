@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
 using DordaTra.LCC.Config;
 using DordaTra.LCC.Localization;
+using DordaTra.LCC.Monomer;
 using DordaTra.LCC.UI;
 using DordaTra.LCC.UI.View;
 using I2.Loc;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -19,20 +22,38 @@ namespace LCC.Tests
         public void Dispose() => _runner.Dispose();
 
         [Fact]
-        public void SceneFromTheCommandLineLoadsWithCollisionAndIsAddedToTheHistory()
+        public void SceneFromTheCommandLineLoadsWithCollisionAndLabelledBoxesAndIsAddedToTheHistory()
         {
-            string scene = TestScene.Make(_runner.NewFolder("one"));
+            // Scaled by 2 and raised 0.5 m: the floor z = 0 from -5 to 5 stands at world height 0.5, 20 m wide.
+            string dir = _runner.NewFolder("one");
+            string scene = TestScene.Make(dir, a =>
+            {
+                a["transform"]["position"] = new JArray(0, 0, 0.5);
+                a["transform"]["scale"] = new JArray(2, 2, 2);
+            });
+            File.WriteAllText(Path.Combine(dir, "obj_obb_labeled.json"), "[{\"obb\":[1,2,1,2,4,2,0,0,0.7071068,0.7071068]}]");
             _runner.Start(scene);
             Assert.True(_runner.RunUntil(() => LCCCtrlMgr.Instance.AlreadyLoaded && LCCCtrlMgr.Instance.HasCollision));
             // The loading view closes after its 10 s effect.
             Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<SceneLoadingView>() == null, 15f));
 
             Assert.NotNull(UIMgr.Instance.GetView<ToolBarView>());
-            var collision = LCCCtrlMgr.Instance.GetComponentInChildren<MeshCollider>();
+            var collision = UnityEngine.Object.FindObjectOfType<MeshCollider>();
             // Two faces, each kept both ways round.
             Assert.Equal(12, collision.sharedMesh.triangles.Length);
-            // The camera stands at the spawn point: 3 m south of the centre at eye height.
-            Assert.True(Vector3.Distance(new Vector3(0f, 1.6f, -3f), AppMgr.Instance.CameraPos) < 1e-3f, AppMgr.Instance.CameraPos.ToString());
+            var bounds = new Bounds(collision.transform.TransformPoint(collision.sharedMesh.vertices[0]), Vector3.zero);
+            foreach (var v in collision.sharedMesh.vertices) bounds.Encapsulate(collision.transform.TransformPoint(v));
+            Assert.True(Vector3.Distance(new Vector3(-10f, 0.5f, -10f), bounds.min) < 1e-3f && Vector3.Distance(new Vector3(10f, 0.5f, 10f), bounds.max) < 1e-3f, bounds.ToString());
+            // The camera stands at the spawn point: 3 m south of the centre at eye height, in scene terms.
+            Assert.True(Vector3.Distance(new Vector3(0f, 3.7f, -6f), AppMgr.Instance.CameraPos) < 1e-3f, AppMgr.Instance.CameraPos.ToString());
+            // The box's twelve edges are placed around its centre, at its half-size's corners.
+            var box = MonomerMgr.Instance.GetComponentsInChildren<MonomerElement>()[0];
+            var ends = new List<Vector3>();
+            foreach (var edge in box.Root.GetComponentsInChildren<LineRenderer>()) ends.AddRange(new[] { edge.GetPosition(0), edge.GetPosition(1) });
+            Assert.Equal(24, ends.Count);
+            var centre = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(new Vector3(1f, 2f, 1f));
+            Assert.True(Vector3.Distance(centre, box.Position) < 1e-3f, box.Position.ToString());
+            Assert.All(ends, end => Assert.Equal(Mathf.Sqrt(6f), Vector3.Distance(centre, end), 3));
             var history = ConfigData.GetConfigData().sceneHistoryInfo.GetAllSceneHistoryDatas();
             Assert.Contains(history, h => h.scenePath == scene);
         }
@@ -143,7 +164,7 @@ namespace LCC.Tests
             _runner.Start(Studio(scene));
             Assert.True(_runner.RunUntil(() => LCCCtrlMgr.Instance.HasCollision));
 
-            var mesh = LCCCtrlMgr.Instance.GetComponentInChildren<MeshCollider>().sharedMesh;
+            var mesh = UnityEngine.Object.FindObjectOfType<MeshCollider>().sharedMesh;
             Assert.Equal(new Vector3(5f, 5f, 0f), mesh.vertices[2]);
             Assert.Equal(new[] { 0, 1, 2, 2, 1, 0, 0, 2, 3, 3, 2, 0 }, mesh.triangles);
         }
