@@ -34,7 +34,11 @@ namespace LCC.Tests
                 Mark(1, "Picture", new JArray(0, -6, 1), m => m["medias"] = Media("image", "media/pic.png")),
                 Mark(2, "", new JArray(0, -6, 1)),
                 Mark(3, "Site", new JArray(0, -6, 1), m => { m.Remove("viewRotation"); m["viewEuler"] = new JArray(90, 0, 0); m["link"] = "http://127.0.0.1/site"; }));
+            // The list starts folded: only the unfold button shows; unfolding shows the list in its place.
+            Assert.DoesNotContain(Item, _runner.Screen());
+            _runner.Input("click mark_view/m_UnfoldRoot/m_UnfoldBtn");
             string screen = _runner.Screen();
+            Assert.DoesNotContain("m_UnfoldBtn", screen);
             Assert.Contains(Item + "/m_TitleTMP \"Picture\"", screen);
             Assert.Contains(Item + "/m_TitleTMP \"" + LocalizationManager.GetTranslation("MARK_NO_TITLE") + "\"", screen);
             Assert.Contains(Item + "/m_TitleTMP \"Site\"", screen);
@@ -50,9 +54,14 @@ namespace LCC.Tests
             Assert.Equal(new[] { "http://127.0.0.1/site" }, Application.HostOpenedUrls);
             Assert.Contains("minimized", _runner.Screen());
 
+            // Folding hides the list and brings the unfold button back.
+            _runner.Input("click mark_view/m_RightRoot/m_FoldoutBtn");
+            Assert.DoesNotContain(Item, _runner.Screen());
+            Assert.Contains("m_UnfoldRoot/m_UnfoldBtn [button]", _runner.Screen());
+
             _runner.Input("click tool_bar_view/m_MarkTgl");
             Assert.Null(UIMgr.Instance.GetView<MarkView>());
-            _runner.Input("click tool_bar_view/m_MarkTgl");
+            _runner.Input("click tool_bar_view/m_MarkTgl", "click mark_view/m_UnfoldRoot/m_UnfoldBtn");
             Assert.Equal(4, _runner.Screen().Split(Item + "/m_TitleTMP").Length);
         }
 
@@ -60,7 +69,7 @@ namespace LCC.Tests
         public void AVideoMarkPlaysWithItsProgressPausesAndBackStopsIt()
         {
             OpenScene(null, Mark(1, "Clip", new JArray(0, -6, 1), m => m["medias"] = Media("video", "media/clip.mp4")));
-            _runner.Input("click mark_view/" + Item + "/m_SelectBtn");
+            _runner.Input("click mark_view/m_UnfoldRoot/m_UnfoldBtn", "click mark_view/" + Item + "/m_SelectBtn");
             _runner.Run(1f);
             var video = UIMgr.Instance.GetView<MarkView>().GetComponentInChildren<VideoPlayer>();
             var slider = UIMgr.Instance.GetView<MarkView>().GetComponentInChildren<Slider>();

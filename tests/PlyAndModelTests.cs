@@ -84,9 +84,11 @@ namespace LCC.Tests
             // Measuring hides the editor and its handle; closing the measure brings them back.
             _runner.Input("click tool_bar_view/m_MeatureBtn");
             Assert.False(EditRoot.activeSelf);
+            Assert.DoesNotContain("m_MoveBtn", _runner.Screen());
             _runner.Input("click tool_bar_view/m_MeatureBtn");
             _runner.Run(0.5f);
             Assert.True(EditRoot.activeSelf);
+            Assert.Contains("m_EditRoot/m_MoveBtn [button]", _runner.Screen());
             Drag(start + new Vector3(0.6f, 0f, 0f), start + new Vector3(1.6f, 0f, 0f));
             Assert.True(Vector3.Distance(start + Vector3.right, Lcc.Position) < 1e-3f, Lcc.Position.ToString());
         }

@@ -50,9 +50,12 @@ namespace LCC.Tests
             Assert.Contains("\"Current version: " + Application.version + "\"", screen);
             Assert.Contains("\"New version: 9.1.0\"", screen);
             Assert.Contains("\"Faster loading\"", screen);
+            // The offer shows the upgrade panel only: no reboot before the download.
+            Assert.DoesNotContain("m_RebootBtn", screen);
 
             _runner.Input("click version_view/m_UpgradeBtn");
             Assert.True(_runner.RunUntil(() => _runner.Screen().Contains("Version 9.1.0 has been downloaded")));
+            Assert.DoesNotContain("m_UpgradeBtn", _runner.Screen());
             string downloaded = Path.Combine(_runner.DataPath, "Upgrade", "LCCViewer-9.1.0.zip");
             Assert.Equal(zip, File.ReadAllBytes(downloaded));
             Assert.False(File.Exists(Path.Combine(_runner.DataPath, "Upgrade", "temp-LCCViewer-9.1.0.zip")));
