@@ -39,9 +39,9 @@ namespace LCC.Tests
             _runner.Input("key W down");
             _runner.Run(1f);
             _runner.Input("key W up");
-            // 10 m/s straight ahead.
+            // At the saved translation speed (0.12 by default): 6.88 m/s straight ahead.
             Vector3 moved = Camera.position - start;
-            Assert.InRange(Vector3.Dot(moved, forward), 10f, 10.5f);
+            Assert.InRange(Vector3.Dot(moved, forward), 6.88f, 7.3f);
             Assert.True(Vector3.Cross(moved, forward).magnitude < 1e-3f);
 
             // Orbit: the pivot is 1 m ahead; the x ball of the axis turns the view to look along +x.

@@ -52,6 +52,27 @@ namespace LCC.Tests
             Assert.True(saved.acquisitionTrajectory);
             Assert.True(saved.crackArtifactRepair);
             Assert.Equal(0.5f, saved.translationSpeed);
+
+            // Only the chosen system's unit row shows.
+            Assert.Contains("m_ImperialRoot/m_InchBtn [button]", _runner.Screen());
+            Assert.DoesNotContain("m_MeterBtn", _runner.Screen());
+            _runner.Input("click " + Panel + "m_MetricBtn");
+            Assert.Contains("m_MetricRoot/m_MeterBtn [button]", _runner.Screen());
+            Assert.DoesNotContain("m_FeetBtn", _runner.Screen());
+
+            // The quality toggles are one group: the chosen one alone shows on, and choosing it again changes nothing.
+            var qualities = new[] { RenderQualityType.Performance, RenderQualityType.BalanceLow, RenderQualityType.Balance, RenderQualityType.BalanceHigh, RenderQualityType.Ultra };
+            foreach (var quality in qualities)
+            {
+                _runner.Input("click " + Panel + "m_" + quality + "Tgl");
+                Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<CaptureView>() == null, 5f));
+                _runner.Input("click " + Panel + "m_" + quality + "Tgl");
+                foreach (var other in qualities)
+                {
+                    Assert.Contains("m_" + other + "Tgl [toggle " + (other == quality ? "on" : "off") + "]", _runner.Screen());
+                }
+                Assert.Equal((int)quality, ConfigData.GetConfigData().lccInfo.renderQuality);
+            }
         }
 
         [Fact]
@@ -71,7 +92,7 @@ namespace LCC.Tests
         }
 
         [Fact]
-        public void JapaneseButtonChangesTheTextsAndIsUsedAtTheNextStart()
+        public void JapaneseAndTheTranslationSpeedChosenInOneRunAreUsedAtTheNextStart()
         {
             StartWithScene(TestScene.Make(_runner.NewFolder("scene")));
             _runner.Input("click tool_bar_view/m_SelectLanguageBtn", "click tool_bar_view/m_LanguageJPBtn");
@@ -81,14 +102,25 @@ namespace LCC.Tests
             Assert.Contains("m_RelocateHintTmp \"初期位置に戻る\"", _runner.Screen());
             string ini = File.ReadAllText(Path.Combine(_runner.DataPath, "systemsetting.ini"));
             Assert.Contains("Language=Japanese", ini);
+            _runner.Input("click tool_bar_view/m_SettingsTgl", "type " + Panel + "m_TranslationSpeedSlider 1");
+            string config = File.ReadAllText(Path.Combine(_runner.DataPath, "config.ini"));
 
             // The next start, in the same sandbox.
             using var next = new ProgramRunner();
             _runner.Dispose();
             Directory.CreateDirectory(next.DataPath);
             File.WriteAllText(Path.Combine(next.DataPath, "systemsetting.ini"), ini);
-            next.Start();
+            File.WriteAllText(Path.Combine(next.DataPath, "config.ini"), config);
+            next.Start(TestScene.Make(next.NewFolder("scene")));
             Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
+            // W moves at the saved speed 1: 50 m/s.
+            Assert.True(next.RunUntil(() => LCCCtrlMgr.Instance.AlreadyLoaded));
+            var camera = AppMgr.Instance.MainCamera.transform;
+            Vector3 start = camera.position;
+            next.Input("key W down");
+            next.Run(1f);
+            next.Input("key W up");
+            Assert.InRange(Vector3.Dot(camera.position - start, camera.forward), 50f, 52f);
         }
     }
 }

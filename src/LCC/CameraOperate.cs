@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
 using DordaTra.Common.Utils;
+using DordaTra.LCC.App;
 using LCCCore;
 
 namespace DordaTra.LCC
@@ -77,6 +78,11 @@ namespace DordaTra.LCC
         /// Whether the collision is the SDK's own (else the program's collision mesh).
         /// </summary>
         public bool SdkSupportCollision { get; set; }
+
+        private void Start()
+        {
+            MoveSpeed = AppMgr.Instance.Info.translationSpeed;
+        }
 
         private void Update()
         {

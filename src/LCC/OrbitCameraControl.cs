@@ -2,6 +2,7 @@ using System;
 using Cinemachine;
 using UnityEngine;
 using DordaTra.Common.Utils;
+using DordaTra.LCC.App;
 
 namespace DordaTra.LCC
 {
@@ -77,6 +78,11 @@ namespace DordaTra.LCC
             Quaternion rotation = TargetRotation;
             transform.rotation = rotation;
             transform.position = _position - rotation * Vector3.forward * _distance;
+        }
+
+        private void Start()
+        {
+            TranslateSpeed = AppMgr.Instance.Info.translationSpeed;
         }
 
         private void Update()

@@ -212,6 +212,8 @@ namespace UnityEngine
                 if (owner != null && (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)))
                 {
                     if (t.IsAbstract || t.IsInterface || chain.Contains(t)) continue;
+                    // A toggle's group is another object: one the prefab names, else none.
+                    if (t == typeof(UI.ToggleGroup)) continue;
                     // A component the owner requires is the one on its own object.
                     var required = owner.GetType().GetCustomAttributes<RequireComponent>(true).Any(r => r.m_Type0 == t || r.m_Type1 == t || r.m_Type2 == t);
                     if (required && owner.GetComponent(t) is Component sibling) { f.SetValue(target, sibling); continue; }

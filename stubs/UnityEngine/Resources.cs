@@ -113,7 +113,8 @@ namespace UnityEngine
         /// <summary>
         /// Field values of a prefab's component, set before the empty ones are filled. A string for
         /// a field of an object type is the path of that object from the component's object ("" for
-        /// the object itself: a reference to an object elsewhere in the prefab).
+        /// the object itself: a reference to an object elsewhere in the prefab), or from the prefab's
+        /// root when it starts with "/".
         /// </summary>
         private static void SetFields(Component c, JObject fields)
         {
@@ -124,7 +125,9 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && field.Value.Type == JTokenType.String)
                 {
                     string path = (string)field.Value;
-                    var target = (path.Length == 0 ? c.transform : c.transform.Find(path))?.gameObject ?? throw new InvalidDataException("No object at " + path);
+                    var from = path.StartsWith("/") ? c.transform.root : c.transform;
+                    path = path.TrimStart('/');
+                    var target = (path.Length == 0 ? from : from.Find(path))?.gameObject ?? throw new InvalidDataException("No object at " + path);
                     f.SetValue(c, f.FieldType == typeof(GameObject) ? target : target.GetComponent(f.FieldType) ?? Engine.AddComponent(target, f.FieldType, true));
                 }
                 else f.SetValue(c, field.Value.ToObject(f.FieldType));

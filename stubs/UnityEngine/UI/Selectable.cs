@@ -85,9 +85,7 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_IsOn;
         [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
         public Graphic graphic;
-        // Not serialized: the stand-in would fill a null serialized ToggleGroup field with a new
-        // group of its own. A group is set from code.
-        private ToggleGroup m_Group;
+        [SerializeField] private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -95,18 +93,10 @@ namespace UnityEngine.UI
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                if (m_Group != null) m_Group.m_Toggles.Remove(this);
-                m_Group = value;
-                if (m_Group == null) return;
-                if (!m_Group.m_Toggles.Contains(this)) m_Group.m_Toggles.Add(this);
-                if (m_IsOn && IsActive()) m_Group.NotifyToggleOn(this, true);
-            }
-        }
+        /// <summary>An enabled toggle counts in its group (the prefab gives the group).</summary>
+        protected override void OnEnable() { if (m_Group != null) m_Group.m_Toggles.Add(this); }
+
+        protected override void OnDisable() { if (m_Group != null) m_Group.m_Toggles.Remove(this); }
 
         private void Set(bool value, bool sendCallback)
         {
@@ -131,8 +121,6 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable()) return;
             isOn = !isOn;
         }
-
-        protected override void OnDestroy() { if (m_Group != null) m_Group.m_Toggles.Remove(this); }
     }
 
     public class ToggleGroup : UIBehaviour
