@@ -77,11 +77,13 @@ namespace LCC.Player
             var orbit = new GameObject("OrbitCamera").AddComponent<OrbitCameraControl>();
             orbit.gameObject.SetActive(false);
 
+            // The camera's fields of view, horizontal and vertical, for framing the whole scene: the
+            // main camera's 60 degrees upright, 91.49 across the 16:9 screen.
             Host.AddComponent<AppMgr>(new GameObject("AppMgr"),
                 ("m_MainCamera", camera), ("m_CameraOperate", operate), ("m_CinemachineBrain", brain),
                 ("m_CameraFrameBuffer", frameBuffer), ("m_CinemachineFreeLook", freeLook),
                 ("m_CinemachineCollider", collider), ("m_CustomCinemachineCollider", customCollider),
-                ("m_OrbitCameraControl", orbit), ("m_RightHandZUpTrans", zUp));
+                ("m_OrbitCameraControl", orbit), ("m_RightHandZUpTrans", zUp), ("m_CameraFov", new Vector2(91.49f, 60f)));
             new GameObject("ResMgr").AddComponent<ResMgr>();
 
             var uiCamera = new GameObject("UICamera").AddComponent<Camera>();

@@ -116,5 +116,37 @@ namespace LCC.Tests
             Near(position, Camera.position);
             Assert.True(Vector3.Angle(Camera.forward, new Vector3(0f, 1.5f, 0f) - position) < 0.1f);
         }
+
+        [Fact]
+        public void WithoutASpawnPointRelocateFramesTheSceneFromTheBackAndLeavingAvatarMidBlendGivesFreeFlyBack()
+        {
+            _runner.Start("type=studio|lccUrl=" + TestScene.Make(_runner.NewFolder("scene"), a => a.Remove("spawnPoint")));
+            Assert.True(_runner.RunUntil(() => LCCCtrlMgr.Instance.AlreadyLoaded && UIMgr.Instance.GetView<ToolBarView>() != null));
+            _runner.Run(2.5f);
+            // The orbit's z ball turns to the back; free-fly's relocate then frames the whole scene from there.
+            Perspective("m_PivotModeBtn");
+            var ball = UIMgr.Instance.UiCamera.WorldToScreenPoint(Session.Find("tool_bar_view/m_SixViewAxisRoot/boll_z").transform.position);
+            _runner.Input($"mouse {ball.x} {ball.y} down", $"mouse {ball.x} {ball.y} up");
+            _runner.Run(1.5f);
+            Assert.Equal(DirectionType.Back, AppMgr.Instance.DirectionType);
+            Perspective("m_SelfModeBtn");
+            _runner.Input("click tool_bar_view/m_RelocateBtn");
+            _runner.Run(2.5f);
+            Near(Vector3.forward, Camera.forward);
+            // The box's 5 m half-height fits the 60 degree view 8.66 m away, plus its 1.5 m half-depth.
+            Near(LCCCtrlMgr.Instance.GetLCCBounds().center - new Vector3(0f, 0f, 10.16f), Camera.position, 0.01f);
+
+            // Leaving Avatar while its blend still runs puts the free-fly pose back and hands the keys back.
+            Vector3 pose = Camera.position;
+            Perspective("m_AvatarBtn");
+            _runner.Run(0.5f);
+            Perspective("m_SelfModeBtn");
+            _runner.Run(2.5f);
+            Near(pose, Camera.position);
+            _runner.Input("key W down");
+            _runner.Run(0.5f);
+            _runner.Input("key W up");
+            Assert.True(Vector3.Dot(Camera.position - pose, Camera.forward) > 1f, Camera.position.ToString());
+        }
     }
 }

@@ -433,8 +433,16 @@ namespace DordaTra.LCC.App
                         if (value == PerspectiveType.SelfMode)
                         {
                             // Leaving Avatar returns smoothly to the free-fly pose that was saved
-                            // when Avatar was entered.
-                            SetCameraTransformSmooth(_freePerspectivePos, _freePerspectiveRotation);
+                            // when Avatar was entered; while the blend into Avatar still runs, the
+                            // smooth move would be dropped, so the pose is set at once.
+                            if (m_CinemachineBrain.IsBlending)
+                            {
+                                SetCameraTransform(_freePerspectivePos, _freePerspectiveRotation);
+                            }
+                            else
+                            {
+                                SetCameraTransformSmooth(_freePerspectivePos, _freePerspectiveRotation);
+                            }
                         }
                         else if (value == PerspectiveType.PivotMode)
                         {
@@ -451,10 +459,10 @@ namespace DordaTra.LCC.App
                 switch (value)
                 {
                     case PerspectiveType.SelfMode:
-                        // Coming from Avatar, free-fly is not enabled here. The smooth coroutine
-                        // started above turns the orbit rig and brain off and re-enables
-                        // CameraOperate once its blend ends.
-                        if (_lastPerspectiveType != PerspectiveType.Avatar)
+                        // Coming from Avatar, free-fly is not enabled here unless a blend was still
+                        // running. The smooth coroutine started above turns the orbit rig and
+                        // brain off and re-enables CameraOperate once its blend ends.
+                        if (_lastPerspectiveType != PerspectiveType.Avatar || m_CinemachineBrain.IsBlending)
                         {
                             CameraOperateEnable = true;
                             m_OrbitCameraControl.gameObject.SetActive(false);
@@ -1258,6 +1266,16 @@ namespace DordaTra.LCC.App
 	            {
 		            DirectionType = DirectionType.Forward;
 		            rotation = Quaternion.Euler(0, -180, 0);
+		            if (wholeScene)
+		            {
+			            distance = GetMaxDistance(bounds.extents.x, bounds.extents.y) + bounds.extents.z;
+		            }
+	            }
+		            break;
+	            case DirectionType.Back:
+	            {
+		            DirectionType = DirectionType.Back;
+		            rotation = Quaternion.Euler(0, 0, 0);
 		            if (wholeScene)
 		            {
 			            distance = GetMaxDistance(bounds.extents.x, bounds.extents.y) + bounds.extents.z;
