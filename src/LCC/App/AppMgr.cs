@@ -190,8 +190,9 @@ namespace DordaTra.LCC.App
 
             set
             {
-                // Only the sandbox copy is written. The cached _languageKey is left as it is, so
-                // the getter keeps returning the value it read before.
+                // Only the sandbox copy is written, and the cached _languageKey follows it, so the
+                // getter returns the new value.
+                _languageKey = value;
                 string desFilePath = ResUtil.GetSandBoxPath("systemsetting.ini");
                 List<string> lines = new List<string>();
 
@@ -1007,7 +1008,7 @@ namespace DordaTra.LCC.App
 			// point. A point straight ahead gives 0.
 			Vector3 dir = (worldPos - MainCamera.transform.position).normalized;
 			float cosAngle = Vector3.Dot(dir, MainCamera.transform.forward);
-			return Mathf.Acos(cosAngle) * Mathf.Rad2Deg;
+			return Mathf.Acos(Mathf.Clamp(cosAngle, -1f, 1f)) * Mathf.Rad2Deg;
 		}
         #endregion
 
@@ -1474,11 +1475,12 @@ namespace DordaTra.LCC.App
 	        m_MainCamera.targetTexture = renderTexture;
 	        m_MainCamera.Render();
 	        Texture2D shot = new Texture2D(renderTexture.width, renderTexture.height, TextureFormat.RGB24, false);
-	        // RenderTexture.active is still set to the released temporary texture when this method
-	        // returns.
+	        // RenderTexture.active is put back before the temporary texture is released.
+	        RenderTexture lastActive = RenderTexture.active;
 	        RenderTexture.active = renderTexture;
 	        shot.ReadPixels(new Rect(rect), 0, 0);
 	        shot.Apply();
+	        RenderTexture.active = lastActive;
 	        RenderTexture.ReleaseTemporary(renderTexture);
 	        m_MainCamera.targetTexture = rt;
 
@@ -1533,6 +1535,8 @@ namespace DordaTra.LCC.App
         {
 	        foreach (var line in _lineRenderers)
 	        {
+		        // The material copy that DrawPoses made goes with its line.
+		        Destroy(line.material);
 		        Destroy(line.gameObject);
 	        }
 
@@ -1586,8 +1590,9 @@ namespace DordaTra.LCC.App
         {
 	        using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
 	        {
-		        // Being in the Administrators group is not enough. The process must also report
-		        // the "runas" verb.
+		        // Being in the Administrators group is not enough. The process must also run
+		        // elevated: a running process's StartInfo never holds the verb it was started
+		        // with, so the shell's own test is asked.
 		        bool isAdmin = new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
 		        bool startupAsAdmin = false;
 		        if (isAdmin)
@@ -1596,8 +1601,8 @@ namespace DordaTra.LCC.App
 			        {
 				        using (var process = Process.GetCurrentProcess())
 				        {
-					        Debugger.Log("IsUserAdmin Process " + process.StartInfo.Verb);
-					        startupAsAdmin = process.StartInfo.Verb == "runas";
+					        Debugger.Log("IsUserAdmin Process " + process.Id);
+					        startupAsAdmin = IsUserAnAdmin();
 				        }
 			        }
 			        catch (Exception)
@@ -1605,8 +1610,8 @@ namespace DordaTra.LCC.App
 			        }
 		        }
 
-		        // Returns true only when both checks pass. A failure reading the process info
-		        // counts as not started as admin.
+		        // Returns true only when both checks pass. A failure of the shell's test counts as
+		        // not started as admin.
 		        return isAdmin & startupAsAdmin;
 	        }
         }
