@@ -108,6 +108,17 @@ namespace LCC.Tests
             _runner.Input("click message_box_view/m_CancelBtn");
             Assert.True(_runner.RunUntil(() => NewestInHistory() == kept));
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(kept), "collision.lci")));
+
+            // A conversion that throws (this meta gives it no bounding box) still loads the scene.
+            string failed = OldCollisionScene("failed");
+            var meta = JObject.Parse(File.ReadAllText(failed));
+            meta.Remove("boundingBox");
+            File.WriteAllText(failed, meta.ToString());
+            _runner.Input("type tool_bar_view/m_FilePathInputField " + failed);
+            _runner.Run(0.1f);
+            _runner.Input("click message_box_view/m_OKbtn");
+            Assert.True(_runner.RunUntil(() => NewestInHistory() == failed, 5f));
+            Assert.Null(UIMgr.Instance.GetView<LoadingView>());
         }
 
         [Fact]

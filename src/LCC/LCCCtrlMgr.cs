@@ -585,7 +585,7 @@ namespace DordaTra.LCC
 
             SetCrack(ConfigData.Instance.lccInfo.crackArtifactRepair);
 
-            OnLCCReloadCompleteHandler();
+            OnLCCReloadCompleteHandler?.Invoke();
         }
 
         /// <summary>
@@ -1625,7 +1625,9 @@ namespace DordaTra.LCC
             {
                 if (_upgradeCollisionTask.IsCompleted)
                 {
-                    if (_upgradeCollisionTask.Result)
+                    // A conversion that threw (e.g. the native library failed to load) counts as
+                    // failed, so loading still continues.
+                    if (!_upgradeCollisionTask.IsFaulted && _upgradeCollisionTask.Result)
                     {
                         Debugger.LogGreen("碰撞体升级成功！");
                     }
