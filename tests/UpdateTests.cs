@@ -77,21 +77,24 @@ namespace LCC.Tests
         }
 
         [Fact]
-        public void NetworkUtilityPassesAnErrorStatusOnAndReportsNoResponseAs500()
+        public void NetworkUtilityPassesAnErrorStatusOnReportsNoResponseAs500AndAnEmptySuccessAsItsStatus()
         {
             _runner.StartEngine();
             string zip = Path.Combine(_runner.NewFolder("server"), "a.zip");
-            File.WriteAllBytes(zip, new byte[1]);
+            File.WriteAllBytes(zip, new byte[0]);
             _server.Start(0, "1.0.0", zip);
             var codes = new List<int>();
             NetworkUtility.CreateGetTTPRequest<VersionData>(r => codes.Add(r.code), _server.Url + "missing",
                 new Dictionary<string, string> { { "a", "1" } }).Send();
             Assert.True(_runner.RunUntil(() => codes.Count == 1));
+            // The empty zip: a 200 with an empty body.
+            NetworkUtility.CreateGetTTPRequest<VersionData>(r => codes.Add(r.code), _server.DownloadUrl).Send();
+            Assert.True(_runner.RunUntil(() => codes.Count == 2, 5f));
             _server.Stop();
             NetworkUtility.CreatePostHTTPRequest<VersionData>(r => codes.Add(r.code), _server.Url + "check",
                 new Dictionary<string, string>()).Send();
-            Assert.True(_runner.RunUntil(() => codes.Count == 2));
-            Assert.Equal(new[] { 404, 500 }, codes);
+            Assert.True(_runner.RunUntil(() => codes.Count == 3));
+            Assert.Equal(new[] { 404, 200, 500 }, codes);
         }
     }
 }

@@ -47,9 +47,9 @@ namespace DordaTra.LCC.Network
                     case 200:
                     case 201:
                     case 204:
-                        // A 204 or empty body can deserialize to null, so the callback may receive
-                        // a null result on a success status.
-                        ApiResult<T> apiResult = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                        // A 204 or empty body deserializes to null: the callback then gets the
+                        // status as the code, with no data.
+                        ApiResult<T> apiResult = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText) ?? new ApiResult<T>() { code = resp.StatusCode };
                         // Here code is the application-level code from the JSON body, distinct
                         // from the HTTP status logged above.
                         Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", apiResult?.code, url));
@@ -91,7 +91,7 @@ namespace DordaTra.LCC.Network
                     case 200:
                     case 201:
                     case 204:
-                        ApiResult<T> apiResult = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                        ApiResult<T> apiResult = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText) ?? new ApiResult<T>() { code = resp.StatusCode };
                         Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", apiResult?.code, url));
                         if (onRequestFinished != null)
                         {
@@ -113,15 +113,15 @@ namespace DordaTra.LCC.Network
         public static HTTPRequest CreateGetTTPRequest<T>(Action<ApiResult<T>> onRequestFinished,
             string api, Dictionary<string, string> paramDic = null)
         {
-            // Keys and values are appended as given, without URL encoding, so values containing
-            // '&', '=' or spaces change the query. Example: {a:1,b:2} gives "?a=1&b=2".
+            // Values are URL encoded, so '&', '=' or spaces in them stay part of the value.
+            // Example: {a:1,b:"x y"} gives "?a=1&b=x%20y".
             if (paramDic != null && paramDic.Count > 0)
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("?");
                 foreach (KeyValuePair<string, string> pair in paramDic)
                 {
-                    stringBuilder.Append(pair.Key + "=" + pair.Value);
+                    stringBuilder.Append(pair.Key + "=" + Uri.EscapeDataString(pair.Value ?? string.Empty));
                     stringBuilder.Append("&");
                 }
                 // Drops the trailing '&' left by the loop; safe because the dictionary has at
