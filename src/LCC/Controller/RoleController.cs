@@ -108,10 +108,8 @@ namespace DordaTra.LCC.Controller
         void CheckCollisionReadyHandler(bool ready)
         {
             Debugger.Log($"碰撞准备完毕：{ready}");
-            if(ready)
-            {
-                ResetRoleStatus();
-            }
+            // A timeout lets the role go as well, so the spinner never stays open.
+            ResetRoleStatus();
         }
 
 
