@@ -98,14 +98,13 @@ namespace DordaTra.LCC.Model
         }
         
         /// <summary>
-        /// Comparer that puts the master first. It does not handle the case where both are masters,
-        /// and non-masters compare as equal.
+        /// Comparer that puts the master first. Two masters, and two non-masters, compare as equal.
         /// </summary>
         private static int Sorting(LCCTransitionSpace x, LCCTransitionSpace y)
         {
             if (x.GetRelationType() == RelationType.Master)
             {
-                return -1;
+                return y.GetRelationType() == RelationType.Master ? 0 : -1;
             }
 
             if (y.GetRelationType() == RelationType.Master)

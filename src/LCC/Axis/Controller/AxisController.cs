@@ -97,7 +97,8 @@ namespace DordaTra.LCC.Axis.Controller
         public void CreateAxis(Transform target)
         {
             // The real target is added as well as the proxy, so the gizmo holds both transforms at
-            // once.
+            // once. A previous target is removed first, so it no longer moves with the new one.
+            RemoveTarget(_target);
             _target = target;
             AddTarget(target);
             CreateAxis(target.position, target.rotation, target.localScale);

@@ -122,7 +122,7 @@ namespace DordaTra.LCC.Axis.View
         }
         
         private Vector3 _lastPos;
-        private Quaternion _lastQua;
+        private Quaternion _lastQua = Quaternion.identity;
         public int index { get; set; }
         /// <summary>
         /// Moves the handle and resets the baseline so the next drag delta is measured from here,
@@ -132,6 +132,7 @@ namespace DordaTra.LCC.Axis.View
         {
             transform.position = pos;
             _lastPos = pos;
+            _lastQua = transform.rotation;
         }
         public void SetWithoutNotify(Vector3 pos, Quaternion quaternion)
         {
@@ -160,7 +161,8 @@ namespace DordaTra.LCC.Axis.View
                     return;
                 }
                 Debugger.Log(go.name);
-                if (_colliderNameAxisOperateTypeDic.TryGetValue(go.name, out AxisOperateType type))
+                // Only a collider of this handle starts its drag, so other handles stay put.
+                if (go.GetComponentInParent<AxisItem>() == this && _colliderNameAxisOperateTypeDic.TryGetValue(go.name, out AxisOperateType type))
                 {
                     axisOperateType = type;
                     _dragBeforeGameObjPos = transform.position;
