@@ -190,8 +190,9 @@ namespace DordaTra.LCC.App
 
             set
             {
-                // Only the sandbox copy is written. The cached _languageKey is left as it is, so
-                // the getter keeps returning the value it read before.
+                // Only the sandbox copy is written, and the cached _languageKey follows it, so the
+                // getter returns the new value.
+                _languageKey = value;
                 string desFilePath = ResUtil.GetSandBoxPath("systemsetting.ini");
                 List<string> lines = new List<string>();
 
@@ -433,8 +434,16 @@ namespace DordaTra.LCC.App
                         if (value == PerspectiveType.SelfMode)
                         {
                             // Leaving Avatar returns smoothly to the free-fly pose that was saved
-                            // when Avatar was entered.
-                            SetCameraTransformSmooth(_freePerspectivePos, _freePerspectiveRotation);
+                            // when Avatar was entered; while the blend into Avatar still runs, the
+                            // smooth move would be dropped, so the pose is set at once.
+                            if (m_CinemachineBrain.IsBlending)
+                            {
+                                SetCameraTransform(_freePerspectivePos, _freePerspectiveRotation);
+                            }
+                            else
+                            {
+                                SetCameraTransformSmooth(_freePerspectivePos, _freePerspectiveRotation);
+                            }
                         }
                         else if (value == PerspectiveType.PivotMode)
                         {
@@ -451,10 +460,10 @@ namespace DordaTra.LCC.App
                 switch (value)
                 {
                     case PerspectiveType.SelfMode:
-                        // Coming from Avatar, free-fly is not enabled here. The smooth coroutine
-                        // started above turns the orbit rig and brain off and re-enables
-                        // CameraOperate once its blend ends.
-                        if (_lastPerspectiveType != PerspectiveType.Avatar)
+                        // Coming from Avatar, free-fly is not enabled here unless a blend was still
+                        // running. The smooth coroutine started above turns the orbit rig and
+                        // brain off and re-enables CameraOperate once its blend ends.
+                        if (_lastPerspectiveType != PerspectiveType.Avatar || m_CinemachineBrain.IsBlending)
                         {
                             CameraOperateEnable = true;
                             m_OrbitCameraControl.gameObject.SetActive(false);
@@ -999,7 +1008,7 @@ namespace DordaTra.LCC.App
 			// point. A point straight ahead gives 0.
 			Vector3 dir = (worldPos - MainCamera.transform.position).normalized;
 			float cosAngle = Vector3.Dot(dir, MainCamera.transform.forward);
-			return Mathf.Acos(cosAngle) * Mathf.Rad2Deg;
+			return Mathf.Acos(Mathf.Clamp(cosAngle, -1f, 1f)) * Mathf.Rad2Deg;
 		}
         #endregion
 
@@ -1264,6 +1273,16 @@ namespace DordaTra.LCC.App
 		            }
 	            }
 		            break;
+	            case DirectionType.Back:
+	            {
+		            DirectionType = DirectionType.Back;
+		            rotation = Quaternion.Euler(0, 0, 0);
+		            if (wholeScene)
+		            {
+			            distance = GetMaxDistance(bounds.extents.x, bounds.extents.y) + bounds.extents.z;
+		            }
+	            }
+		            break;
             }
 
             // The camera sits distance units behind the center along its own forward, so it looks
@@ -1456,11 +1475,12 @@ namespace DordaTra.LCC.App
 	        m_MainCamera.targetTexture = renderTexture;
 	        m_MainCamera.Render();
 	        Texture2D shot = new Texture2D(renderTexture.width, renderTexture.height, TextureFormat.RGB24, false);
-	        // RenderTexture.active is still set to the released temporary texture when this method
-	        // returns.
+	        // RenderTexture.active is put back before the temporary texture is released.
+	        RenderTexture lastActive = RenderTexture.active;
 	        RenderTexture.active = renderTexture;
 	        shot.ReadPixels(new Rect(rect), 0, 0);
 	        shot.Apply();
+	        RenderTexture.active = lastActive;
 	        RenderTexture.ReleaseTemporary(renderTexture);
 	        m_MainCamera.targetTexture = rt;
 
@@ -1515,6 +1535,8 @@ namespace DordaTra.LCC.App
         {
 	        foreach (var line in _lineRenderers)
 	        {
+		        // The material copy that DrawPoses made goes with its line.
+		        Destroy(line.material);
 		        Destroy(line.gameObject);
 	        }
 
@@ -1568,8 +1590,9 @@ namespace DordaTra.LCC.App
         {
 	        using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
 	        {
-		        // Being in the Administrators group is not enough. The process must also report
-		        // the "runas" verb.
+		        // Being in the Administrators group is not enough. The process must also run
+		        // elevated: a running process's StartInfo never holds the verb it was started
+		        // with, so the shell's own test is asked.
 		        bool isAdmin = new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
 		        bool startupAsAdmin = false;
 		        if (isAdmin)
@@ -1578,8 +1601,8 @@ namespace DordaTra.LCC.App
 			        {
 				        using (var process = Process.GetCurrentProcess())
 				        {
-					        Debugger.Log("IsUserAdmin Process " + process.StartInfo.Verb);
-					        startupAsAdmin = process.StartInfo.Verb == "runas";
+					        Debugger.Log("IsUserAdmin Process " + process.Id);
+					        startupAsAdmin = IsUserAnAdmin();
 				        }
 			        }
 			        catch (Exception)
@@ -1587,8 +1610,8 @@ namespace DordaTra.LCC.App
 			        }
 		        }
 
-		        // Returns true only when both checks pass. A failure reading the process info
-		        // counts as not started as admin.
+		        // Returns true only when both checks pass. A failure of the shell's test counts as
+		        // not started as admin.
 		        return isAdmin & startupAsAdmin;
 	        }
         }
