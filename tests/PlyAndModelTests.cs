@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using System.Threading;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
 using DordaTra.LCC.UI;
@@ -142,6 +144,46 @@ namespace LCC.Tests
             StartWithModels(Model("c", "assets/broken.glb", 0f, 0f, 0f));
             Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<LoadingView>() == null, 5f));
             Assert.Contains("The model could not be loaded.", _runner.Screen());
+        }
+
+        [Fact]
+        public void AModelListedTwiceLoadsOnceAndTheLoadingCloses()
+        {
+            StartWithModels(Model("a", "assets/triangle.glb", 1f, 2f, 0.5f), Model("a", "assets/triangle.glb", 0f, 0f, 0f));
+            Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<LoadingView>() == null, 5f));
+            _runner.Run(0.1f);
+            Assert.Single(ModelImporterController.Instance.transform.Cast<Transform>(), t => t.name == "triangle");
+        }
+
+        [Fact]
+        public void AModelAskedForAfterASceneLoadDroppedTheWaitingOnesLoadsThoughTheEarlierLoadFails()
+        {
+            StartWithModels(Model("a", "assets/triangle.glb", 0f, 0f, 0f), Model("c", "assets/broken.glb", 0f, 0f, 0f));
+            Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<LoadingView>() == null, 5f));
+            var importer = ModelImporterController.Instance;
+            var models = Lcc.LCCAttrs.models;
+            foreach (var m in models) m.path = Path.Combine(Lcc.BaseDir, m.path);
+            var failed = new List<string>();
+            var loaded = new List<string>();
+            bool sceneLoaded = false;
+            importer.LoadFailHandler += m => failed.Add(m?.id);
+            importer.LoadCompleteHandler += (m, go) => loaded.Add(m.id);
+            Lcc.OnLCCLoadCompleteHandler += () => sceneLoaded = true;
+
+            // The broken model starts loading as another scene (without models) does; that scene
+            // is read in the first frame and done in the second, before the model fails.
+            Assert.True(ToolBarController.Instance.LoadFile(TestScene.Make(_runner.NewFolder("other"))));
+            importer.LoadModel(models[1]);
+            Host.Tick();
+            SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 5000);
+            Thread.Sleep(100);
+            Host.Tick();
+            Assert.True(sceneLoaded);
+            importer.LoadModel(models[0]);
+
+            Assert.True(_runner.RunUntil(() => loaded.Count > 0, 5f));
+            Assert.Equal(new[] { "a" }, loaded);
+            Assert.Empty(failed);
         }
 
         private static GameObject EditRoot => UIMgr.Instance.GetView<PLYView>().transform.Find("m_EditRoot").gameObject;

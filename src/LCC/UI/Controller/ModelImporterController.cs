@@ -131,8 +131,8 @@ namespace DordaTra.LCC.UI.Controller
         }
 
         /// <summary>
-        /// Normal mode drops the cache; Transition mode drops both the cache and the current
-        /// models.
+        /// Normal mode drops the cache, and with it the current models that came from it;
+        /// Transition mode drops both the cache and the current models.
         /// </summary>
         private void OnLCCModeChangedHandler(LCCMode lccMode)
         {
@@ -146,6 +146,7 @@ namespace DordaTra.LCC.UI.Controller
                         {
                             Destroy(item.Value);
                         }
+                        _models.Remove(item.Key);
                     }
                     _cacheModels.Clear();
                     break;
@@ -448,21 +449,23 @@ namespace DordaTra.LCC.UI.Controller
         }
     
         /// <summary>
-        /// Dequeues the in-flight id and the head asset, reports the failure, then starts the next
-        /// load.
+        /// Dequeues the in-flight id and, when it is still the head asset's, the head asset and
+        /// reports its failure; then starts the next load.
         /// </summary>
         private void OnError(IContextualizedError obj)
         {
             Debugger.LogError($"An error occurred while loading your Model: {obj.GetInnerException()}");
 
-            _loadingAssetQueue.Dequeue();
+            var id = _loadingAssetQueue.Dequeue();
            
             Model.ModelAsset modelData =null;
-            if (_waitingLoadAssetQueue.Count > 0)
+            // A mismatched id means the queue changed during the load, as in OnMaterialsLoad; the
+            // failure is then no current request's, and the head asset waits for its own load.
+            if (_waitingLoadAssetQueue.Count > 0 && _waitingLoadAssetQueue.Peek().id == id)
             {
                 modelData = _waitingLoadAssetQueue.Dequeue();
+                LoadFailHandler?.Invoke(modelData);
             }
-            LoadFailHandler?.Invoke(modelData);
         
             TryLoadModel();
         }
@@ -500,13 +503,17 @@ namespace DordaTra.LCC.UI.Controller
                     // worldPositionStays false keeps the model's local transform as loaded.
                     assetLoaderContext.RootGameObject.transform.SetParent(transform,false);
                     
-                    // Add throws on a duplicate id, e.g. the same asset queued twice.
-                    _models.Add(m.id, assetLoaderContext.RootGameObject);
+                    // The same asset queued twice: the later load replaces the earlier model.
+                    if (_models.TryGetValue(m.id, out var oldModel))
+                    {
+                        Destroy(oldModel);
+                    }
+                    _models[m.id] = assetLoaderContext.RootGameObject;
 
                     if (AppMgr.Instance.LCCMode == LCCMode.Transition)
                     {
                         Debugger.Log("add cache id:" + m.id);
-                        _cacheModels.Add(m.id, assetLoaderContext.RootGameObject);
+                        _cacheModels[m.id] = assetLoaderContext.RootGameObject;
                     }
 
                     LoadCompleteHandler?.Invoke(m, assetLoaderContext.RootGameObject);
