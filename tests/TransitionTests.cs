@@ -73,6 +73,23 @@ namespace LCC.Tests
             Assert.Contains("m_DoorNameTMP \"Hall\"", _runner.Screen());
         }
 
+        [Fact]
+        public void AnEmptyProjectFileShowsTheDataErrorAndAPathTypedAfterwardsStillLoads()
+        {
+            OpenProject();
+            string empty = Path.Combine(_runner.NewFolder("empty"), "transition.lct");
+            File.WriteAllText(empty, "");
+            _runner.Answer(empty);
+            _runner.Input("click tool_bar_view/m_OpenFileBtn");
+            Assert.True(_runner.RunUntil(() => _runner.Screen().Contains("The multi-space project data is invalid.")));
+
+            // The path field loads in the mode it finds: Transition, with no project data now.
+            string scene = TestScene.Make(_runner.NewFolder("plain"));
+            _runner.Input("click message_box_view/m_OKbtn", "type tool_bar_view/m_FilePathInputField " + scene);
+            Assert.True(_runner.RunUntil(() => _runner.Screen().Contains("m_FullPathTmp \"" + scene + "\""), 5f));
+            Assert.Equal(LCCMode.Transition, AppMgr.Instance.LCCMode);
+        }
+
         /// <summary>
         /// Makes a project of two spaces, Hall (the master) and Room, joined by one link, and opens
         /// its transition.lct with the start view's select button.

@@ -66,7 +66,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (SingletonMono<AppMgr>.Instance.LCCMode == LCCMode.Transition)
             {
-                LCCTransitionSpace masterTransitionSpace = _lccTransition.GetMasterTransitionSpace();
+                LCCTransitionSpace masterTransitionSpace = _lccTransition?.GetMasterTransitionSpace();
                 if (masterTransitionSpace != null)
                 {
                     string dir = Path.Combine(TransitionDir, masterTransitionSpace.guid);
@@ -168,7 +168,8 @@ namespace DordaTra.LCC.UI.Controller
                 {
                     string transitionJson = File.ReadAllText(configPath, System.Text.Encoding.UTF8);
                     _lccTransition = JsonConvert.DeserializeObject<LCCTransition>(transitionJson);
-                    return true;
+                    // An empty file (or "null") reads as no data.
+                    return _lccTransition != null;
                 }
                 else
                 {
@@ -284,7 +285,7 @@ namespace DordaTra.LCC.UI.Controller
             {
                 if (string.IsNullOrEmpty(lccAttrs.guid))
                     throw new NullReferenceException("lcc attrs is illegal");
-                return _lccTransition.ExistTransitionSpace(lccAttrs.guid);
+                return _lccTransition != null && _lccTransition.ExistTransitionSpace(lccAttrs.guid);
             }
             return false;
         }
