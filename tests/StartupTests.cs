@@ -55,5 +55,19 @@ namespace LCC.Tests
             Assert.True(File.Exists(recentLog));
             Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
         }
+
+        [Fact]
+        public void AViewPutOnAnotherLayerIsFoundAndClosedOnThatLayer()
+        {
+            _runner.Start("type=studio");
+            var view = UIMgr.Instance.GetView<StartupView>();
+            UIMgr.Instance.SetTop(view, LayerType.Model);
+            Assert.Same(view, UIMgr.Instance.GetView<StartupView>(LayerType.Model));
+            UIMgr.Instance.OpenView(view, LayerType.Player);
+            Assert.Null(UIMgr.Instance.GetView<StartupView>(LayerType.Model));
+            UIMgr.Instance.CloseView(StartupView.PATH, LayerType.Player);
+            _runner.Run(0.1f);
+            Assert.DoesNotContain("view startup_view", _runner.Screen());
+        }
     }
 }

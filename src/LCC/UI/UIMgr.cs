@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -75,9 +76,9 @@ namespace DordaTra.LCC.UI
                 _views.Add(topView);
             }
 
-            // List.Sort is not stable, so views sharing a UISortingLayer may not keep their
-            // relative order after sorting.
-            _views.Sort(ViewSorting);
+            // OrderBy is stable (List.Sort is not), so views sharing a UISortingLayer keep their
+            // relative order and the given view stays last among them.
+            _views = _views.OrderBy(view => view, Comparer<BaseView>.Create(ViewSorting)).ToList();
             for (int i = 0, len = _views.Count; i < len; i++)
             {
                 BaseView view = _views[i];
@@ -101,6 +102,7 @@ namespace DordaTra.LCC.UI
                 return;
             }
 
+            topView.LayerType = layerType;
             topView.transform.SwitchLayer((int)layerType);
 
             if (layerType == LayerType.UI)
@@ -210,6 +212,7 @@ namespace DordaTra.LCC.UI
                 return;
             }
 
+            view.LayerType = layerType;
             view.transform.SwitchLayer((int)layerType);
 
             if (layerType == LayerType.UI)
