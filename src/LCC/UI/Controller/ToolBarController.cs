@@ -295,7 +295,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (File.Exists(path))
             {
-                if (path.EndsWith("lcc") || path.EndsWith("ply"))
+                if (path.EndsWith("lcc", StringComparison.OrdinalIgnoreCase) || path.EndsWith("ply"))
                 {
                     Debugger.Log("load file:" + path);
                     bool flag = LCCCtrlMgr.Instance.SetFilePath(path);
@@ -303,7 +303,7 @@ namespace DordaTra.LCC.UI.Controller
                         AppMgr.Instance.LCCMode = LCCMode.Normal;
                     return flag;
                 }
-                else if (path.EndsWith("lct"))
+                else if (path.EndsWith("lct", StringComparison.OrdinalIgnoreCase))
                 {
                     //LCT只能导入坐标转化存档，不能用来导入lcc地图
                     FileInfo fileInfo = new FileInfo(path);
