@@ -280,6 +280,12 @@ namespace DordaTra.LCC.UI.Controller
             string snapshotImagePath = Path.Combine(snapshotPath, timestamp + ".png");
             AppMgr.Instance.CaptureCamera(snapshotImagePath, (flag) =>
             {
+                // A failed capture (already logged) is not recorded; the next one still runs.
+                if (!flag)
+                {
+                    complete?.Invoke();
+                    return;
+                }
                 var viewData = GetViewData();
                 viewData.captureImg = timestamp + ".png";
                 string text = JsonConvert.SerializeObject(viewData);
