@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DordaTra.LCC;
 using DordaTra.LCC.App;
 using DordaTra.LCC.UI;
@@ -31,6 +32,8 @@ namespace LCC.Tests
             _runner.Input("click tool_bar_view/m_MeatureBtn");
             _runner.Run(1f);
         }
+
+        private static MeasurerMgr Mgr => UIMgr.Instance.GetView<MeasureView>().GetComponentInChildren<MeasurerMgr>();
 
         private static Vector3 OnScreen(Vector3 world) => AppMgr.Instance.MainCamera.WorldToScreenPoint(world);
 
@@ -177,6 +180,56 @@ namespace LCC.Tests
             var points = UIMgr.Instance.GetView<MeasureView>().GetComponentsInChildren<PointItem>();
             Assert.Equal(6, points.Length);
             Assert.All(points, p => Assert.False(p.Editable));
+        }
+
+        [Fact]
+        public void AnAreaDeletedByItsGroupLeavesTheManagerAndAPointIsDrawnWhereItWasSet()
+        {
+            OpenMeasure();
+            _runner.Input("click measure_view/m_MeasureAreaBtn");
+            _runner.Run(0.5f);
+            Click(_p0);
+            Click(_p0 + _up);
+            Click(_p0 + _up + _right);
+            Finish(_p0 + _right);
+            var point = UIMgr.Instance.GetView<MeasureView>().GetComponentInChildren<PointItem>();
+            point.SetPos(point.Index, new Vector3(10f, 20f, 0f));
+            Assert.True(point.Draw());
+            Assert.Equal(new Vector3(10f, 20f, 0f), point.transform.localPosition);
+
+            // With the area deleted nothing is drawn, so leaving asks nothing.
+            Assert.True(Mgr.DeletePolygon(point.GroupIndex));
+            _runner.Run(0.2f);
+            _runner.Input("click tool_bar_view/m_MeatureBtn");
+            Assert.Null(UIMgr.Instance.GetView<MeasureView>());
+        }
+
+        [Fact]
+        public void QuittingClearsWhatWasDrawnAndSavedMeasurementsComeBackUnderTheirOwnGroups()
+        {
+            // A saved area behind the camera (scene y = 4) waits until the camera turns to it.
+            OpenMeasure(attrs => attrs["measure"] = JArray.Parse(
+                "[{type:'distance',group:0,description:'Wall',pos:[[0,-5,1.6],[1,-5,1.6]]}," +
+                "{type:'area',group:3,description:'',pos:[[1,4,1],[2,4,1],[2,4,2]]}]"));
+            Assert.DoesNotContain("m²", _runner.Screen());
+            // A 600 px drag turns the camera half round.
+            _runner.Input("mouse 600 540 down", "mouse 1200 540", "mouse 1200 540 up");
+            _runner.Run(0.5f);
+            Assert.Contains("\"0.50m²\"", _runner.Screen());
+
+            // The group's own quit takes all its objects, and the shape is not drawn again.
+            Mgr.GetComponentsInChildren<MeasurerItem>().Single(i => i.MeasureType == MeasureType.Area).QuitDraw();
+            _runner.Run(0.5f);
+            Assert.DoesNotContain("m_Root/", _runner.Screen());
+
+            // The manager's quit, as the view's, then the saved measurements shown again and a new draw.
+            Mgr.QuitDraw();
+            _runner.Run(0.2f);
+            Mgr.ArchivingEnable = true;
+            Mgr.MeasureType = MeasureType.Distance;
+            Mgr.ReadyDraw();
+            _runner.Run(0.2f);
+            Assert.Equal(new[] { 0, 3, 4 }, Mgr.GetComponentsInChildren<MeasurerItem>().Select(i => i.GroupIndex).OrderBy(g => g));
         }
     }
 }

@@ -247,24 +247,25 @@ namespace DordaTra.LCC.UI.View
             _currentLineItem = null;
 
             if (_polygonAreaNumberItem) Destroy(_polygonAreaNumberItem.gameObject);
-            if (_currentPolygonItem) Destroy(_currentPolygonItem);
+            if (_currentPolygonItem) Destroy(_currentPolygonItem.gameObject);
             foreach (var item in _pointItemDic)
             {
-                Destroy(item.Value);
+                Destroy(item.Value.gameObject);
             }
             foreach (var item in _lineItemDic)
             {
-                Destroy(item.Value);
+                Destroy(item.Value.gameObject);
             }
             foreach (var item in _numberItemDic)
             {
-                Destroy(item.Value);
+                Destroy(item.Value.gameObject);
             }
             _pointDic.Clear();
             _pointItemDic.Clear();
             _lineItemDic.Clear();
             _numberItemDic.Clear();
             _canvasPosDic.Clear();
+            _waitingDrawPoints.Clear();
         }
 
         private bool DeletePoint(int index)
@@ -1776,6 +1777,7 @@ namespace DordaTra.LCC.UI.View
             if (PointsVisible(_waitingDrawPoints))
             {
                 InternalDrawPoints(_waitingDrawPoints);
+                _waitingDrawPoints.Clear();
                 MeasurerMgr.RefreshPointItemStatus(!MeasurerMgr.IsDrawing);
             }
         }

@@ -76,9 +76,9 @@ namespace DordaTra.LCC.UI.View
         }
 
         /// <summary>
-        /// With no items nothing has been drawn; with exactly one it must be the current item, so
-        /// its state decides. With two or more, something is on screen and drawing counts as
-        /// started.
+        /// With no items nothing has been drawn; with exactly one, the current item's state decides,
+        /// and with none readied yet (the one item is archived) nothing has been drawn either. With
+        /// two or more, something is on screen and drawing counts as started.
         /// </summary>
         public bool IsBeforeDraw
         {
@@ -89,7 +89,7 @@ namespace DordaTra.LCC.UI.View
 
                 if (_measurerItemDic.Count == 1)
                 {
-                    return _currentMeasurerItem.IsBeforeDraw;
+                    return _currentMeasurerItem == null || _currentMeasurerItem.IsBeforeDraw;
                 }
 
                 return false;
@@ -233,8 +233,8 @@ namespace DordaTra.LCC.UI.View
         
         /// <summary>
         /// Ends the current item and advances the group index only when something was actually
-        /// drawn, so an empty item keeps its index. That empty item stays in the dictionary,
-        /// though, so the following ReadyDraw under the same index would collide.
+        /// drawn, so an empty item keeps its index. An item finished with no points removes itself
+        /// through OnPointsEmptyHandler, which frees that index for the following ReadyDraw.
         /// </summary>
         public void FinishDraw()
         {
@@ -263,14 +263,16 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         public void QuitDraw()
         {
-            // Clears every item, archived ones included, and resets the index to zero.
-            _currentGroupIndex = 0;
+            // Clears every item, archived ones included, and seeds the index past the saved groups
+            // again, as Start does; archived items are generated anew when archiving is enabled.
+            _currentGroupIndex = MeasureController.Instance.GetCurrentGroupIndex() + 1;
             foreach (var item in _measurerItemDic)
             {
                 Destroy(item.Value.gameObject);
             }
             
             _measurerItemDic.Clear();
+            _archivingMeasureItemGenerated = false;
 
             MeasureType = MeasureType.None;
         }
@@ -305,11 +307,11 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         public bool DeletePolygon(int groupIndex)
         {
-            // Destroys the item's object but leaves the dictionary entry in place.
             var hasItem = _measurerItemDic.TryGetValue(groupIndex, out var measurerItem);
             if (hasItem)
             {
                 Destroy(measurerItem.gameObject);
+                _measurerItemDic.Remove(groupIndex);
                 return true;
             }
 

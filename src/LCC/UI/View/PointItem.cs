@@ -72,6 +72,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         public override void SetPos(int index, Vector3 pos)
         {
+            _pos = pos;
             transform.localPosition = pos; 
         }
 
