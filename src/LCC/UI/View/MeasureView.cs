@@ -75,7 +75,7 @@ namespace DordaTra.LCC.UI.View
                 switch (_measureType)
                 {
                     case MeasureType.None:
-                        m_MeasureDistanceBgImg.gameObject.SetActive(true);
+                        m_MeasureDistanceBgImg.gameObject.SetActive(false);
                         m_MeasureAreaBgImg.gameObject.SetActive(false);
 
                         // With no tool, scene raycasts and scroll-on-UI are turned off and the
