@@ -38,6 +38,9 @@ namespace LCC.Tests
             Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<SceneLoadingView>() == null, 15f));
 
             Assert.NotNull(UIMgr.Instance.GetView<ToolBarView>());
+            // The first start opens the help with its toggle.
+            Assert.Contains("m_HelpTgl [toggle on]", _runner.Screen());
+            Assert.Contains("m_HelpPanel/m_HelpCloseBtn [button]", _runner.Screen());
             var collision = UnityEngine.Object.FindObjectOfType<MeshCollider>();
             // Two faces, each kept both ways round.
             Assert.Equal(12, collision.sharedMesh.triangles.Length);
@@ -86,6 +89,36 @@ namespace LCC.Tests
             _runner.Input("click tool_bar_view/m_OpenFileBtn");
             Assert.True(_runner.RunUntil(() => NewestInHistory() == third));
             Assert.Contains("dialog: Open file: Select LCC", _runner.Output);
+        }
+
+        [Fact]
+        public void CancelledPlyWarningAndCancelledPathConfirmLeaveNothingBehindForTheOpenFileButton()
+        {
+            string first = TestScene.Make(_runner.NewFolder("one"));
+            string second = TestScene.Make(_runner.NewFolder("two"));
+            string ply = Path.Combine(_runner.NewFolder("ply"), "cloud.ply");
+            File.WriteAllText(ply, "ply");
+            _runner.Start(Studio(first));
+            Assert.True(_runner.RunUntil(() => NewestInHistory() == first));
+            Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<SceneLoadingView>() == null, 15f));
+
+            // A PLY picked with the open-file button, its warning cancelled: the capture cover goes.
+            _runner.Answer(ply);
+            _runner.Input("click tool_bar_view/m_OpenFileBtn");
+            Assert.True(_runner.RunUntil(() => UIMgr.Instance.GetView<MessageBoxView>() != null));
+            _runner.Run(0.1f);
+            _runner.Input("click message_box_view/m_CancelBtn");
+            _runner.Run(0.5f);
+            Assert.Null(UIMgr.Instance.GetView<CaptureView>());
+
+            // Path confirm while measuring, its quit question cancelled: a later open-file load
+            // does not try the field's path as well.
+            _runner.Input("click tool_bar_view/m_MeatureBtn", "type tool_bar_view/m_FilePathInputField two/scene.lcc",
+                "click tool_bar_view/m_PathConfirmBtn", "click message_box_view/m_CancelBtn");
+            _runner.Answer(second);
+            _runner.Input("click tool_bar_view/m_OpenFileBtn");
+            Assert.True(_runner.RunUntil(() => NewestInHistory() == second));
+            Assert.DoesNotContain("m_ErrorMsgTMP", _runner.Screen());
         }
 
         [Fact]

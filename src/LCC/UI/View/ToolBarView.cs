@@ -258,10 +258,11 @@ namespace DordaTra.LCC.UI.View
         private void OnEnable()
         {
             // On the very first launch the help panel opens automatically; the saved flag then
-            // stops it from opening again.
+            // stops it from opening again. The handler is called directly because the toggle's
+            // listener is only added in Start, after this first OnEnable.
             if (AppMgr.Instance.SavedFirstOpen <= 0)
             {
-                m_HelpTgl.isOn = true;
+                OnHelpClickHandler(true);
                 AppMgr.Instance.SavedFirstOpen = 1;
             }
             m_ToolBarSettingsPanel.gameObject.SetActive(m_SettingsTgl.isOn);
@@ -405,6 +406,7 @@ namespace DordaTra.LCC.UI.View
             AppMgr.Instance.OnLCCModeChangedHandler -= OnLCCModeChangedHandler;
             MeasureController.Instance.OnMeasureTypeChangedHandler -= MeasureTypeChangedHandler;
             LCCCtrlMgr.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
+            LCCCtrlMgr.Instance.OnLCCLoadCompleteHandler -= InitializeLCCModeStatus;
             DordaTra.Common.Observers.Facade.Instance?.RemoveObserver("ui/measure/measure_view", OnViewChangedHandler);
             DordaTra.Common.Observers.Facade.Instance?.RemoveObserver("ui/mark/mark_view", OnViewChangedHandler);
             AppMgr.Instance.OnCameraOperateHandler -= OnCameraOperateHandler;
@@ -708,7 +710,7 @@ namespace DordaTra.LCC.UI.View
             }
 
             // An active measure or mark session must be quit first; the load is stored as the
-            // follow-up action and runs only when the user confirms quitting.
+            // follow-up action and runs only when the user confirms quitting (cancel drops it).
             if (MeasureController.Instance.IsMeasuring)
             {
                 _quitMeasureAction = OnInputFilePathConfirmHandler;
@@ -717,7 +719,7 @@ namespace DordaTra.LCC.UI.View
                     LocalizationManager.GetTranslation("MEASURE_QUIT"), 
                     LocalizationManager.GetTranslation("MEASURE_QUIT_TIP"), 
                     QuitMeasureHandler, 
-                    null);
+                    () => _quitMeasureAction = null);
             }
             else if (MarkController.Instance.isMarking)
             {
@@ -727,7 +729,7 @@ namespace DordaTra.LCC.UI.View
                     LocalizationManager.GetTranslation("MARK_QUIT"), 
                     LocalizationManager.GetTranslation("MARK_QUIT_TIP"), 
                     QuitMarkHandler, 
-                    null);
+                    () => _quitMarkAction = null);
             }
             else
             {
@@ -788,7 +790,7 @@ namespace DordaTra.LCC.UI.View
         {
             HideErrorMsg();
             // A capture is shown before the file dialog opens, and HideCapture is called when
-            // LoadFile returns false.
+            // LoadFile returns false or the PLY warning is cancelled.
             CaptureController.Instance.ShowCapture(OpenFileHandler);
         }
 
@@ -814,7 +816,7 @@ namespace DordaTra.LCC.UI.View
                             CaptureController.Instance.HideCapture();
                         }
                     },
-                    null);
+                    CaptureController.Instance.HideCapture);
                 }
                 else
                 {
@@ -853,6 +855,8 @@ namespace DordaTra.LCC.UI.View
             // Each call hides the message when its own delay ends, so an earlier call can clear a
             // later message before that one's five seconds are over.
             await Task.Delay(ERROR_MSG_MAX_DURATION);
+            // The view may have been destroyed during the delay.
+            if (this == null) return;
             HideErrorMsg();
         }
 
