@@ -73,11 +73,25 @@ namespace LCC.Tests
             Assert.Contains("m_DoorNameTMP \"Hall\"", _runner.Screen());
         }
 
+        [Fact]
+        public void ALinkThatDoesNotJoinTheSpaceGetsNoDoor()
+        {
+            OpenProject(strayLink: true);
+            int exceptions = 0;
+            Application.LogCallback count = (message, stack, type) => exceptions += type == LogType.Exception ? 1 : 0;
+            Application.logMessageReceived += count;
+            // Turned round to face the hall's centre, where such a link's door would stand.
+            _runner.Input("mouse 300 540 down", "mouse 900 540", "mouse 900 540 up");
+            _runner.Run(0.5f);
+            Application.logMessageReceived -= count;
+            Assert.Equal(0, exceptions);
+        }
+
         /// <summary>
         /// Makes a project of two spaces, Hall (the master) and Room, joined by one link, and opens
         /// its transition.lct with the start view's select button.
         /// </summary>
-        private string OpenProject()
+        private string OpenProject(bool strayLink = false)
         {
             string dir = _runner.NewFolder("project");
             var level = new JArray(0.70710678, 0, 0, 0.70710678);
@@ -102,6 +116,8 @@ namespace LCC.Tests
                     ["type"] = guid == Hall ? "master" : "slave", ["guid"] = guid, ["name"] = name,
                     ["lccFileName"] = "scene.lcc", ["thumbnail"] = "thumb.png", ["links"] = new JArray(link)
                 });
+                // A link between two other spaces, listed with the hall's.
+                if (strayLink && guid == Hall) ((JArray)spaces.Last["links"]).Add(new JObject { ["from"] = "attic-guid", ["to"] = "cellar-guid" });
             }
             string lct = Path.Combine(dir, "transition.lct");
             File.WriteAllText(lct, new JObject { ["transitions"] = spaces }.ToString());

@@ -198,6 +198,10 @@ namespace DordaTra.LCC.UI.View
                 for (int i = 0, size = transitionSpace.links.Count; i < size; i++)
                 {
                     var door = transitionSpace.links[i].GetDoor(transitionSpace.guid);
+                    // A link that does not join this space gives a door with no guid, which gets
+                    // no marker.
+                    if (string.IsNullOrEmpty(door.guid))
+                        continue;
                     // door.position is converted to world space in place, so stored positions are
                     // world coordinates from here on.
                     door.position = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(door.position);
@@ -221,7 +225,8 @@ namespace DordaTra.LCC.UI.View
 
         private DoorItem GenerateDoor(Door door)
         {
-            // A door with no guid yields null, and callers still add that null to _doorItemDic.
+            // A door with no guid yields null; GenerateDoors skips such doors before they reach
+            // here.
             if (string.IsNullOrEmpty(door.guid))
                 return default;
             var doorItem =
