@@ -91,6 +91,16 @@ namespace LCC.Tests
             Assert.Contains("m_EditRoot/m_MoveBtn [button]", _runner.Screen());
             Drag(start + new Vector3(0.6f, 0f, 0f), start + new Vector3(1.6f, 0f, 0f));
             Assert.True(Vector3.Distance(start + Vector3.right, Lcc.Position) < 1e-3f, Lcc.Position.ToString());
+
+            // Rotate picked, then the editor hidden and shown: it is back in Move, so Rotate picks
+            // the rotation handle again instead of removing it.
+            _runner.Input("click ply_view/m_RotateBtn", "click tool_bar_view/m_MeatureBtn", "click tool_bar_view/m_MeatureBtn");
+            _runner.Run(0.5f);
+            _runner.Input("click ply_view/m_RotateBtn");
+            rotation = Lcc.Rotation;
+            start = Lcc.Position;
+            Drag(start + new Vector3(0f, 0.6f, 0f), start + new Vector3(0.3f, 0.6f, 0f));
+            Assert.True(Quaternion.Angle(rotation, Lcc.Rotation) > 5f);
         }
 
         /// <summary>A GLB of one triangle whose bounds are centred at (1.5, 0.5, 0), off its origin.</summary>

@@ -125,8 +125,12 @@ namespace DordaTra.LCC.UI.View
             if (show)
             {
                 // The handle is attached to the scene object's transform, so dragging it moves the
-                // whole point cloud.
+                // whole point cloud. CreateAxis gives it Move, so the buttons show Move again.
                 CreateAxis();
+                _isMove = true;
+                _isRotate = false;
+                m_MoveSelectedImg.gameObject.SetActive(true);
+                m_RotateSelectedImg.gameObject.SetActive(false);
 
                 m_EditRoot.gameObject.SetActive(true);
             }
