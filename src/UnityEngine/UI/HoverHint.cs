@@ -42,11 +42,15 @@ namespace UnityEngine.UI
 
         private void OnDisable()
         {
-            // Hides the hint when this component is disabled, so it does not stay visible with no
+            // Hides both hints when this component is disabled, so neither stays visible with no
             // exit event to clear it.
             if (m_HideHitWhenHide)
             {
                 hint.SetActive(false);
+                if (m_Hint_On)
+                {
+                    m_Hint_On.SetActive(false);
+                }
             }
         }
 

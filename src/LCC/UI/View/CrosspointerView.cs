@@ -114,7 +114,7 @@ namespace DordaTra.LCC.UI.View
 
         private void OnDestroy()
         {
-
+            Destroy(_texture2DTemp);
         }
 
         public void CrosspointerToggleAnim()

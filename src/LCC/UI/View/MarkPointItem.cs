@@ -123,6 +123,8 @@ namespace DordaTra.LCC.UI.View
 
         private void OnDestroy()
         {
+            // A marker destroyed before its Start has no hover or button to unsubscribe.
+            if (_hover == null) return;
             _hover.onPointerEnter.RemoveListener(OnPointEnterHandler);
             _hover.onPointerExit.RemoveListener(OnPointExitHandler);
             _btn.onClick.RemoveListener(OnSelectBtnClickHandler);
