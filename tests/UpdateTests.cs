@@ -84,11 +84,11 @@ namespace LCC.Tests
             File.WriteAllBytes(zip, new byte[0]);
             _server.Start(0, "1.0.0", zip);
             var codes = new List<int>();
-            NetworkUtility.CreateGetTTPRequest<VersionData>(r => codes.Add(r.code), _server.Url + "missing",
+            NetworkUtility.CreateGetHTTPRequest<VersionData>(r => codes.Add(r.code), _server.Url + "missing",
                 new Dictionary<string, string> { { "a", "1" } }).Send();
             Assert.True(_runner.RunUntil(() => codes.Count == 1));
             // The empty zip: a 200 with an empty body.
-            NetworkUtility.CreateGetTTPRequest<VersionData>(r => codes.Add(r.code), _server.DownloadUrl).Send();
+            NetworkUtility.CreateGetHTTPRequest<VersionData>(r => codes.Add(r.code), _server.DownloadUrl).Send();
             Assert.True(_runner.RunUntil(() => codes.Count == 2, 5f));
             _server.Stop();
             NetworkUtility.CreatePostHTTPRequest<VersionData>(r => codes.Add(r.code), _server.Url + "check",

@@ -23,7 +23,7 @@ namespace DordaTra.LCC.Network
             request.SetHeader("Content-Type", "application/json; charset=utf-8");
         }
 
-        private static HTTPRequest CreateGetTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
+        private static HTTPRequest CreateGetHTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
         {
             HTTPRequest httpRequest = HTTPRequest.CreateGet(url, (HTTPRequest req, HTTPResponse resp) =>
             {
@@ -110,7 +110,7 @@ namespace DordaTra.LCC.Network
             return httpRequest;
         }
 
-        public static HTTPRequest CreateGetTTPRequest<T>(Action<ApiResult<T>> onRequestFinished,
+        public static HTTPRequest CreateGetHTTPRequest<T>(Action<ApiResult<T>> onRequestFinished,
             string api, Dictionary<string, string> paramDic = null)
         {
             // Values are URL encoded, so '&', '=' or spaces in them stay part of the value.
@@ -130,7 +130,7 @@ namespace DordaTra.LCC.Network
                 Debugger.Log(api + "----param:" + stringBuilder.ToString());
                 api += stringBuilder.ToString();
             }
-            var httpRequest = CreateGetTTPRequest(api, onRequestFinished);
+            var httpRequest = CreateGetHTTPRequest(api, onRequestFinished);
             // The same 30 second limit is used for connecting and for the whole request.
             TimeSpan timeSpan = TimeSpan.FromSeconds(30);
             httpRequest.TimeoutSettings.ConnectTimeout = timeSpan;
