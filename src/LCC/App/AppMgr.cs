@@ -266,7 +266,7 @@ namespace DordaTra.LCC.App
                 {
                     // The texture is taken from the frame buffer only when it is turned on.
                     // Turning it off leaves CamereTexture pointing at the last texture.
-                    CamereTexture = m_CameraFrameBuffer.camereTexture;
+                    CamereTexture = m_CameraFrameBuffer.cameraTexture;
                 }
             }
         }

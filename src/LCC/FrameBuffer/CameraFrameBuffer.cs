@@ -3,7 +3,7 @@ using UnityEngine;
 namespace DordaTra.LCC.FrameBuffer
 {
     /// <summary>
-    /// When frameBufferable is set, each rendered frame is also copied into camereTexture.
+    /// When frameBufferable is set, each rendered frame is also copied into cameraTexture.
     /// </summary>
     public class CameraFrameBuffer : MonoBehaviour
     {
@@ -18,30 +18,30 @@ namespace DordaTra.LCC.FrameBuffer
                 // again.
                 if (_frameBufferable == value) return;
                 _frameBufferable = value;
-                if (_frameBufferable && camereTexture == null)
+                if (_frameBufferable && cameraTexture == null)
                 {
                     // Sized to the screen at enable time only. A later resize is not followed.
-                    camereTexture =
+                    cameraTexture =
                         RenderTexture.GetTemporary(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
                 }
                 else
                 {
-                    if (camereTexture)
+                    if (cameraTexture)
                     {
-                        RenderTexture.ReleaseTemporary(camereTexture);
+                        RenderTexture.ReleaseTemporary(cameraTexture);
                     }
-                    camereTexture = null;
+                    cameraTexture = null;
                 }
             }
         }
         
-        public RenderTexture camereTexture { get; private set; }
+        public RenderTexture cameraTexture { get; private set; }
 
         private void OnDestroy()
         {
-            if (camereTexture)
+            if (cameraTexture)
             {
-                RenderTexture.ReleaseTemporary(camereTexture);
+                RenderTexture.ReleaseTemporary(cameraTexture);
             }
         }
 
@@ -53,7 +53,7 @@ namespace DordaTra.LCC.FrameBuffer
         {
             if (frameBufferable)
             {
-                Graphics.Blit(src, camereTexture);
+                Graphics.Blit(src, cameraTexture);
             }
 
             Graphics.Blit(src, dest);
