@@ -62,14 +62,14 @@ namespace DordaTra.LCC.Monomer
         private OBBInfo LoadOBBInfo()
         {
             string json = LCCCtrlMgr.Instance.BaseDir + "/obj_obb_labeled.json";
-            OBBInfo textureInfo = new OBBInfo();
+            OBBInfo obbInfo = new OBBInfo();
             try
             {
                 if (System.IO.File.Exists(json))
                 {
                     string info = System.IO.File.ReadAllText(json, System.Text.Encoding.UTF8);
-                    textureInfo.ObbDatas = JsonConvert.DeserializeObject<List<OBBData>>(info);
-                    return textureInfo;
+                    obbInfo.ObbDatas = JsonConvert.DeserializeObject<List<OBBData>>(info);
+                    return obbInfo;
                 }
                 else
                 {
@@ -81,7 +81,7 @@ namespace DordaTra.LCC.Monomer
                 Debugger.LogError("read obb file " + json + " fail!");
                 Debugger.LogException(e);
             }
-            return textureInfo;
+            return obbInfo;
         }
 
         public void GenerateElements()
