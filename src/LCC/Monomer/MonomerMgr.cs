@@ -61,24 +61,24 @@ namespace DordaTra.LCC.Monomer
         /// </summary>
         private OBBInfo LoadOBBInfo()
         {
-            string json = LCCCtrlMgr.Instance.BaseDir + "/obj_obb_labeled.json";
+            string path = LCCCtrlMgr.Instance.BaseDir + "/obj_obb_labeled.json";
             OBBInfo obbInfo = new OBBInfo();
             try
             {
-                if (System.IO.File.Exists(json))
+                if (System.IO.File.Exists(path))
                 {
-                    string info = System.IO.File.ReadAllText(json, System.Text.Encoding.UTF8);
+                    string info = System.IO.File.ReadAllText(path, System.Text.Encoding.UTF8);
                     obbInfo.ObbDatas = JsonConvert.DeserializeObject<List<OBBData>>(info);
                     return obbInfo;
                 }
                 else
                 {
-                    Debugger.LogWarning("obb file " + json + " is not exists!");
+                    Debugger.LogWarning("obb file " + path + " is not exists!");
                 }
             }
             catch (Exception e)
             {
-                Debugger.LogError("read obb file " + json + " fail!");
+                Debugger.LogError("read obb file " + path + " fail!");
                 Debugger.LogException(e);
             }
             return obbInfo;
