@@ -379,7 +379,7 @@ namespace DordaTra.LCC.Model
         /// The parameter is the other space's guid. It removes the first link between this space
         /// and that guid, in either direction.
         /// </summary>
-        public void RemoveLink(string toGuid)
+        public void RemoveLink(string otherGuid)
         {
             if (links == null || links.Count == 0) return;
 
@@ -387,7 +387,7 @@ namespace DordaTra.LCC.Model
             for (int i = 0, l = links.Count; i < l; i++)
             {
                 Link link = links[i];
-                if (link.to == guid && link.from == toGuid || link.from == guid && link.to == toGuid)
+                if (link.to == guid && link.from == otherGuid || link.from == guid && link.to == otherGuid)
                 {
                     existIndex = i;
                     break;
