@@ -25,7 +25,7 @@ namespace DordaTra.LCC.Network
 
         private static HTTPRequest CreateGetHTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
         {
-            HTTPRequest httpRequest = HTTPRequest.CreateGet(url, (HTTPRequest req, HTTPResponse resp) =>
+            return HTTPRequest.CreateGet(url, (HTTPRequest req, HTTPResponse resp) =>
             {
                 // A null response means no HTTP status arrived (timeout, abort or connection
                 // failure); it is reported as code 500 so callers see a failure code rather than
@@ -67,14 +67,13 @@ namespace DordaTra.LCC.Network
                         break;
                 }
             });
-            return httpRequest;
         }
 
         private static HTTPRequest CreatePostHTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
         {
             // Same result handling as the GET builder: null response maps to 500, success statuses
             // are parsed, others carry the status as code.
-            HTTPRequest httpRequest = HTTPRequest.CreatePost(url, (HTTPRequest req, HTTPResponse resp) =>
+            return HTTPRequest.CreatePost(url, (HTTPRequest req, HTTPResponse resp) =>
             {
                 if (resp == null)
                 {
@@ -107,7 +106,6 @@ namespace DordaTra.LCC.Network
                         break;
                 }
             });
-            return httpRequest;
         }
 
         public static HTTPRequest CreateGetHTTPRequest<T>(Action<ApiResult<T>> onRequestFinished,
