@@ -427,7 +427,7 @@ namespace DordaTra.LCC.Model
         {
             if (guid == from)
             {
-                Door door = new Door
+                return new Door
                 {
                     guid = guid,
                     link = this,
@@ -437,12 +437,11 @@ namespace DordaTra.LCC.Model
                     viewPosition = fromViewPosition.ToVector3(),
                     viewRotate = fromViewRotate.ToQuaternion()
                 };
-                return door;
             }
             
             if (guid == to)
             {
-                Door door = new Door
+                return new Door
                 {
                     guid = guid,
                     link = this,
@@ -452,7 +451,6 @@ namespace DordaTra.LCC.Model
                     viewPosition = toViewPosition.ToVector3(),
                     viewRotate = toViewRotate.ToQuaternion()
                 };
-                return door;
             }
 
             return new Door();
@@ -464,7 +462,7 @@ namespace DordaTra.LCC.Model
         /// </summary>
         public object Clone()
         {
-            Link clone = new Link
+            return new Link
             {
                 from = this.from, 
                 fromName = this.fromName,
@@ -477,8 +475,6 @@ namespace DordaTra.LCC.Model
                 toViewPosition = this.toViewPosition,
                 toViewRotate = this.toViewRotate
             };
-        
-            return  clone;
         }
     }
     
