@@ -94,7 +94,7 @@ namespace DordaTra.LCC.Config
             Debugger.Log("SaveConfigData path: " + path);
             try
             {
-                Instance.sceneHistoryInfo.version = "1.0.0";
+                Instance.sceneHistoryInfo.version = SceneHistoryInfo.VERSION;
                 // lccInfo
                 Instance.lccInfo.version = LCCInfo.VERSION;
                 // This format must match the string built in NeedReProfileBenchmark exactly, or
