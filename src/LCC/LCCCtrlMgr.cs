@@ -1375,7 +1375,7 @@ namespace DordaTra.LCC
                         _lccAttrs.transform.scale.ToVector3());
                     // The stored TRS is composed under the right-handed Z-up root, then decomposed
                     // so that Position, Rotation and Scale also move the collider root.
-                    MatrixExmatrixnsion.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
+                    MatrixExtension.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
                     Position = position;
                     Rotation = quaternion;
                     Scale = scale;
@@ -1397,7 +1397,7 @@ namespace DordaTra.LCC
                 q = Quaternion.Euler(m_PLYRotation);
             }
             mtx = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-            MatrixExmatrixnsion.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
+            MatrixExtension.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
             Position = position;
             Rotation = quaternion;
             Scale = scale;
@@ -1543,7 +1543,7 @@ namespace DordaTra.LCC
         public Quaternion WorldToLCCObjectSpace(Quaternion quaternion)
         {
             var mtx = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
-            MatrixExmatrixnsion.DecomposeMatrixRotation(transform.worldToLocalMatrix * mtx, out Quaternion quatResult);
+            MatrixExtension.DecomposeMatrixRotation(transform.worldToLocalMatrix * mtx, out Quaternion quatResult);
             return quatResult;
         }
         /// <summary>
@@ -1562,7 +1562,7 @@ namespace DordaTra.LCC
         public Quaternion LCCObjectToWorldSpace(Quaternion quaternion)
         {
             var mtx = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
-            MatrixExmatrixnsion.DecomposeMatrixRotation(transform.localToWorldMatrix * mtx, out Quaternion quatResult);
+            MatrixExtension.DecomposeMatrixRotation(transform.localToWorldMatrix * mtx, out Quaternion quatResult);
             return quatResult;
         }
 

@@ -967,7 +967,7 @@ namespace DordaTra.LCC.App
 	        // place of the bounds center.
 	        if (null != LCCCtrlMgr.Instance.LCCAttrs.clipBox)
 	        {
-		        MatrixExmatrixnsion.DecomposeMatrix(LCCCtrlMgr.Instance.LocalToWorldMatrix * LCCCtrlMgr.Instance.LCCAttrs.clipBox.GenerateTRS(), out Vector3 position, out Quaternion rotation, out Vector3 scale);
+		        MatrixExtension.DecomposeMatrix(LCCCtrlMgr.Instance.LocalToWorldMatrix * LCCCtrlMgr.Instance.LCCAttrs.clipBox.GenerateTRS(), out Vector3 position, out Quaternion rotation, out Vector3 scale);
 		        lookAt = position;
 	        }
 	        // The radius is the current distance to the target, so the camera stays where it is
@@ -1395,7 +1395,7 @@ namespace DordaTra.LCC.App
             // m_RightHandZUpTrans is applied before the rotation is extracted.
             var transMatrix = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
             
-            MatrixExmatrixnsion.DecomposeMatrixRotation(m_RightHandZUpTrans.worldToLocalMatrix * transMatrix, out var t);
+            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.worldToLocalMatrix * transMatrix, out var t);
             
             return t;
         }
@@ -1410,7 +1410,7 @@ namespace DordaTra.LCC.App
         {
             var transMatrix = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
             
-            MatrixExmatrixnsion.DecomposeMatrixRotation(m_RightHandZUpTrans.localToWorldMatrix * transMatrix, out var t);
+            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.localToWorldMatrix * transMatrix, out var t);
             
             return t;
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace DordaTra.LCC
 {
-    public static class MatrixExmatrixnsion
+    public static class MatrixExtension
     {
         /// <summary>
         /// Splits a TRS matrix so that Matrix4x4.TRS(position, rotation, scale) gives it back; a
