@@ -1794,8 +1794,8 @@ namespace DordaTra.LCC
                 Destroy(_collisionTrans.gameObject);
             }
             //----生成碰撞体
-            GameObject collisionTrans = new GameObject("collision");
-            _collisionTrans = collisionTrans.transform;
+            GameObject collisionObject = new GameObject("collision");
+            _collisionTrans = collisionObject.transform;
             _collisionTrans.SetParent(m_ColliderRoot, false);
             var mesh = new Mesh();
             mesh.vertices = vertices;
@@ -1804,14 +1804,14 @@ namespace DordaTra.LCC
             mesh.triangles = indices;
             mesh.RecalculateBounds();
             mesh.RecalculateNormals();
-            collisionTrans.AddComponent<MeshFilter>().mesh = mesh;
-            var mrer = collisionTrans.AddComponent<MeshRenderer>();
-            mrer.material = m_ColliderMat;
-            var collider = collisionTrans.AddComponent<MeshCollider>();
+            collisionObject.AddComponent<MeshFilter>().mesh = mesh;
+            var meshRenderer = collisionObject.AddComponent<MeshRenderer>();
+            meshRenderer.material = m_ColliderMat;
+            var collider = collisionObject.AddComponent<MeshCollider>();
             collider.cookingOptions = MeshColliderCookingOptions.CookForFasterSimulation | MeshColliderCookingOptions.EnableMeshCleaning | MeshColliderCookingOptions.WeldColocatedVertices;
             // The renderer is kept only so the mesh can be shown for debugging. It is hidden, and
             // only the MeshCollider is used.
-            mrer.enabled = false;
+            meshRenderer.enabled = false;
             HasCollision = true;
         }
     }
