@@ -1326,10 +1326,10 @@ namespace DordaTra.LCC
         /// <summary>
         /// set crack repair on
         /// </summary>
-        /// <param name="crash"></param>
-        public void SetCrack(bool crash)
+        /// <param name="crackRepair"></param>
+        public void SetCrack(bool crackRepair)
         {
-            m_renderer.SetCrack(crash);
+            m_renderer.SetCrack(crackRepair);
         }
 
         /// <summary>
