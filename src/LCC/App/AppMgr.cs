@@ -973,8 +973,8 @@ namespace DordaTra.LCC.App
 	        // The radius is the current distance to the target, so the camera stays where it is
 	        // and only aims at the target.
 	        float distance = Vector3.Distance(CameraPos, lookAt);
-	        Quaternion rotation1 = Quaternion.LookRotation(lookAt - CameraPos);
-	        SetOrbitCameraTransform(lookAt, rotation1, distance);
+	        Quaternion lookRotation = Quaternion.LookRotation(lookAt - CameraPos);
+	        SetOrbitCameraTransform(lookAt, lookRotation, distance);
         }
 
         /// <summary>
@@ -1395,9 +1395,9 @@ namespace DordaTra.LCC.App
             // m_RightHandZUpTrans is applied before the rotation is extracted.
             var transMatrix = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
             
-            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.worldToLocalMatrix * transMatrix, out var t);
+            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.worldToLocalMatrix * transMatrix, out var rotation);
             
-            return t;
+            return rotation;
         }
 
         public Vector3 ToLeftHand(Vector3 point)
@@ -1410,9 +1410,9 @@ namespace DordaTra.LCC.App
         {
             var transMatrix = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
             
-            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.localToWorldMatrix * transMatrix, out var t);
+            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.localToWorldMatrix * transMatrix, out var rotation);
             
-            return t;
+            return rotation;
         }
 
         #region screenShoot
