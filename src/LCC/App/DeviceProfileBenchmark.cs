@@ -64,42 +64,42 @@ namespace DordaTra.LCC.App
         /// </summary>
         public void RunFullBenchmark()
         {
-            foreach (var whiteList in m_UltraWhiteList)
+            foreach (var deviceName in m_UltraWhiteList)
             {
-                if (!SystemInfo.graphicsDeviceName.Contains(whiteList)) 
+                if (!SystemInfo.graphicsDeviceName.Contains(deviceName)) 
                     continue;
                 
-                Debugger.LogGreen($"deviceName：{whiteList}在白名单中，直接使用质量模式");
+                Debugger.LogGreen($"deviceName：{deviceName}在白名单中，直接使用质量模式");
                 ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.Ultra);
                 return;
             }
             
-            foreach (var whiteList in m_BalanceHighWhiteList)
+            foreach (var deviceName in m_BalanceHighWhiteList)
             {
-                if (!SystemInfo.graphicsDeviceName.Contains(whiteList)) 
+                if (!SystemInfo.graphicsDeviceName.Contains(deviceName)) 
                     continue;
                 
-                Debugger.LogGreen($"deviceName：{whiteList}在白名单中，直接使用高平衡模式");
+                Debugger.LogGreen($"deviceName：{deviceName}在白名单中，直接使用高平衡模式");
                 ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.BalanceHigh);
                 return;
             }
             
-            foreach (var whiteList in m_BalanceWhiteList)
+            foreach (var deviceName in m_BalanceWhiteList)
             {
-                if (!SystemInfo.graphicsDeviceName.Contains(whiteList)) 
+                if (!SystemInfo.graphicsDeviceName.Contains(deviceName)) 
                     continue;
                 
-                Debugger.LogGreen($"deviceName：{whiteList}在白名单中，直接使用平衡模式");
+                Debugger.LogGreen($"deviceName：{deviceName}在白名单中，直接使用平衡模式");
                 ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.Balance);
                 return;
             }
             
-            foreach (var whiteList in m_BalanceLowWhiteList)
+            foreach (var deviceName in m_BalanceLowWhiteList)
             {
-                if (!SystemInfo.graphicsDeviceName.Contains(whiteList)) 
+                if (!SystemInfo.graphicsDeviceName.Contains(deviceName)) 
                     continue;
                 
-                Debugger.LogGreen($"deviceName：{whiteList}在白名单中，直接使用低平衡模式");
+                Debugger.LogGreen($"deviceName：{deviceName}在白名单中，直接使用低平衡模式");
                 ProfileBenchmarkFinishedHandler?.Invoke(RenderQualityType.BalanceLow);
                 return;
             }
