@@ -87,9 +87,9 @@ namespace DordaTra.LCC.App
             Debugger.Log("lcc sdk version:" + LCCCtrlMgr.Instance.GetLCCSDKVersion());
             Com.Unity.Common.Utils.Loom.Initialize();
             string loadPath = string.Empty;
-            string[] arg = Environment.GetCommandLineArgs();
+            string[] commandLineArgs = Environment.GetCommandLineArgs();
             bool isAutoCheckUpdate = true;
-            foreach (string item in arg)
+            foreach (string item in commandLineArgs)
             {
                 Debugger.Log("studio arg:" + item);
                 // Arguments that start with "type" carry '|'-separated settings, for example type,
