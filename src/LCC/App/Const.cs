@@ -61,7 +61,7 @@ namespace DordaTra.LCC.App
         public const string MASTER = "master";
         public const string SLAVE = "slave";
 
-        public const string LLC_TEMP_DIR = "lccdata";
+        public const string LCC_TEMP_DIR = "lccdata";
         /// <summary>
         /// 15 * 1000 * 1000 = 15,000,000, which is well inside the int range.
         /// </summary>
