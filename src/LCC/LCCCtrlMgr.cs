@@ -980,8 +980,7 @@ namespace DordaTra.LCC
         /// <returns></returns>
         public DataType GetDataType()
         {
-            var type = m_renderer.GetDataType();
-            return type;
+            return m_renderer.GetDataType();
         }
 
         /// <summary>

@@ -343,8 +343,7 @@ namespace DordaTra.LCC.Controller
             float fieldOfViewRad = fieldOfView * Mathf.Deg2Rad;
             float mappingRange = 2 * distance * Mathf.Tan(fieldOfViewRad / 2);
             
-            float scale = (200f / Screen.height) * mappingRange;
-            return scale;
+            return (200f / Screen.height) * mappingRange;
         }
     }
 }
