@@ -320,7 +320,7 @@ namespace DordaTra.LCC.App
                     FileInfo tempFile = fileInfos[i];
                     DateTime createTime = tempFile.CreationTime;
                     TimeSpan ts = new TimeSpan(todayTime.Ticks - createTime.Ticks);
-                    if (ts.Days > 29)
+                    if (ts.Days >= Const.LOG_KEEP_DURATION)
                     {
                         tempFile.Delete();
                     }

@@ -148,7 +148,7 @@ namespace DordaTra.LCC.Controller
             role.transform.position = RolePos;
             role.transform.rotation = RoleRotation;
             role.tag = "Player";
-            role.gameObject.layer = 6;
+            role.gameObject.layer = (int)LayerType.Player;
             role.AutoMoveCompleteHandler += OnRoleAutoMoveCompleteHandler;
 
             _roleTargetMouseListener = GameObjectExtension.GenerateCopy(m_RoleTargetTemplate, transform);
