@@ -1357,11 +1357,11 @@ namespace DordaTra.LCC
                         if (_lccAttrs.version == "1.0")
                         {
                             // PLY Incorrect handling of 1.0 scaling Data
-                            var scale1 = _lccAttrs.transform.scale.ToVector3();
+                            var storedScale = _lccAttrs.transform.scale.ToVector3();
                             // This matches a 1.0 transform whose y scale truncates to -1 while x
                             // is exactly 1 and z truncates to 1. Only that y component is flipped
                             // back to 1, and this happens before the matrix is built from it.
-                            if (scale1.x == 1f && (int)scale1.y == -1 && (int)scale1.z == 1f)
+                            if (storedScale.x == 1f && (int)storedScale.y == -1 && (int)storedScale.z == 1f)
                             {
                                 _lccAttrs.transform.scale[1] = 1f;
                             }
