@@ -980,8 +980,7 @@ namespace DordaTra.LCC
         /// <returns></returns>
         public DataType GetDataType()
         {
-            var type = m_renderer.GetDataType();
-            return type;
+            return m_renderer.GetDataType();
         }
 
         /// <summary>
@@ -1326,10 +1325,10 @@ namespace DordaTra.LCC
         /// <summary>
         /// set crack repair on
         /// </summary>
-        /// <param name="crash"></param>
-        public void SetCrack(bool crash)
+        /// <param name="crackRepair"></param>
+        public void SetCrack(bool crackRepair)
         {
-            m_renderer.SetCrack(crash);
+            m_renderer.SetCrack(crackRepair);
         }
 
         /// <summary>
@@ -1358,11 +1357,11 @@ namespace DordaTra.LCC
                         if (_lccAttrs.version == "1.0")
                         {
                             // PLY Incorrect handling of 1.0 scaling Data
-                            var scale1 = _lccAttrs.transform.scale.ToVector3();
+                            var storedScale = _lccAttrs.transform.scale.ToVector3();
                             // This matches a 1.0 transform whose y scale truncates to -1 while x
                             // is exactly 1 and z truncates to 1. Only that y component is flipped
                             // back to 1, and this happens before the matrix is built from it.
-                            if (scale1.x == 1f && (int)scale1.y == -1 && (int)scale1.z == 1f)
+                            if (storedScale.x == 1f && (int)storedScale.y == -1 && (int)storedScale.z == 1f)
                             {
                                 _lccAttrs.transform.scale[1] = 1f;
                             }
@@ -1375,7 +1374,7 @@ namespace DordaTra.LCC
                         _lccAttrs.transform.scale.ToVector3());
                     // The stored TRS is composed under the right-handed Z-up root, then decomposed
                     // so that Position, Rotation and Scale also move the collider root.
-                    MatrixExmatrixnsion.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
+                    MatrixExtension.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
                     Position = position;
                     Rotation = quaternion;
                     Scale = scale;
@@ -1397,7 +1396,7 @@ namespace DordaTra.LCC
                 q = Quaternion.Euler(m_PLYRotation);
             }
             mtx = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-            MatrixExmatrixnsion.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
+            MatrixExtension.DecomposeMatrix(AppMgr.Instance.RightHandZUpTrans.localToWorldMatrix * mtx, out position, out quaternion, out scale);
             Position = position;
             Rotation = quaternion;
             Scale = scale;
@@ -1486,7 +1485,7 @@ namespace DordaTra.LCC
             {
                 // A release counts as a click only if it is shorter than 0.5 s, at least 0.2 s
                 // after the last raycast or toggle, and within 10 pixels of the press position.
-                if (Time.time - _pressDownTime >= 0.5f)
+                if (Time.time - _pressDownTime >= Const.CLICK_INTERVAL_MAX)
                 {
                     return;
                 }
@@ -1543,7 +1542,7 @@ namespace DordaTra.LCC
         public Quaternion WorldToLCCObjectSpace(Quaternion quaternion)
         {
             var mtx = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
-            MatrixExmatrixnsion.DecomposeMatrixRotation(transform.worldToLocalMatrix * mtx, out Quaternion quatResult);
+            MatrixExtension.DecomposeMatrixRotation(transform.worldToLocalMatrix * mtx, out Quaternion quatResult);
             return quatResult;
         }
         /// <summary>
@@ -1562,7 +1561,7 @@ namespace DordaTra.LCC
         public Quaternion LCCObjectToWorldSpace(Quaternion quaternion)
         {
             var mtx = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
-            MatrixExmatrixnsion.DecomposeMatrixRotation(transform.localToWorldMatrix * mtx, out Quaternion quatResult);
+            MatrixExtension.DecomposeMatrixRotation(transform.localToWorldMatrix * mtx, out Quaternion quatResult);
             return quatResult;
         }
 
@@ -1794,8 +1793,8 @@ namespace DordaTra.LCC
                 Destroy(_collisionTrans.gameObject);
             }
             //----生成碰撞体
-            GameObject collisionTrans = new GameObject("collision");
-            _collisionTrans = collisionTrans.transform;
+            GameObject collisionObject = new GameObject("collision");
+            _collisionTrans = collisionObject.transform;
             _collisionTrans.SetParent(m_ColliderRoot, false);
             var mesh = new Mesh();
             mesh.vertices = vertices;
@@ -1804,14 +1803,14 @@ namespace DordaTra.LCC
             mesh.triangles = indices;
             mesh.RecalculateBounds();
             mesh.RecalculateNormals();
-            collisionTrans.AddComponent<MeshFilter>().mesh = mesh;
-            var mrer = collisionTrans.AddComponent<MeshRenderer>();
-            mrer.material = m_ColliderMat;
-            var collider = collisionTrans.AddComponent<MeshCollider>();
+            collisionObject.AddComponent<MeshFilter>().mesh = mesh;
+            var meshRenderer = collisionObject.AddComponent<MeshRenderer>();
+            meshRenderer.material = m_ColliderMat;
+            var collider = collisionObject.AddComponent<MeshCollider>();
             collider.cookingOptions = MeshColliderCookingOptions.CookForFasterSimulation | MeshColliderCookingOptions.EnableMeshCleaning | MeshColliderCookingOptions.WeldColocatedVertices;
             // The renderer is kept only so the mesh can be shown for debugging. It is hidden, and
             // only the MeshCollider is used.
-            mrer.enabled = false;
+            meshRenderer.enabled = false;
             HasCollision = true;
         }
     }

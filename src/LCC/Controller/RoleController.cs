@@ -148,7 +148,7 @@ namespace DordaTra.LCC.Controller
             role.transform.position = RolePos;
             role.transform.rotation = RoleRotation;
             role.tag = "Player";
-            role.gameObject.layer = 6;
+            role.gameObject.layer = (int)LayerType.Player;
             role.AutoMoveCompleteHandler += OnRoleAutoMoveCompleteHandler;
 
             _roleTargetMouseListener = GameObjectExtension.GenerateCopy(m_RoleTargetTemplate, transform);
@@ -343,8 +343,7 @@ namespace DordaTra.LCC.Controller
             float fieldOfViewRad = fieldOfView * Mathf.Deg2Rad;
             float mappingRange = 2 * distance * Mathf.Tan(fieldOfViewRad / 2);
             
-            float scale = (200f / (float)Screen.height) * mappingRange;
-            return scale;
+            return (200f / Screen.height) * mappingRange;
         }
     }
 }
