@@ -162,7 +162,7 @@ namespace DordaTra.LCC.App
                                     case "input":
                                         if(CaptureController.Instance.Capture)
                                         {
-                                            CaptureController.Instance.Intput = setting.value;
+                                            CaptureController.Instance.Input = setting.value;
                                         }
                                         break;
                                     case "output":

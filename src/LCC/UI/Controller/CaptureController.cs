@@ -93,7 +93,7 @@ namespace DordaTra.LCC.UI.Controller
         public bool Quit { get; set; } = true;
         private ViewInfo _viewInfo;
 
-        public string Intput
+        public string Input
         {
             get => _input;
             set => _input = value;
@@ -146,7 +146,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (Capture)
             {
-                // The batch starts only when Capture is set; viewpoints come from Intput or the
+                // The batch starts only when Capture is set; viewpoints come from Input or the
                 // default view_info.json.
                 _viewInfo = LoadViewInfo();
                 StartCapture();
@@ -235,14 +235,14 @@ namespace DordaTra.LCC.UI.Controller
         public ViewInfo LoadViewInfo()
         {
             string path = string.Empty;
-            if (string.IsNullOrEmpty(Intput))
+            if (string.IsNullOrEmpty(Input))
             {
                 // The single-argument Path.Combine just returns BaseDir.
                 path = Path.Combine(Path.Combine(LCCCtrlMgr.Instance.BaseDir), "view_info.json");
             }
             else
             {
-                path = Intput;
+                path = Input;
             }
             if (File.Exists(path))
             {
