@@ -25,14 +25,14 @@ namespace DordaTra.LCC.UI.Controller
         [Serializable]
         public class ViewData
         {
-            public Vector3Stuct Position;
-            public QuaternionStuct Rotation;
+            public Vector3Struct Position;
+            public QuaternionStruct Rotation;
             public float fov_v;
             public float aspect;
             public string captureImg;
         }
 
-        public struct Vector3Stuct
+        public struct Vector3Struct
         {
             public float x;
             public float y;
@@ -43,14 +43,14 @@ namespace DordaTra.LCC.UI.Controller
                 return new Vector3(x, y, z);
             }
 
-            public Vector3Stuct(float x, float y, float z)
+            public Vector3Struct(float x, float y, float z)
             {
                 this.x = x;
                 this.y = y;
                 this.z = z;
             }
 
-            public Vector3Stuct(Vector3 vector3)
+            public Vector3Struct(Vector3 vector3)
             {
                 x = vector3.x;
                 y = vector3.y;
@@ -58,7 +58,7 @@ namespace DordaTra.LCC.UI.Controller
             }
         }
 
-        public struct QuaternionStuct
+        public struct QuaternionStruct
         {
             public float x;
             public float y;
@@ -70,7 +70,7 @@ namespace DordaTra.LCC.UI.Controller
                 return new Quaternion(x, y, z, w);
             }
 
-            public QuaternionStuct(float x, float y, float z, float w)
+            public QuaternionStruct(float x, float y, float z, float w)
             {
                 this.x = x;
                 this.y = y;
@@ -78,7 +78,7 @@ namespace DordaTra.LCC.UI.Controller
                 this.w = w;
             }
 
-            public QuaternionStuct(Quaternion quaternion)
+            public QuaternionStruct(Quaternion quaternion)
             {
                 x = quaternion.x;
                 y = quaternion.y;
@@ -314,8 +314,8 @@ namespace DordaTra.LCC.UI.Controller
             cameraRotation *= Quaternion.Euler(0, 0, -180);
             var viewData = new ViewData()
             {
-                Position = new Vector3Stuct(AppMgr.Instance.CameraPosRightUpZ),
-                Rotation = new QuaternionStuct(LCCCtrlMgr.Instance.WorldToLCCObjectSpace(cameraRotation)),
+                Position = new Vector3Struct(AppMgr.Instance.CameraPosRightUpZ),
+                Rotation = new QuaternionStruct(LCCCtrlMgr.Instance.WorldToLCCObjectSpace(cameraRotation)),
                 fov_v = AppMgr.Instance.MainCamera.fieldOfView,
                 aspect = AppMgr.Instance.MainCamera.aspect
             };
