@@ -163,8 +163,8 @@ namespace DordaTra.LCC.UI.Controller
                 return;
             }
             // The effect is placed m_VFXDistance metres in front of the camera, 5 m by default.
-            Vector3 cameraPos = AppMgr.Instance.CameraPos + AppMgr.Instance.MainCamera.transform.forward * m_VFXDistance; //相机往前 VFXDistance 距离
-            LCCCtrlMgr.Instance.TriggerVFX(cameraPos);
+            Vector3 vfxPos = AppMgr.Instance.CameraPos + AppMgr.Instance.MainCamera.transform.forward * m_VFXDistance; //相机往前 VFXDistance 距离
+            LCCCtrlMgr.Instance.TriggerVFX(vfxPos);
             StartCoroutine("MockSceneVFXProgressCoroutine");
         }
 

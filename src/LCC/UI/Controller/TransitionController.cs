@@ -123,11 +123,11 @@ namespace DordaTra.LCC.UI.Controller
         public bool OpenTransitionSpace(string guid)
         {
             if (_lccTransition == null) return false;
-            LCCTransitionSpace masterTransitionSpace = _lccTransition.GetTransitionSpace(guid);
-            if (masterTransitionSpace != null)
+            LCCTransitionSpace transitionSpace = _lccTransition.GetTransitionSpace(guid);
+            if (transitionSpace != null)
             {
-                string dir = Path.Combine(TransitionDir, masterTransitionSpace.guid);
-                string filePath = Path.Combine(dir, masterTransitionSpace.lccFileName??"meta.lcc");
+                string dir = Path.Combine(TransitionDir, transitionSpace.guid);
+                string filePath = Path.Combine(dir, transitionSpace.lccFileName??"meta.lcc");
                 if (!File.Exists(filePath))
                 {
                     // 第一次加载的 lcc还不存在
