@@ -278,10 +278,10 @@ namespace DordaTra.LCC.UI.Controller
                 Directory.CreateDirectory(snapshotPath);
             }
             string snapshotImagePath = Path.Combine(snapshotPath, timestamp + ".png");
-            AppMgr.Instance.CaptureCamera(snapshotImagePath, (flag) =>
+            AppMgr.Instance.CaptureCamera(snapshotImagePath, (success) =>
             {
                 // A failed capture (already logged) is not recorded; the next one still runs.
-                if (!flag)
+                if (!success)
                 {
                     complete?.Invoke();
                     return;

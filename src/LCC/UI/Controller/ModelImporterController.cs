@@ -224,9 +224,9 @@ namespace DordaTra.LCC.UI.Controller
             }
             if (_waitingLoadAssetQueue.Count > 0)
             {
-                var m = _waitingLoadAssetQueue.Peek();
+                var modelAsset = _waitingLoadAssetQueue.Peek();
 
-                _loadingAssetQueue.Enqueue(m.id);
+                _loadingAssetQueue.Enqueue(modelAsset.id);
 
                 var mAssetLoaderOptions = AssetLoader.CreateDefaultLoaderOptions(false,false);
                 // Textures stay readable after import.
@@ -235,11 +235,11 @@ namespace DordaTra.LCC.UI.Controller
                 mAssetLoaderOptions.UseUnityNativeTextureLoader = true;
                 mAssetLoaderOptions.ReadEnabled = true;
 
-                var path = m.path;
+                var path = modelAsset.path;
                 // Paths starting with "assets" are taken as relative to the scene base directory.
                 if (path.StartsWith("assets"))
                 {
-                    path =  LCCCtrlMgr.Instance.BaseDir + "/" + m.path;
+                    path =  LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path;
                 }
               
                 LoadModelFromFilePickerAsync(path,
@@ -452,9 +452,9 @@ namespace DordaTra.LCC.UI.Controller
         /// Dequeues the in-flight id and, when it is still the head asset's, the head asset and
         /// reports its failure; then starts the next load.
         /// </summary>
-        private void OnError(IContextualizedError obj)
+        private void OnError(IContextualizedError error)
         {
-            Debugger.LogError($"An error occurred while loading your Model: {obj.GetInnerException()}");
+            Debugger.LogError($"An error occurred while loading your Model: {error.GetInnerException()}");
 
             var id = _loadingAssetQueue.Dequeue();
            
@@ -486,11 +486,11 @@ namespace DordaTra.LCC.UI.Controller
 
             if (_waitingLoadAssetQueue.Count > 0)
             {
-                var m = _waitingLoadAssetQueue.Peek();
+                var modelAsset = _waitingLoadAssetQueue.Peek();
 
                 // A mismatched id means the queue changed during the load, e.g. cleared by a scene
                 // load; the result is then destroyed instead of being added.
-                if (id == m.id)
+                if (id == modelAsset.id)
                 {
                     _waitingLoadAssetQueue.Dequeue();
 
@@ -504,19 +504,19 @@ namespace DordaTra.LCC.UI.Controller
                     assetLoaderContext.RootGameObject.transform.SetParent(transform,false);
                     
                     // The same asset queued twice: the later load replaces the earlier model.
-                    if (_models.TryGetValue(m.id, out var oldModel))
+                    if (_models.TryGetValue(modelAsset.id, out var oldModel))
                     {
                         Destroy(oldModel);
                     }
-                    _models[m.id] = assetLoaderContext.RootGameObject;
+                    _models[modelAsset.id] = assetLoaderContext.RootGameObject;
 
                     if (AppMgr.Instance.LCCMode == LCCMode.Transition)
                     {
-                        Debugger.Log("add cache id:" + m.id);
-                        _cacheModels[m.id] = assetLoaderContext.RootGameObject;
+                        Debugger.Log("add cache id:" + modelAsset.id);
+                        _cacheModels[modelAsset.id] = assetLoaderContext.RootGameObject;
                     }
 
-                    LoadCompleteHandler?.Invoke(m, assetLoaderContext.RootGameObject);
+                    LoadCompleteHandler?.Invoke(modelAsset, assetLoaderContext.RootGameObject);
                 }
                 else
                 {

@@ -298,10 +298,10 @@ namespace DordaTra.LCC.UI.Controller
                 if (path.EndsWith("lcc", StringComparison.OrdinalIgnoreCase) || path.EndsWith("ply"))
                 {
                     Debugger.Log("load file:" + path);
-                    bool flag = LCCCtrlMgr.Instance.SetFilePath(path);
-                    if (flag)
+                    bool success = LCCCtrlMgr.Instance.SetFilePath(path);
+                    if (success)
                         AppMgr.Instance.LCCMode = LCCMode.Normal;
-                    return flag;
+                    return success;
                 }
                 else if (path.EndsWith("lct", StringComparison.OrdinalIgnoreCase))
                 {
