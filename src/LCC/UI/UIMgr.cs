@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using DordaTra.Common.Observers;
-using DordaTra.Common.Observers.Interfaces;
 using DordaTra.Common.Utils;
 using DordaTra.LCC.App;
 using DordaTra.LCC.Res;
@@ -142,7 +141,7 @@ namespace DordaTra.LCC.UI
                     }
                     ResortUI(baseView);
                     baseView.OnShow();
-                    ((INotifier)Facade.Instance).SendNotification(path, baseView, "open");
+                    Facade.Instance.SendNotification(path, baseView, "open");
                     return baseView as T;
                 }
                 else
@@ -162,7 +161,7 @@ namespace DordaTra.LCC.UI
                         baseView.OnReset();
                         ResortUI(baseView);
                         baseView.OnShow();
-                        ((INotifier)Facade.Instance).SendNotification(path, baseView, "open");
+                        Facade.Instance.SendNotification(path, baseView, "open");
                         return baseView as T;
                     }
                 }
@@ -197,7 +196,7 @@ namespace DordaTra.LCC.UI
             ResortUI(baseView);
             baseView.OnShow();
 
-            ((INotifier)Facade.Instance).SendNotification(path, baseView, "open");
+            Facade.Instance.SendNotification(path, baseView, "open");
 
             return baseView as T;
         }
@@ -224,7 +223,7 @@ namespace DordaTra.LCC.UI
             ResortUI(view);
             view.OnShow();
 
-            ((INotifier)Facade.Instance).SendNotification(view.uiPath, view, "open");
+            Facade.Instance.SendNotification(view.uiPath, view, "open");
         }
 
         /// <summary>
@@ -294,7 +293,7 @@ namespace DordaTra.LCC.UI
             // depth and can be found again.
             baseView.transform.SwitchLayer(0);
             baseView.OnHide();
-            ((INotifier)Facade.Instance).SendNotification(baseView.uiPath, baseView, "hide");
+            Facade.Instance.SendNotification(baseView.uiPath, baseView, "hide");
         }
 
         /// <summary>
@@ -347,7 +346,7 @@ namespace DordaTra.LCC.UI
             // OnClose and the notification run before Destroy so listeners can still read the
             // view.
             baseView.OnClose();
-            ((INotifier)Facade.Instance).SendNotification(baseView.uiPath, baseView, "close");
+            Facade.Instance.SendNotification(baseView.uiPath, baseView, "close");
             Destroy(baseView.gameObject);
         }
 
