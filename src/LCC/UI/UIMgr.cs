@@ -167,9 +167,8 @@ namespace DordaTra.LCC.UI
                 }
             }
             baseView = GameObject.Instantiate(SingletonMono<ResMgr>.Instance.Load<GameObject>(path), Vector3.zero, Quaternion.identity).GetComponent<BaseView>();
-            int layer = ((int)layerType);
             baseView.transform.SetParent(_trans, false);
-            baseView.transform.SwitchLayer(layer);
+            baseView.transform.SwitchLayer((int)layerType);
             baseView.LayerType = layerType;
             if (layerType == LayerType.UI)
             {

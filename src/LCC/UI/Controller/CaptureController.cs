@@ -312,14 +312,13 @@ namespace DordaTra.LCC.UI.Controller
             var cameraRotation = AppMgr.Instance.CameraRotation;
             // The saved rotation carries a 180 degree roll, which TryCapture removes on load.
             cameraRotation *= Quaternion.Euler(0, 0, -180);
-            var viewData = new ViewData()
+            return new ViewData()
             {
                 Position = new Vector3Struct(AppMgr.Instance.CameraPosRightUpZ),
                 Rotation = new QuaternionStruct(LCCCtrlMgr.Instance.WorldToLCCObjectSpace(cameraRotation)),
                 fov_v = AppMgr.Instance.MainCamera.fieldOfView,
                 aspect = AppMgr.Instance.MainCamera.aspect
             };
-            return viewData;
         }
     }
 }

@@ -260,8 +260,7 @@ namespace DordaTra.LCC.UI.Controller
         static AssetLoaderFilePicker Create()
         {
             var filePickerGameObject = new GameObject("AssetLoaderFilePicker");
-            var assetLoaderFilePicker = filePickerGameObject.AddComponent<AssetLoaderFilePicker>();
-            return assetLoaderFilePicker;
+            return filePickerGameObject.AddComponent<AssetLoaderFilePicker>();
         }
 
         private IList<ItemWithStream> _items;

@@ -298,10 +298,8 @@ namespace DordaTra.LCC.UI.Controller
             }
             FileInfo fileInfo = new FileInfo(path);
             string rootDir = fileInfo.Directory.FullName;
-            Task<bool> task = ResUtil.CopyFilesAsync(rootDir, TransitionDir + "/" + guid, "*.*",
+            return await ResUtil.CopyFilesAsync(rootDir, TransitionDir + "/" + guid, "*.*",
                 SearchOption.AllDirectories, progress);
-            await task;
-            return task.Result;
         }
 
         public void RemoveSpaceLCC(string guid)
