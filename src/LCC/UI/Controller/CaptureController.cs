@@ -25,14 +25,14 @@ namespace DordaTra.LCC.UI.Controller
         [Serializable]
         public class ViewData
         {
-            public Vector3Stuct Position;
-            public QuaternionStuct Rotation;
+            public Vector3Struct Position;
+            public QuaternionStruct Rotation;
             public float fov_v;
             public float aspect;
             public string captureImg;
         }
 
-        public struct Vector3Stuct
+        public struct Vector3Struct
         {
             public float x;
             public float y;
@@ -43,14 +43,14 @@ namespace DordaTra.LCC.UI.Controller
                 return new Vector3(x, y, z);
             }
 
-            public Vector3Stuct(float x, float y, float z)
+            public Vector3Struct(float x, float y, float z)
             {
                 this.x = x;
                 this.y = y;
                 this.z = z;
             }
 
-            public Vector3Stuct(Vector3 vector3)
+            public Vector3Struct(Vector3 vector3)
             {
                 x = vector3.x;
                 y = vector3.y;
@@ -58,7 +58,7 @@ namespace DordaTra.LCC.UI.Controller
             }
         }
 
-        public struct QuaternionStuct
+        public struct QuaternionStruct
         {
             public float x;
             public float y;
@@ -70,7 +70,7 @@ namespace DordaTra.LCC.UI.Controller
                 return new Quaternion(x, y, z, w);
             }
 
-            public QuaternionStuct(float x, float y, float z, float w)
+            public QuaternionStruct(float x, float y, float z, float w)
             {
                 this.x = x;
                 this.y = y;
@@ -78,7 +78,7 @@ namespace DordaTra.LCC.UI.Controller
                 this.w = w;
             }
 
-            public QuaternionStuct(Quaternion quaternion)
+            public QuaternionStruct(Quaternion quaternion)
             {
                 x = quaternion.x;
                 y = quaternion.y;
@@ -93,7 +93,7 @@ namespace DordaTra.LCC.UI.Controller
         public bool Quit { get; set; } = true;
         private ViewInfo _viewInfo;
 
-        public string Intput
+        public string Input
         {
             get => _input;
             set => _input = value;
@@ -146,7 +146,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (Capture)
             {
-                // The batch starts only when Capture is set; viewpoints come from Intput or the
+                // The batch starts only when Capture is set; viewpoints come from Input or the
                 // default view_info.json.
                 _viewInfo = LoadViewInfo();
                 StartCapture();
@@ -235,14 +235,14 @@ namespace DordaTra.LCC.UI.Controller
         public ViewInfo LoadViewInfo()
         {
             string path = string.Empty;
-            if (string.IsNullOrEmpty(Intput))
+            if (string.IsNullOrEmpty(Input))
             {
                 // The single-argument Path.Combine just returns BaseDir.
                 path = Path.Combine(Path.Combine(LCCCtrlMgr.Instance.BaseDir), "view_info.json");
             }
             else
             {
-                path = Intput;
+                path = Input;
             }
             if (File.Exists(path))
             {
@@ -278,10 +278,10 @@ namespace DordaTra.LCC.UI.Controller
                 Directory.CreateDirectory(snapshotPath);
             }
             string snapshotImagePath = Path.Combine(snapshotPath, timestamp + ".png");
-            AppMgr.Instance.CaptureCamera(snapshotImagePath, (flag) =>
+            AppMgr.Instance.CaptureCamera(snapshotImagePath, (success) =>
             {
                 // A failed capture (already logged) is not recorded; the next one still runs.
-                if (!flag)
+                if (!success)
                 {
                     complete?.Invoke();
                     return;
@@ -312,14 +312,13 @@ namespace DordaTra.LCC.UI.Controller
             var cameraRotation = AppMgr.Instance.CameraRotation;
             // The saved rotation carries a 180 degree roll, which TryCapture removes on load.
             cameraRotation *= Quaternion.Euler(0, 0, -180);
-            var viewData = new ViewData()
+            return new ViewData()
             {
-                Position = new Vector3Stuct(AppMgr.Instance.CameraPosRightUpZ),
-                Rotation = new QuaternionStuct(LCCCtrlMgr.Instance.WorldToLCCObjectSpace(cameraRotation)),
+                Position = new Vector3Struct(AppMgr.Instance.CameraPosRightUpZ),
+                Rotation = new QuaternionStruct(LCCCtrlMgr.Instance.WorldToLCCObjectSpace(cameraRotation)),
                 fov_v = AppMgr.Instance.MainCamera.fieldOfView,
                 aspect = AppMgr.Instance.MainCamera.aspect
             };
-            return viewData;
         }
     }
 }
