@@ -47,18 +47,18 @@ namespace DordaTra.LCC.UI.View
         {
             m_Hover.onPointerEnter.AddListener(OnPointEnterHandler);
             m_Hover.onPointerExit.AddListener(OnPointExitHandler);
-            var entry = new EventTrigger.Entry();
-            entry.eventID = EventTriggerType.PointerDown;
-            entry.callback.AddListener(OnPointPointDownHandler);
-            m_PointEventTrigger.triggers.Add(entry);
-            var entry2 = new EventTrigger.Entry();
-            entry2.eventID = EventTriggerType.PointerUp;
-            entry2.callback.AddListener(OnPointPointUpHandler);
-            m_PointEventTrigger.triggers.Add(entry2);
-            var entry3 = new EventTrigger.Entry();
-            entry3.eventID = EventTriggerType.Drag;
-            entry3.callback.AddListener(OnPointDragHandler);
-            m_PointEventTrigger.triggers.Add(entry3);
+            var pointerDownEntry = new EventTrigger.Entry();
+            pointerDownEntry.eventID = EventTriggerType.PointerDown;
+            pointerDownEntry.callback.AddListener(OnPointPointDownHandler);
+            m_PointEventTrigger.triggers.Add(pointerDownEntry);
+            var pointerUpEntry = new EventTrigger.Entry();
+            pointerUpEntry.eventID = EventTriggerType.PointerUp;
+            pointerUpEntry.callback.AddListener(OnPointPointUpHandler);
+            m_PointEventTrigger.triggers.Add(pointerUpEntry);
+            var dragEntry = new EventTrigger.Entry();
+            dragEntry.eventID = EventTriggerType.Drag;
+            dragEntry.callback.AddListener(OnPointDragHandler);
+            m_PointEventTrigger.triggers.Add(dragEntry);
         }
 
         public override bool Draw()
