@@ -13,7 +13,7 @@ namespace DordaTra.LCC.UI.View
     {
         public event Action<LineItem> LineItemSelectedHandler;
         public event Action<LineItem, Vector3> CenterPosUpdateHandler;
-        public event Action<LineItem, Vector3> TwoThirdPosUpdateHandler;
+        public event Action<LineItem, Vector3> ThreeQuarterPosUpdateHandler;
 
         [SerializeField] private Material m_SolidMat; //实线材质
         [SerializeField] private Material m_DashMat; //虚线材质
@@ -115,8 +115,8 @@ namespace DordaTra.LCC.UI.View
             Center = (_start + _end) / 2;
             m_LineItemArea.Center = Center;
             CenterPosUpdateHandler?.Invoke(this, Center);
-            // The event name aside, this is the point three quarters of the way from start to end.
-            TwoThirdPosUpdateHandler?.Invoke(this, Vector3.Lerp(_start, _end, 0.75f));
+            // The point three quarters of the way from start to end.
+            ThreeQuarterPosUpdateHandler?.Invoke(this, Vector3.Lerp(_start, _end, 0.75f));
             // Vector3.Angle is unsigned (0 to 180), so the sign is taken from whether the end lies
             // above the start.
             var angle = Vector3.Angle(_end - _start, Vector3.right);

@@ -1164,7 +1164,7 @@ namespace DordaTra.LCC.UI.View
             lineItem.SetPos(lineItem.EndIndex, end);
             if (IsArchiving)
             {
-                lineItem.TwoThirdPosUpdateHandler += OnLineItemTwoThirdPosUpdateHandler;
+                lineItem.ThreeQuarterPosUpdateHandler += OnLineItemThreeQuarterPosUpdateHandler;
                 GenerateArchivingItem(lineIndex);
                 lineItem.Color = m_ArchivingColor;
             }
@@ -1325,7 +1325,7 @@ namespace DordaTra.LCC.UI.View
             }
         }
 
-        private void OnLineItemTwoThirdPosUpdateHandler(LineItem lineItem, Vector3 pos)
+        private void OnLineItemThreeQuarterPosUpdateHandler(LineItem lineItem, Vector3 pos)
         {
             if (IsArchiving && MeasureType == MeasureType.Distance && _archivingItemDic.TryGetValue(lineItem.Index, out ArchivingItem archivingItem))
             {
