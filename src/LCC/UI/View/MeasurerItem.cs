@@ -378,11 +378,10 @@ namespace DordaTra.LCC.UI.View
                             _pointDic.Add(_pointIndex, point);
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            bool isPro01 = AppMgr.Instance.Info.proMeasureData;
                             var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
                             _numberItemDic.Add(_lineIndex, nItem01);
                             nItem01.SetLinePoints(_lastPoint, point);
-                            nItem01.IsPro = isPro01;
+                            nItem01.IsPro = AppMgr.Instance.Info.proMeasureData;
                             // The label of a line still following the pointer must not open the
                             // delete button. It becomes hoverable once the line's end point is
                             // committed.
@@ -414,11 +413,10 @@ namespace DordaTra.LCC.UI.View
                             _lastPoint = point;
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            bool isPro02 = AppMgr.Instance.Info.proMeasureData;
                             var nItem02 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
                             _numberItemDic.Add(_lineIndex, nItem02);
                             nItem02.SetLinePoints(_lastPoint, point);
-                            nItem02.IsPro = isPro02;
+                            nItem02.IsPro = AppMgr.Instance.Info.proMeasureData;
                             nItem02.Hoverable = false;
                             nItem02.OnHoverHandler += OnNumberItemHoverHandler;
 
@@ -571,11 +569,10 @@ namespace DordaTra.LCC.UI.View
                             // Pins the end of the current rubber-band line to the new point on the
                             // canvas, since there is no pointer tracking during a replay.
                             SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
-                            bool isPro02 = AppMgr.Instance.Info.proMeasureData;
                             var nItem02 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
                             _numberItemDic.Add(_lineIndex - 1, nItem02);
                             nItem02.SetLinePoints(_lastPoint, point);
-                            nItem02.IsPro = isPro02;
+                            nItem02.IsPro = AppMgr.Instance.Info.proMeasureData;
                             // Restored labels are hoverable at once, because their lines are
                             // already complete.
                             nItem02.Hoverable = true;
