@@ -378,15 +378,15 @@ namespace DordaTra.LCC.UI.View
                             _pointDic.Add(_pointIndex, point);
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex, nItem01);
-                            nItem01.SetLinePoints(_lastPoint, point);
-                            nItem01.IsPro = AppMgr.Instance.Info.proMeasureData;
+                            var firstNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex, firstNumberItem);
+                            firstNumberItem.SetLinePoints(_lastPoint, point);
+                            firstNumberItem.IsPro = AppMgr.Instance.Info.proMeasureData;
                             // The label of a line still following the pointer must not open the
                             // delete button. It becomes hoverable once the line's end point is
                             // committed.
-                            nItem01.Hoverable = false;
-                            nItem01.OnHoverHandler += OnNumberItemHoverHandler;
+                            firstNumberItem.Hoverable = false;
+                            firstNumberItem.OnHoverHandler += OnNumberItemHoverHandler;
 
                             _pointIndex++;
                             _lineIndex++;
@@ -413,12 +413,12 @@ namespace DordaTra.LCC.UI.View
                             _lastPoint = point;
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            var nItem02 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex, nItem02);
-                            nItem02.SetLinePoints(_lastPoint, point);
-                            nItem02.IsPro = AppMgr.Instance.Info.proMeasureData;
-                            nItem02.Hoverable = false;
-                            nItem02.OnHoverHandler += OnNumberItemHoverHandler;
+                            var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex, nextNumberItem);
+                            nextNumberItem.SetLinePoints(_lastPoint, point);
+                            nextNumberItem.IsPro = AppMgr.Instance.Info.proMeasureData;
+                            nextNumberItem.Hoverable = false;
+                            nextNumberItem.OnHoverHandler += OnNumberItemHoverHandler;
 
                             _pointIndex++;
                             _lineIndex++;
@@ -438,10 +438,10 @@ namespace DordaTra.LCC.UI.View
                             _pointDic.Add(_pointIndex, point);
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            var nItem00 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex, nItem00);
-                            nItem00.SetLinePoints(_lastPoint, point);
-                            nItem00.IsPro = false;
+                            var firstNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex, firstNumberItem);
+                            firstNumberItem.SetLinePoints(_lastPoint, point);
+                            firstNumberItem.IsPro = false;
                             _pointIndex++;
                             _lineIndex++;
 
@@ -463,11 +463,11 @@ namespace DordaTra.LCC.UI.View
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
                                 GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                                var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
+                                var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex, nextNumberItem);
+                                nextNumberItem.SetLinePoints(_lastPoint, point);
 
-                                nItem01.IsPro = false;
+                                nextNumberItem.IsPro = false;
 
                                 GeneratePolygonItem(UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
                                 _polygonAreaNumberItem = GenerateNumberItem(GroupIndex, _currentPolygonItem.Center, MeasureType.Area);
@@ -487,10 +487,10 @@ namespace DordaTra.LCC.UI.View
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
                                 GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                                var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex, nextNumberItem);
+                                nextNumberItem.SetLinePoints(_lastPoint, point);
+                                nextNumberItem.IsPro = false;
                                 _polygonAreaNumberItem.Number = new Vector3[] { _pointDic[0], _pointDic[1], _pointDic[2] }.CalculateArea();
                                 _pointIndex++;
                                 _lineIndex++;
@@ -515,10 +515,10 @@ namespace DordaTra.LCC.UI.View
                                         _lastPoint = point;
                                         GeneratePoint(_pointIndex, point);
                                         GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                                        var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                                        _numberItemDic.Add(_lineIndex, nItem01);
-                                        nItem01.SetLinePoints(_lastPoint, point);
-                                        nItem01.IsPro = false;
+                                        var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                                        _numberItemDic.Add(_lineIndex, nextNumberItem);
+                                        nextNumberItem.SetLinePoints(_lastPoint, point);
+                                        nextNumberItem.IsPro = false;
                                         _polygonAreaNumberItem.Number = tempPoints.CalculateArea();
 
                                         _pointIndex++;
@@ -569,14 +569,14 @@ namespace DordaTra.LCC.UI.View
                             // Pins the end of the current rubber-band line to the new point on the
                             // canvas, since there is no pointer tracking during a replay.
                             SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
-                            var nItem02 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex - 1, nItem02);
-                            nItem02.SetLinePoints(_lastPoint, point);
-                            nItem02.IsPro = AppMgr.Instance.Info.proMeasureData;
+                            var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                            previousNumberItem.SetLinePoints(_lastPoint, point);
+                            previousNumberItem.IsPro = AppMgr.Instance.Info.proMeasureData;
                             // Restored labels are hoverable at once, because their lines are
                             // already complete.
-                            nItem02.Hoverable = true;
-                            nItem02.OnHoverHandler += OnNumberItemHoverHandler;
+                            previousNumberItem.Hoverable = true;
+                            previousNumberItem.OnHoverHandler += OnNumberItemHoverHandler;
                             _lastPoint = point;
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
@@ -606,10 +606,10 @@ namespace DordaTra.LCC.UI.View
                                 _pointDic.Add(_pointIndex, point);
                                 SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
 
-                                var nItem01 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex - 1, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                                previousNumberItem.SetLinePoints(_lastPoint, point);
+                                previousNumberItem.IsPro = false;
 
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
@@ -626,10 +626,10 @@ namespace DordaTra.LCC.UI.View
                                 _pointDic.Add(_pointIndex, point);
                                 SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
 
-                                var nItem01 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex - 1, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                                previousNumberItem.SetLinePoints(_lastPoint, point);
+                                previousNumberItem.IsPro = false;
 
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
@@ -667,10 +667,10 @@ namespace DordaTra.LCC.UI.View
                                 _pointDic.Add(_pointIndex, point);
                                 SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
 
-                                var nItem01 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex - 1, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                                previousNumberItem.SetLinePoints(_lastPoint, point);
+                                previousNumberItem.IsPro = false;
 
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
@@ -1699,10 +1699,10 @@ namespace DordaTra.LCC.UI.View
                     lastLineItem.SetPos(endIndex, UIMgr.Instance.WorldToUIPos(closePos));
                     lastLineItem.Draw();
 
-                    var nItem02 = GenerateNumberItem(closeLineIndex, lastLineItem.Center);
-                    _numberItemDic.Add(closeLineIndex, nItem02);
-                    nItem02.SetLinePoints(_lastPoint, closePos);
-                    nItem02.IsPro = false;
+                    var closeNumberItem = GenerateNumberItem(closeLineIndex, lastLineItem.Center);
+                    _numberItemDic.Add(closeLineIndex, closeNumberItem);
+                    closeNumberItem.SetLinePoints(_lastPoint, closePos);
+                    closeNumberItem.IsPro = false;
 
                     foreach (var item in _lineItemDic)
                     {
