@@ -1186,8 +1186,8 @@ namespace DordaTra.LCC.UI.View
             switch (MeasureType)
             {
                 case MeasureType.Distance:
-                    var desc0 = MeasureData.GetDescription(lineIndex);
-                    if (desc0.index == lineIndex && !string.IsNullOrEmpty(desc0.content))//该线段有存档数据
+                    var lineDescription = MeasureData.GetDescription(lineIndex);
+                    if (lineDescription.index == lineIndex && !string.IsNullOrEmpty(lineDescription.content))//该线段有存档数据
                     {
                         var item = m_ArchivingItem.gameObject.GenerateCopy<ArchivingItem>(this.transform);
                         item.GroupIndex = GroupIndex;
@@ -1835,13 +1835,13 @@ namespace DordaTra.LCC.UI.View
 
             foreach (var item in _lineItemDic)
             {
-                if (_canvasPosDic.TryGetValue(item.Value.StartIndex, out Vector3 pos))
+                if (_canvasPosDic.TryGetValue(item.Value.StartIndex, out Vector3 startPos))
                 {
-                    item.Value.SetPos(item.Value.StartIndex, pos);
+                    item.Value.SetPos(item.Value.StartIndex, startPos);
                 }
-                if (_canvasPosDic.TryGetValue(item.Value.EndIndex, out Vector3 pos01))
+                if (_canvasPosDic.TryGetValue(item.Value.EndIndex, out Vector3 endPos))
                 {
-                    item.Value.SetPos(item.Value.EndIndex, pos01);
+                    item.Value.SetPos(item.Value.EndIndex, endPos);
                 }
                 item.Value.Draw();
             }
