@@ -140,8 +140,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         private void Start()
         {
-            var groupIndex = MeasureController.Instance.GetCurrentGroupIndex();
-            _currentGroupIndex = groupIndex + 1;
+            _currentGroupIndex = MeasureController.Instance.GetCurrentGroupIndex() + 1;
             
             Facade.Instance.RegisterObserver("RaycastLCC", RaycastLCCHandler);
 
@@ -178,8 +177,7 @@ namespace DordaTra.LCC.UI.View
         {
             if (_initialized == false)
             {
-                var groupIndex = MeasureController.Instance.GetCurrentGroupIndex();
-                _currentGroupIndex = groupIndex + 1;
+                _currentGroupIndex = MeasureController.Instance.GetCurrentGroupIndex() + 1;
             }
 
             _currentMeasurerItem = GenerateMeasuresItem(_currentGroupIndex);
@@ -283,9 +281,7 @@ namespace DordaTra.LCC.UI.View
         private void DeleteMeasurerItem(int groupIndex)
         {
             Debugger.Log($"delete measurer item:{groupIndex}");
-            var hasItem = _measurerItemDic.TryGetValue(groupIndex, out var measurerItem);
-            
-            if (hasItem)
+            if (_measurerItemDic.TryGetValue(groupIndex, out var measurerItem))
             {
                 Destroy(measurerItem.gameObject);
                 _measurerItemDic.Remove(groupIndex);
@@ -297,9 +293,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         public bool DeleteLine(int groupIndex, int index)
         {
-            var hasItem = _measurerItemDic.TryGetValue(groupIndex, out var measurerItem);
-
-            return hasItem && measurerItem.DeleteLine(index);
+            return _measurerItemDic.TryGetValue(groupIndex, out var measurerItem) && measurerItem.DeleteLine(index);
         }
 
         /// <summary>
@@ -307,8 +301,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         public bool DeletePolygon(int groupIndex)
         {
-            var hasItem = _measurerItemDic.TryGetValue(groupIndex, out var measurerItem);
-            if (hasItem)
+            if (_measurerItemDic.TryGetValue(groupIndex, out var measurerItem))
             {
                 Destroy(measurerItem.gameObject);
                 _measurerItemDic.Remove(groupIndex);
