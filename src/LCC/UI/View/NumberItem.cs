@@ -148,10 +148,9 @@ namespace DordaTra.LCC.UI.View
                     // Only Area produces text here; for Distance, or for a unit category outside 1
                     // to 4, the label is set to an empty string.
                     var str = string.Empty;
-                    var measureType = MeasureType;
-                    if (measureType != MeasureType.Distance)
+                    if (MeasureType != MeasureType.Distance)
                     {
-                        if (measureType == MeasureType.Area)
+                        if (MeasureType == MeasureType.Area)
                         {
                             switch (AppMgr.Instance.Info.measurementUnitCategory)
                             {
