@@ -152,10 +152,10 @@ namespace DordaTra.LCC.UI.View
                     {
                         if (MeasureType == MeasureType.Area)
                         {
-                            switch (AppMgr.Instance.Info.measurementUnitCategory)
+                            switch ((MeasurementUnitCategory)AppMgr.Instance.Info.measurementUnitCategory)
                             {
                                 // 平方米 square meter
-                                case 1:
+                                case MeasurementUnitCategory.Meter:
                                     // Values arrive in square meters and are converted per unit;
                                     // square inches get three decimals because the numbers are
                                     // small, e.g. 0.01 m² is about 15.500 in².
@@ -163,18 +163,18 @@ namespace DordaTra.LCC.UI.View
                                         LocalizationManager.GetTranslation("MEASURE_SQUARE_METER"));
                                     break;
                                 // 平方厘米 square centimeter
-                                case 2:
+                                case MeasurementUnitCategory.Centimeter:
                                     str = string.Format("{0:F2}{1}",
                                         MathematicsUtil.SquareMeter2SquareCentimeter(value),
                                         LocalizationManager.GetTranslation("MEASURE_SQUARE_CENTIMETER"));
                                     break;
                                 // 平方英尺 square feet
-                                case 3:
+                                case MeasurementUnitCategory.Feet:
                                     str = string.Format("{0:F2}{1}", MathematicsUtil.SquareMeter2SquareFeet(value),
                                         LocalizationManager.GetTranslation("MEASURE_SQUARE_FEET"));
                                     break;
                                 // 平方英寸 square inch
-                                case 4:
+                                case MeasurementUnitCategory.Inch:
                                     str = string.Format("{0:F3}{1}", MathematicsUtil.SquareMeter2SquareInch(value),
                                         LocalizationManager.GetTranslation("MEASURE_SQUARE_INCH"));
                                     break;
@@ -261,10 +261,10 @@ namespace DordaTra.LCC.UI.View
                 switch (MeasureType)
                 {
                     case MeasureType.Distance:
-                        switch (AppMgr.Instance.Info.measurementUnitCategory)
+                        switch ((MeasurementUnitCategory)AppMgr.Instance.Info.measurementUnitCategory)
                         {
                             // 米 Meter
-                            case 1:
+                            case MeasurementUnitCategory.Meter:
                                 // Each line is distance first, then in pro mode the absolute
                                 // per-axis differences in the same unit. Points (0,0,0) and
                                 // (3,4,0) in meters give 5.00 plus DX 3.00, DY 0.00, DZ 4.00 after
@@ -281,7 +281,7 @@ namespace DordaTra.LCC.UI.View
                                 }
                                 break;
                             // 厘米 Centimeter
-                            case 2:
+                            case MeasurementUnitCategory.Centimeter:
                                 stringBuilder.AppendLine(string.Format("{0:F2}{1}", MathematicsUtil.Meter2Centimeter(dis), LocalizationManager.GetTranslation("MEASURE_CENTIMETER")));
                                 if (_isPro)
                                 {
@@ -294,7 +294,7 @@ namespace DordaTra.LCC.UI.View
                                 }
                                 break;
                             // 英尺 Feet
-                            case 3:
+                            case MeasurementUnitCategory.Feet:
                                 stringBuilder.AppendLine(string.Format("{0:F2}{1}", MathematicsUtil.Meter2Feet(dis), LocalizationManager.GetTranslation("MEASURE_FEET")));
                                 if (_isPro)
                                 {
@@ -307,7 +307,7 @@ namespace DordaTra.LCC.UI.View
                                 }
                                 break;
                             // 英寸 Inch
-                            case 4:
+                            case MeasurementUnitCategory.Inch:
                                 // The inch total uses three decimals, but the per-axis inch lines
                                 // use two.
                                 stringBuilder.AppendLine(string.Format("{0:F3}{1}", MathematicsUtil.Meter2Inch(dis), LocalizationManager.GetTranslation("MEASURE_INCH")));
