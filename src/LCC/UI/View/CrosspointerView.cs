@@ -290,7 +290,7 @@ namespace DordaTra.LCC.UI.View
 
                 // Sampling the colour needs a blit and a GPU read, so it runs at most every 0.1
                 // seconds.
-                if (Time.time - _time > 0.1f)
+                if (Time.time - _lastColorSampleTime > 0.1f)
                 {
                     var rt = RenderTexture.GetTemporary(Screen.width, Screen.height);
 
@@ -302,11 +302,11 @@ namespace DordaTra.LCC.UI.View
 
                     RefreshColor(color);
                     RenderTexture.ReleaseTemporary(rt);
-                    _time = Time.time;
+                    _lastColorSampleTime = Time.time;
                 }
             }
         }
 
-        private float _time;
+        private float _lastColorSampleTime;
     }
 }
