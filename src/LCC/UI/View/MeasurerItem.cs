@@ -378,16 +378,15 @@ namespace DordaTra.LCC.UI.View
                             _pointDic.Add(_pointIndex, point);
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            bool isPro01 = AppMgr.Instance.Info.proMeasureData;
-                            var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex, nItem01);
-                            nItem01.SetLinePoints(_lastPoint, point);
-                            nItem01.IsPro = isPro01;
+                            var firstNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex, firstNumberItem);
+                            firstNumberItem.SetLinePoints(_lastPoint, point);
+                            firstNumberItem.IsPro = AppMgr.Instance.Info.proMeasureData;
                             // The label of a line still following the pointer must not open the
                             // delete button. It becomes hoverable once the line's end point is
                             // committed.
-                            nItem01.Hoverable = false;
-                            nItem01.OnHoverHandler += OnNumberItemHoverHandler;
+                            firstNumberItem.Hoverable = false;
+                            firstNumberItem.OnHoverHandler += OnNumberItemHoverHandler;
 
                             _pointIndex++;
                             _lineIndex++;
@@ -414,13 +413,12 @@ namespace DordaTra.LCC.UI.View
                             _lastPoint = point;
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            bool isPro02 = AppMgr.Instance.Info.proMeasureData;
-                            var nItem02 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex, nItem02);
-                            nItem02.SetLinePoints(_lastPoint, point);
-                            nItem02.IsPro = isPro02;
-                            nItem02.Hoverable = false;
-                            nItem02.OnHoverHandler += OnNumberItemHoverHandler;
+                            var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex, nextNumberItem);
+                            nextNumberItem.SetLinePoints(_lastPoint, point);
+                            nextNumberItem.IsPro = AppMgr.Instance.Info.proMeasureData;
+                            nextNumberItem.Hoverable = false;
+                            nextNumberItem.OnHoverHandler += OnNumberItemHoverHandler;
 
                             _pointIndex++;
                             _lineIndex++;
@@ -440,10 +438,10 @@ namespace DordaTra.LCC.UI.View
                             _pointDic.Add(_pointIndex, point);
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                            var nItem00 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex, nItem00);
-                            nItem00.SetLinePoints(_lastPoint, point);
-                            nItem00.IsPro = false;
+                            var firstNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex, firstNumberItem);
+                            firstNumberItem.SetLinePoints(_lastPoint, point);
+                            firstNumberItem.IsPro = false;
                             _pointIndex++;
                             _lineIndex++;
 
@@ -465,11 +463,11 @@ namespace DordaTra.LCC.UI.View
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
                                 GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                                var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
+                                var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex, nextNumberItem);
+                                nextNumberItem.SetLinePoints(_lastPoint, point);
 
-                                nItem01.IsPro = false;
+                                nextNumberItem.IsPro = false;
 
                                 GeneratePolygonItem(UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
                                 _polygonAreaNumberItem = GenerateNumberItem(GroupIndex, _currentPolygonItem.Center, MeasureType.Area);
@@ -489,10 +487,10 @@ namespace DordaTra.LCC.UI.View
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
                                 GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                                var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex, nextNumberItem);
+                                nextNumberItem.SetLinePoints(_lastPoint, point);
+                                nextNumberItem.IsPro = false;
                                 _polygonAreaNumberItem.Number = new Vector3[] { _pointDic[0], _pointDic[1], _pointDic[2] }.CalculateArea();
                                 _pointIndex++;
                                 _lineIndex++;
@@ -517,10 +515,10 @@ namespace DordaTra.LCC.UI.View
                                         _lastPoint = point;
                                         GeneratePoint(_pointIndex, point);
                                         GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                                        var nItem01 = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
-                                        _numberItemDic.Add(_lineIndex, nItem01);
-                                        nItem01.SetLinePoints(_lastPoint, point);
-                                        nItem01.IsPro = false;
+                                        var nextNumberItem = GenerateNumberItem(_lineIndex, _currentLineItem.Center);
+                                        _numberItemDic.Add(_lineIndex, nextNumberItem);
+                                        nextNumberItem.SetLinePoints(_lastPoint, point);
+                                        nextNumberItem.IsPro = false;
                                         _polygonAreaNumberItem.Number = tempPoints.CalculateArea();
 
                                         _pointIndex++;
@@ -571,15 +569,14 @@ namespace DordaTra.LCC.UI.View
                             // Pins the end of the current rubber-band line to the new point on the
                             // canvas, since there is no pointer tracking during a replay.
                             SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
-                            bool isPro02 = AppMgr.Instance.Info.proMeasureData;
-                            var nItem02 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                            _numberItemDic.Add(_lineIndex - 1, nItem02);
-                            nItem02.SetLinePoints(_lastPoint, point);
-                            nItem02.IsPro = isPro02;
+                            var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                            _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                            previousNumberItem.SetLinePoints(_lastPoint, point);
+                            previousNumberItem.IsPro = AppMgr.Instance.Info.proMeasureData;
                             // Restored labels are hoverable at once, because their lines are
                             // already complete.
-                            nItem02.Hoverable = true;
-                            nItem02.OnHoverHandler += OnNumberItemHoverHandler;
+                            previousNumberItem.Hoverable = true;
+                            previousNumberItem.OnHoverHandler += OnNumberItemHoverHandler;
                             _lastPoint = point;
                             GeneratePoint(_pointIndex, point);
                             GenerateLineItem(_pointIndex, _lineIndex, point, UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
@@ -609,10 +606,10 @@ namespace DordaTra.LCC.UI.View
                                 _pointDic.Add(_pointIndex, point);
                                 SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
 
-                                var nItem01 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex - 1, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                                previousNumberItem.SetLinePoints(_lastPoint, point);
+                                previousNumberItem.IsPro = false;
 
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
@@ -629,10 +626,10 @@ namespace DordaTra.LCC.UI.View
                                 _pointDic.Add(_pointIndex, point);
                                 SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
 
-                                var nItem01 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex - 1, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                                previousNumberItem.SetLinePoints(_lastPoint, point);
+                                previousNumberItem.IsPro = false;
 
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
@@ -670,10 +667,10 @@ namespace DordaTra.LCC.UI.View
                                 _pointDic.Add(_pointIndex, point);
                                 SyncCurrentUIPointPos(UIMgr.Instance.WorldToUIPos(point));
 
-                                var nItem01 = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
-                                _numberItemDic.Add(_lineIndex - 1, nItem01);
-                                nItem01.SetLinePoints(_lastPoint, point);
-                                nItem01.IsPro = false;
+                                var previousNumberItem = GenerateNumberItem(_lineIndex - 1, _currentLineItem.Center);
+                                _numberItemDic.Add(_lineIndex - 1, previousNumberItem);
+                                previousNumberItem.SetLinePoints(_lastPoint, point);
+                                previousNumberItem.IsPro = false;
 
                                 _lastPoint = point;
                                 GeneratePoint(_pointIndex, point);
@@ -1164,7 +1161,7 @@ namespace DordaTra.LCC.UI.View
             lineItem.SetPos(lineItem.EndIndex, end);
             if (IsArchiving)
             {
-                lineItem.TwoThirdPosUpdateHandler += OnLineItemTwoThirdPosUpdateHandler;
+                lineItem.ThreeQuarterPosUpdateHandler += OnLineItemThreeQuarterPosUpdateHandler;
                 GenerateArchivingItem(lineIndex);
                 lineItem.Color = m_ArchivingColor;
             }
@@ -1189,8 +1186,8 @@ namespace DordaTra.LCC.UI.View
             switch (MeasureType)
             {
                 case MeasureType.Distance:
-                    var desc0 = MeasureData.GetDescription(lineIndex);
-                    if (desc0.index == lineIndex && !string.IsNullOrEmpty(desc0.content))//该线段有存档数据
+                    var lineDescription = MeasureData.GetDescription(lineIndex);
+                    if (lineDescription.index == lineIndex && !string.IsNullOrEmpty(lineDescription.content))//该线段有存档数据
                     {
                         var item = m_ArchivingItem.gameObject.GenerateCopy<ArchivingItem>(this.transform);
                         item.GroupIndex = GroupIndex;
@@ -1325,7 +1322,7 @@ namespace DordaTra.LCC.UI.View
             }
         }
 
-        private void OnLineItemTwoThirdPosUpdateHandler(LineItem lineItem, Vector3 pos)
+        private void OnLineItemThreeQuarterPosUpdateHandler(LineItem lineItem, Vector3 pos)
         {
             if (IsArchiving && MeasureType == MeasureType.Distance && _archivingItemDic.TryGetValue(lineItem.Index, out ArchivingItem archivingItem))
             {
@@ -1702,10 +1699,10 @@ namespace DordaTra.LCC.UI.View
                     lastLineItem.SetPos(endIndex, UIMgr.Instance.WorldToUIPos(closePos));
                     lastLineItem.Draw();
 
-                    var nItem02 = GenerateNumberItem(closeLineIndex, lastLineItem.Center);
-                    _numberItemDic.Add(closeLineIndex, nItem02);
-                    nItem02.SetLinePoints(_lastPoint, closePos);
-                    nItem02.IsPro = false;
+                    var closeNumberItem = GenerateNumberItem(closeLineIndex, lastLineItem.Center);
+                    _numberItemDic.Add(closeLineIndex, closeNumberItem);
+                    closeNumberItem.SetLinePoints(_lastPoint, closePos);
+                    closeNumberItem.IsPro = false;
 
                     foreach (var item in _lineItemDic)
                     {
@@ -1838,13 +1835,13 @@ namespace DordaTra.LCC.UI.View
 
             foreach (var item in _lineItemDic)
             {
-                if (_canvasPosDic.TryGetValue(item.Value.StartIndex, out Vector3 pos))
+                if (_canvasPosDic.TryGetValue(item.Value.StartIndex, out Vector3 startPos))
                 {
-                    item.Value.SetPos(item.Value.StartIndex, pos);
+                    item.Value.SetPos(item.Value.StartIndex, startPos);
                 }
-                if (_canvasPosDic.TryGetValue(item.Value.EndIndex, out Vector3 pos01))
+                if (_canvasPosDic.TryGetValue(item.Value.EndIndex, out Vector3 endPos))
                 {
-                    item.Value.SetPos(item.Value.EndIndex, pos01);
+                    item.Value.SetPos(item.Value.EndIndex, endPos);
                 }
                 item.Value.Draw();
             }
