@@ -374,7 +374,7 @@ namespace DordaTra.LCC.UI.View
             m_LanguageCNBtn.onClick.AddListener(OnLanguageCNBtnClickHandler);
             m_LanguageENBtn.onClick.AddListener(OnLanguageENBtnClickHandler);
             m_LanguageJPBtn.onClick.AddListener(OnLanguageJPBtnClickHandler);
-            m_LanguageEmtpyBtn.onClick.AddListener(OnLanguageEmtpyBtnClickHandler);
+            m_LanguageEmtpyBtn.onClick.AddListener(OnLanguageEmptyBtnClickHandler);
 
             m_ToolBarSettingsPanel.ToolBarSettingsPanelActiveHandler += OnToolBarSettingsPanelActiveHandler;
 
@@ -1141,7 +1141,7 @@ namespace DordaTra.LCC.UI.View
             m_LanguageListRoot.gameObject.SetActive(false);
         }
 
-        private void OnLanguageEmtpyBtnClickHandler()
+        private void OnLanguageEmptyBtnClickHandler()
         {
             m_LanguageListRoot.gameObject.SetActive(false);
         }
