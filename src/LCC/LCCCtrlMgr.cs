@@ -1577,7 +1577,7 @@ namespace DordaTra.LCC
             // not been produced yet.
             if (File.Exists(dataPath) && !File.Exists(collisionPath))
             {
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_UPGRADE_TIP_TITLE, LocalizationManager.GetTranslation("COMMON_COLLISION_UPGRADE_TIP", true), () =>
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_UPGRADE_TIP_TITLE, LocalizationManager.GetTranslation("COMMON_COLLISION_UPGRADE_TIP", true), () =>
                 {
                     // The native conversion runs on a worker thread. The coroutine polls it each
                     // frame and resumes loading on the main thread, whether the conversion

@@ -49,12 +49,12 @@ namespace DordaTra.LCC.UI.View
             MessageBoxController.Instance.ShowMessage(messageBoxType, title, message, okAction, cancelAction);
         }
 
-        public static void ShowWeatherMessage(string title, string message, Action okAction = null, Action cancelAction = null)
+        public static void ShowWhetherMessage(string title, string message, Action okAction = null, Action cancelAction = null)
         {
             MessageBoxController.Instance.ShowMessage(MessageBoxType.Whether, title, message, okAction, cancelAction);
         }
 
-        public static void ShowWeatherMessage(string title, string message, string okTxt, string cancelTxt, Action okAction = null, Action cancelAction = null)
+        public static void ShowWhetherMessage(string title, string message, string okTxt, string cancelTxt, Action okAction = null, Action cancelAction = null)
         {
             MessageBoxController.Instance.ShowMessage(MessageBoxType.Whether, title, message, okTxt, cancelTxt, okAction, cancelAction);
         }

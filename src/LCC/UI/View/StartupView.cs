@@ -142,7 +142,7 @@ namespace DordaTra.LCC.UI.View
             // away.
             if (path.EndsWith("ply"))
             {
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                 {
                     // 进入视图
                     if (ToolBarController.Instance.LoadFile(path))

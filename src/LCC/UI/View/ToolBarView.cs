@@ -687,7 +687,7 @@ namespace DordaTra.LCC.UI.View
             // user continues; the check is case-sensitive and does not require a dot.
             if (path.EndsWith("ply"))
             {
-                MessageBoxView.ShowWeatherMessage(
+                MessageBoxView.ShowWhetherMessage(
                     ScriptLocalization.COMMON_TIP, 
                     LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), 
                     LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), 
@@ -742,7 +742,7 @@ namespace DordaTra.LCC.UI.View
             HideErrorMsg();
             if (m_FilePathInputField.text.EndsWith("ply"))
             {
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () => { LCCCtrlMgr.Instance.SetFilePath(m_FilePathInputField.text, ShowErrorMsg); },
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () => { LCCCtrlMgr.Instance.SetFilePath(m_FilePathInputField.text, ShowErrorMsg); },
                     null);
             }
             else
@@ -799,7 +799,7 @@ namespace DordaTra.LCC.UI.View
             LCCCtrlMgr.Instance.OpenSelectFile((path) => {
                 if (path.EndsWith("ply"))
                 {
-                    MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
+                    MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                     {
                         // Measuring and marking are both quit before loading a new file; this
                         // happens here only after the user accepts the PLY warning.
