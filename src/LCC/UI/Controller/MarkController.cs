@@ -42,7 +42,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (show)
             {
-                UI.View.MarkView.OpenView().ShowViewModel(true);
+                UI.View.MarkView.OpenView().ShowViewMode(true);
             }
             else
             {

@@ -280,7 +280,7 @@ namespace DordaTra.LCC.UI.View
         /// Entering View mode rebuilds the list and the points from the current mark data; leaving
         /// it destroys both. The detail panel is always closed either way.
         /// </summary>
-        public void ShowViewModel(bool show)
+        public void ShowViewMode(bool show)
         {
             m_ViewRoot.gameObject.SetActive(show);
             m_MarkPointItemRoot.gameObject.SetActive(show);
