@@ -86,7 +86,7 @@ namespace UnityEngine.UI
             cornerPosList.Add(dir);
 
             //四个角圆弧
-            Vector2 tempV;
+            Vector2 arcPoint;
             // Each corner sweeps a quarter turn, split into m_TriangleNum steps; e.g. 6 gives 15
             // degrees per step.
             float radian = (Mathf.PI / 2) / m_TriangleNum;
@@ -118,10 +118,10 @@ namespace UnityEngine.UI
                         vert.uv0 = new Vector2(pos[j - 1].x + 0.5f, pos[j - 1].y + 0.5f);
                     }
 
-                    tempV = new Vector2(cornerPosList[i].x + radius * Mathf.Cos(startRadian),
+                    arcPoint = new Vector2(cornerPosList[i].x + radius * Mathf.Cos(startRadian),
                         cornerPosList[i].y + radius * Mathf.Sin(startRadian));
 
-                    AddVert(tempV, w, h, vh, vert);
+                    AddVert(arcPoint, w, h, vh, vert);
 
                     // Each step fans from the centre to the previous and the new arc vertex.
                     vh.AddTriangle(n, k, (k + 1));

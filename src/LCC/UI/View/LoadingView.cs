@@ -24,10 +24,10 @@ namespace DordaTra.LCC.UI.View
         /// <summary>
         /// Mode is applied after Open so the serialized children exist when the roots are toggled.
         /// </summary>
-        public static LoadingView OpenView(LoadingMode LoadingMode = LoadingMode.Normal)
+        public static LoadingView OpenView(LoadingMode loadingMode = LoadingMode.Normal)
         {
             var view = Open<LoadingView>(PATH, LayerType.UI);
-            view.LoadingMode = LoadingMode;
+            view.LoadingMode = loadingMode;
             return view;
         }
 

@@ -109,10 +109,10 @@ namespace DordaTra.LCC.UI.View
             _btn.targetGraphic = empty4Raycast;
             // The button is clickable only while hovered; the enter and exit handlers toggle it.
             _btn.interactable = false;
-            Navigation m_Navigation = Navigation.defaultNavigation;
+            Navigation navigation = Navigation.defaultNavigation;
             // Navigation off stops keyboard or gamepad focus from moving onto markers.
-            m_Navigation.mode = Navigation.Mode.None;
-            _btn.navigation = m_Navigation;
+            navigation.mode = Navigation.Mode.None;
+            _btn.navigation = navigation;
             _btn.onClick.AddListener(OnSelectBtnClickHandler);
             // Forces the non-hover look before listeners are attached, so no hover event is raised
             // at start.

@@ -618,21 +618,21 @@ namespace DordaTra.LCC.UI.View
                 case PerspectiveType.PivotMode:
                     var center = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewPosition.ToVector3());
                     var radius = SingletonMono<AppMgr>.Instance.OrbitRadius;
-                    Quaternion rotation2 = Quaternion.identity;
+                    Quaternion viewRotation = Quaternion.identity;
                     if (markData.viewEuler != null)
                     {
-                        rotation2 = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(Quaternion.Euler(markData.viewEuler.ToVector3()));
+                        viewRotation = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(Quaternion.Euler(markData.viewEuler.ToVector3()));
                     }
                     else
                     {
-                        rotation2 = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewRotation.ToQuaternion());
+                        viewRotation = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewRotation.ToQuaternion());
                     }
                     // The orbit camera sits radius units from the center along the view's forward,
                     // and faces along that same direction.
-                    var dir = (rotation2 * Vector3.forward).normalized;
+                    var dir = (viewRotation * Vector3.forward).normalized;
                     Vector3 cameraPosition = center + dir * radius;
-                    Quaternion rotation3 = Quaternion.LookRotation(dir);
-                    SingletonMono<AppMgr>.Instance.SetOrbitCameraTransform(cameraPosition, rotation3, radius);
+                    Quaternion cameraRotation = Quaternion.LookRotation(dir);
+                    SingletonMono<AppMgr>.Instance.SetOrbitCameraTransform(cameraPosition, cameraRotation, radius);
                     break;
             }
         }
@@ -698,9 +698,9 @@ namespace DordaTra.LCC.UI.View
         {
             foreach (var child in _markPointItemDic)
             {
-                if (_canvasPosDic.TryGetValue(child.Key, out Vector3 vector3))
+                if (_canvasPosDic.TryGetValue(child.Key, out Vector3 canvasPos))
                 {
-                    child.Value.SetPos(vector3);
+                    child.Value.SetPos(canvasPos);
                     child.Value.RefreshScale();
                 }
 

@@ -62,8 +62,8 @@ namespace DordaTra.LCC.UI.View
         {
             // Each model gets an equal slice of the bar; with 4 models, the third at 50% gives (2
             // * 0.25) + (0.5 * 0.25) = 0.625.
-            var num = 1f / LCCCtrlMgr.Instance.LCCAttrs.models.Count;
-            var value = (_loadedCount * num) + (progress * num);
+            var modelShare = 1f / LCCCtrlMgr.Instance.LCCAttrs.models.Count;
+            var value = (_loadedCount * modelShare) + (progress * modelShare);
             LoadingController.Instance.progress = value;
             LoadingController.Instance.progressTxt = string.Format("{0:0.00}%", value * 100);
         }

@@ -129,10 +129,10 @@ namespace DordaTra.LCC.UI.View
             m_AdvancedSettingsRoot.gameObject.SetActive(true);
             // Assumes the panel sits on a RectTransform, which holds for UI objects; the cast
             // would yield null on a plain Transform.
-            var setting = transform as RectTransform;
-            var sizeDelta = setting.sizeDelta;
+            var panelRect = transform as RectTransform;
+            var sizeDelta = panelRect.sizeDelta;
             sizeDelta.y = m_ToolbarSettingsPanelSize.y;
-            setting.sizeDelta = sizeDelta;
+            panelRect.sizeDelta = sizeDelta;
             this.UpdateGraphicApiStatus();
         }
 
