@@ -40,9 +40,7 @@ namespace UnityEngine.UI
                 max = Vector3.Max(max, position);
             }
 
-            var center = (min + max) * 0.5f;
-            var size = max - min;
-            rectTransform.sizeDelta = size;
+            rectTransform.sizeDelta = max - min;
         }
 
         protected override void OnPopulateMesh(VertexHelper vh)

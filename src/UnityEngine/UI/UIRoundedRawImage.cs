@@ -148,7 +148,7 @@ namespace UnityEngine.UI
         protected void AddVert(Vector2 pos0, float tw, float th, VertexHelper vh, UIVertex vert)
         {
             vert.position = pos0;
-            vert.uv0 = GetTextureUVS(new Vector2[] {new Vector2(pos0.x, pos0.y)}, tw, th)[0];
+            vert.uv0 = GetTextureUVS(new Vector2[] {pos0}, tw, th)[0];
             vh.AddVert(vert);
         }
     }
