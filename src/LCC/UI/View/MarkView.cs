@@ -140,7 +140,7 @@ namespace DordaTra.LCC.UI.View
         private readonly Dictionary<int, Vector3> _canvasPosDic = new Dictionary<int, Vector3>();
 
         /// <summary>
-        /// Not used by the code shown here.
+        /// Not used.
         /// </summary>
         private Vector3 _point;
         private float _lastFoldoutTime;
