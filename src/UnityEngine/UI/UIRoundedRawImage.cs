@@ -145,10 +145,10 @@ namespace UnityEngine.UI
             return uvs;
         }
 
-        protected void AddVert(Vector2 pos0, float tw, float th, VertexHelper vh, UIVertex vert)
+        protected void AddVert(Vector2 pos, float tw, float th, VertexHelper vh, UIVertex vert)
         {
-            vert.position = pos0;
-            vert.uv0 = GetTextureUVS(new Vector2[] {pos0}, tw, th)[0];
+            vert.position = pos;
+            vert.uv0 = GetTextureUVS(new Vector2[] {pos}, tw, th)[0];
             vh.AddVert(vert);
         }
     }
