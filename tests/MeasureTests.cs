@@ -62,7 +62,7 @@ namespace LCC.Tests
             // pulses it.
             var cross = Session.Find("crosspointer_view/m_AimPointRoot/m_CrossImg").transform;
             Assert.True(Vector2.Distance(new Vector2(300f, 200f), UIMgr.Instance.UiCamera.WorldToScreenPoint(cross.position)) < 0.01f);
-            Assert.Same(AppMgr.Instance.CamereTexture, Session.Find("crosspointer_view/m_MagnifyingGlassImg").GetComponent<RawImage>().texture);
+            Assert.Same(AppMgr.Instance.CameraTexture, Session.Find("crosspointer_view/m_MagnifyingGlassImg").GetComponent<RawImage>().texture);
             Click(_p0);
             Assert.True(cross.localScale.x > 1.05f);
             Click(_p0 + _right);

@@ -78,7 +78,7 @@ namespace DordaTra.LCC.App
         public event Action<string> OnLanguageChangedHandler;
         public event Action<PerspectiveType> OnPerspectiveTypeChangedHandler;
 
-        public RenderTexture CamereTexture { get; set; }
+        public RenderTexture CameraTexture { get; set; }
 
         public Camera MainCamera
         {
@@ -265,8 +265,8 @@ namespace DordaTra.LCC.App
                 if (_frameBufferable)
                 {
                     // The texture is taken from the frame buffer only when it is turned on.
-                    // Turning it off leaves CamereTexture pointing at the last texture.
-                    CamereTexture = m_CameraFrameBuffer.cameraTexture;
+                    // Turning it off leaves CameraTexture pointing at the last texture.
+                    CameraTexture = m_CameraFrameBuffer.cameraTexture;
                 }
             }
         }
@@ -624,11 +624,11 @@ namespace DordaTra.LCC.App
         {
             _commandBuffer = CreateCommandBuffer();
             // The blit runs after all rendering, so it copies the finished frame. It relies on
-            // CamereTexture being the one allocated on the next line by the time the camera
+            // CameraTexture being the one allocated on the next line by the time the camera
             // renders.
             m_MainCamera.AddCommandBuffer(CameraEvent.AfterEverything, _commandBuffer);
 
-            CamereTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
+            CameraTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
         }
         private void FrameBufferUnRegister()
         {
@@ -636,7 +636,7 @@ namespace DordaTra.LCC.App
 
             // The temporary texture and the command buffer are released together, so each register
             // needs exactly one unregister.
-            RenderTexture.ReleaseTemporary(CamereTexture);
+            RenderTexture.ReleaseTemporary(CameraTexture);
 
             _commandBuffer.Dispose();
             _commandBuffer = null;
@@ -648,7 +648,7 @@ namespace DordaTra.LCC.App
         private CommandBuffer CreateCommandBuffer()
         {
             var cb = new CommandBuffer{name = "copy_main_camera_frame_buffer"};
-            cb.Blit(BuiltinRenderTextureType.CameraTarget, CamereTexture);
+            cb.Blit(BuiltinRenderTextureType.CameraTarget, CameraTexture);
             return cb;
         }
 

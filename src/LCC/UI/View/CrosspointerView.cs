@@ -227,7 +227,7 @@ namespace DordaTra.LCC.UI.View
                 // The magnifier samples the camera frame buffer, so it is enabled here and
                 // disabled again on hide.
                 SingletonMono<AppMgr>.Instance.FrameBufferable = true;
-                m_MagnifyingGlassImg.texture = SingletonMono<AppMgr>.Instance.CamereTexture;
+                m_MagnifyingGlassImg.texture = SingletonMono<AppMgr>.Instance.CameraTexture;
                 m_MagnifyingGlassImg.material = m_HoleEffect.mat;
                 m_HoleEffect.workable = true;
             }
@@ -297,7 +297,7 @@ namespace DordaTra.LCC.UI.View
                     // The material receives the mouse position normalised to 0..1 so the pixel
                     // read at (0,0) afterwards gives the colour under the cursor.
                     m_MouseColorMat.SetVector("_MousePosition", new Vector4(screenPos.x / Screen.width, screenPos.y / Screen.height, 0, 0));
-                    Graphics.Blit(SingletonMono<AppMgr>.Instance.CamereTexture, rt, m_MouseColorMat);
+                    Graphics.Blit(SingletonMono<AppMgr>.Instance.CameraTexture, rt, m_MouseColorMat);
                     var color = GetColorAtMouse(rt);
 
                     RefreshColor(color);
