@@ -1485,7 +1485,7 @@ namespace DordaTra.LCC
             {
                 // A release counts as a click only if it is shorter than 0.5 s, at least 0.2 s
                 // after the last raycast or toggle, and within 10 pixels of the press position.
-                if (Time.time - _pressDownTime >= Const.CLICK_INTERVAL_MAX)
+                if (Time.time - _pressDownTime >= 0.5f)
                 {
                     return;
                 }
